@@ -1,0 +1,57 @@
+using UnityEngine;
+
+public class HealItem : MonoBehaviour
+{
+    GameObject player;
+    void Start()
+    {
+        player = PlayerAccess.GetGameObject();
+    }
+
+    void Update()
+    {
+        
+    }
+    private void OnTriggerEnter2D(Collider2D collision)
+    {
+        // プレイヤーであることを確認
+        if (!collision.CompareTag("Player"))
+            return;
+
+        // Health is read from the player cached in Start, not from the collider that entered, so
+        // Start must run before any trigger.
+        PlayerHealth e = player.GetComponent<PlayerHealth>();
+
+        if (e == null)
+            return;
+
+        int currentHealth = e.GetCurrentHealth();
+        int currentMaxHealth = e.GetCurrentMaxHealth();
+
+        // At full health the pickup grants soul currency instead of healing.
+        if (currentHealth < currentMaxHealth)
+        {
+            //体力回復のSE入力
+            SoundManager.Instance.PlaySFX(2, 35);
+
+            int healItemValue = 2; // 固定値
+            
+            // 回復処理
+            e.Heal(healItemValue);
+            int healedHealth = e.GetCurrentHealth();
+        }
+        else
+        {
+            //魂を得るSE入力
+            SoundManager.Instance.PlaySFX(2, 34);
+
+            //魂の取得
+            int konNumGainedFromPowerup = MoneyManager.Instance.GetKonNumGainedFromPowerup();
+            MoneyManager.Instance.AddMoney(konNumGainedFromPowerup);
+            Debug.Log($"体力が最大なので魂{konNumGainedFromPowerup}を獲得しました！");
+        }
+        // Reached from both branches, so the pickup is consumed whether it healed or paid
+        // currency.
+        Destroy(this.gameObject);
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine.Playables;
+
+// Timelineの上での、実行時データを保持するクラス
+public class LyricPlayableBehaviour : PlayableBehaviour
+{
+    public string lyricText;
+}
