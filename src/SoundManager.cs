@@ -1,4 +1,3 @@
-using NaughtyAttributes;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -356,8 +355,8 @@ public class SoundManager : MonoBehaviour
     {
         // Channels 11 and 12 are paused alongside BGM, so the pause covers these SE channels as
         // well as music.
-        PauseAudioChannel((int)AudioSourceList.BGM_1);
-        PauseAudioChannel((int)AudioSourceList.BGM_2);
+        PauseAudioChannel((int)AudioChannel.MUSIC);
+        PauseAudioChannel((int)AudioChannel.MUSIC2);
         PauseAudioChannel(11);
         PauseAudioChannel(12);
         for (var i = 0; i < PlayerCombatSfxChannels.Length; i++)
@@ -371,8 +370,8 @@ public class SoundManager : MonoBehaviour
     /// </summary>
     public void UnPauseBGM()
     {
-        UnPauseAudioChannel((int)AudioSourceList.BGM_1);
-        UnPauseAudioChannel((int)AudioSourceList.BGM_2);
+        UnPauseAudioChannel((int)AudioChannel.MUSIC);
+        UnPauseAudioChannel((int)AudioChannel.MUSIC2);
         UnPauseAudioChannel(11);
         UnPauseAudioChannel(12);
         for (var i = 0; i < PlayerCombatSfxChannels.Length; i++)
@@ -422,8 +421,8 @@ public class SoundManager : MonoBehaviour
         }
         // Both BGM sources are stopped because after a crossfade either one may be the active
         // channel.
-        Stop((int)AudioSourceList.BGM_1);
-        Stop((int)AudioSourceList.BGM_2);
+        Stop((int)AudioChannel.MUSIC);
+        Stop((int)AudioChannel.MUSIC2);
         // Releases loaded BGM, so the next PlayBGM of the same ID loads again.
         _bgmLoader.ReleaseAll();
     }
@@ -529,11 +528,11 @@ public class SoundManager : MonoBehaviour
 
         // Always restarts on BGM_1 and marks it active, whichever channel the last crossfade ended
         // on.
-        var source = _AudioSource[(int)AudioSourceList.BGM_1];
+        var source = _AudioSource[(int)AudioChannel.MUSIC];
         source.loop = loop;
         source.clip = loadedClip;
         source.Play();
-        _activeMusicChannel = (int)AudioSourceList.BGM_1;
+        _activeMusicChannel = (int)AudioChannel.MUSIC;
         _bgmLoadCoroutine = null;
     }
 

@@ -1,0 +1,107 @@
+// Stand-in for Unity's UI module (UnityEngine.UI, UnityEngine.EventSystems): data holders for what the game sets and reads.
+using System.Collections.Generic;
+using UnityEngine.Events;
+
+namespace UnityEngine.UI
+{
+    public abstract class Graphic : Behaviour
+    {
+        public Color color = Color.white;
+        public bool raycastTarget = true;
+        public RectTransform rectTransform => transform as RectTransform;
+    }
+
+    public sealed class Image : Graphic
+    {
+        public enum Type { Simple, Sliced, Tiled, Filled }
+        public Sprite sprite;
+        public Type type;
+        public float fillAmount = 1f;
+        public bool preserveAspect;
+    }
+
+    public sealed class RawImage : Graphic
+    {
+        public Texture texture;
+    }
+
+    public sealed class Text : Graphic
+    {
+        public string text = "";
+    }
+
+    public struct Navigation
+    {
+        public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
+        public Mode mode { get; set; }
+        public Selectable selectOnUp { get; set; }
+        public Selectable selectOnDown { get; set; }
+        public Selectable selectOnLeft { get; set; }
+        public Selectable selectOnRight { get; set; }
+    }
+
+    public class Selectable : Behaviour
+    {
+        public bool interactable = true;
+        public Navigation navigation { get; set; } = new Navigation { mode = Navigation.Mode.Automatic };
+        public Image image => GetComponent<Image>();
+        public void Select() { EventSystems.EventSystem.current?.SetSelectedGameObject(gameObject); }
+    }
+
+    public sealed class Button : Selectable
+    {
+        public sealed class ButtonClickedEvent : UnityEvent { }
+        public ButtonClickedEvent onClick { get; private set; } = new ButtonClickedEvent();
+    }
+
+    public sealed class Slider : Selectable
+    {
+        public float minValue;
+        public float maxValue = 1f;
+        private float _value;
+        public float value { get => _value; set => _value = Mathf.Clamp(value, minValue, maxValue); }
+    }
+}
+
+namespace UnityEngine.EventSystems
+{
+    public class BaseEventData { }
+    public class PointerEventData : BaseEventData { }
+
+    public enum EventTriggerType { PointerEnter = 0, PointerExit = 1, PointerDown = 2, PointerUp = 3, PointerClick = 4, Select = 9, Deselect = 10, Submit = 15, Cancel = 16 }
+
+    public sealed class EventTrigger : Behaviour
+    {
+        public sealed class TriggerEvent : UnityEvent<BaseEventData> { }
+        public sealed class Entry
+        {
+            public EventTriggerType eventID = EventTriggerType.PointerClick;
+            public TriggerEvent callback = new TriggerEvent();
+        }
+        public List<Entry> triggers = new List<Entry>();
+
+        /// <summary>Stand-in: what the engine's event system does when the pointer or navigation hits this object.</summary>
+        public void Fire(EventTriggerType id)
+        {
+            foreach (Entry e in triggers.ToArray()) if (e.eventID == id) e.callback.Invoke(new BaseEventData());
+        }
+    }
+
+    public sealed class EventSystem : Behaviour
+    {
+        public static EventSystem current { get; private set; }
+        public GameObject currentSelectedGameObject { get; private set; }
+        public GameObject firstSelectedGameObject;
+
+        private void OnEnable() { current = this; if (currentSelectedGameObject == null) currentSelectedGameObject = firstSelectedGameObject; }
+        private void OnDisable() { if (current == this) current = null; }
+
+        public void SetSelectedGameObject(GameObject selected)
+        {
+            if (currentSelectedGameObject == selected) return;
+            currentSelectedGameObject?.GetComponent<EventTrigger>()?.Fire(EventTriggerType.Deselect);
+            currentSelectedGameObject = selected;
+            selected?.GetComponent<EventTrigger>()?.Fire(EventTriggerType.Select);
+        }
+    }
+}

@@ -1,0 +1,157 @@
+using System.Linq;
+using GameHostProgram;
+using TMPro;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.StandIn;
+using UnityEngine.UI;
+using Xunit;
+using static GameTests.TestSupport;
+
+namespace GameTests
+{
+    /// <summary>Jobs A1-A3: boot, the Splash pages and the admin code.</summary>
+    public class StartTests
+    {
+        private const int LoadFrames = 12;
+
+        private static BuildVariantConfig ShippedConfig(string variant) => AssetData.Load<BuildVariantConfig>("BuildVariant/BuildVariantConfig_" + variant);
+
+        private static System.Action SetShippedVariant(string variant) =>
+            () => AssetData.Load<BuildVariantActiveConfig>("BuildVariant/BuildVariantActiveConfig").SetActiveConfig(ShippedConfig(variant));
+
+        [Fact]
+        public void A1_BootResetsDebugSettingsAndAppliesTheShippedProductVariant()
+        {
+            DebugSettings.IsAdminDebugUnlocked = true;
+            Boot();
+            Assert.True(Logged("[DebugSettings] PalyModeの実行でStatic変数がリセットされました！"));
+            Assert.True(Logged("[GameFeatureGate] ビルド種別 Product を適用しました。"));
+            Assert.False(DebugSettings.IsAdminDebugUnlocked);
+            Assert.Equal("topgapgg", GameFeatureGate.GetAdminDebugCode());
+            Assert.Equal("SelectConvert", GameFeatureGate.GetSelectConvertSceneName());
+            Assert.Equal("Splash", SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void A1_ReviewVariantUnlocksGalleryMusicAndHardAtBoot()
+        {
+            Boot("Splash", SetShippedVariant("Review"));
+            Assert.True(GameClearStatusManager.Instance.IsGalleryUnlocked());
+            Assert.True(GameClearStatusManager.Instance.IsMusicUnlocked());
+            Assert.True(GameClearStatusManager.Instance.IsHardModeUnlocked());
+            Assert.Equal("admin", GameFeatureGate.GetAdminDebugCode());
+        }
+
+        [Fact]
+        public void VariantGate_TrialLimitsShotsAndSelectScene_AndAMissingConfigFallsBackToProduct()
+        {
+            Boot("Splash", SetShippedVariant("Trial"));
+            Assert.Equal("SelectConvertTrial", GameFeatureGate.GetSelectConvertSceneName());
+            Assert.True(GameFeatureGate.IsConvertShotAllowed(SHOT_TYPE.TSUKUMO));
+            Assert.False(GameFeatureGate.IsConvertShotAllowed(SHOT_TYPE.KURAMA));
+
+            Boot("Splash", () => AssetData.Load<BuildVariantActiveConfig>("BuildVariant/BuildVariantActiveConfig").SetActiveConfig(null));
+            Assert.True(Logged("WARN [BuildVariantConfigLoader] 適用中のビルド種別設定を取得できませんでした。"));
+            Assert.True(GameFeatureGate.IsConvertShotAllowed(SHOT_TYPE.KURAMA));
+            Assert.Equal("SelectConvert", GameFeatureGate.GetSelectConvertSceneName());
+        }
+
+        [Fact]
+        public void A2_PagesTurnWithSelectSe_GaugeFills_AndRightOnTheLastPageGoesToTitleOnce()
+        {
+            GameHost host = Boot();
+            Slider gauge = Find<Slider>("LoadingGauge");
+            host.Execute("press rightArrow");
+            Assert.True(Find<RectTransform>("Page1").gameObject.activeSelf);
+            Assert.True(gauge.value < 1f);
+
+            host.Step(LoadFrames);
+            Assert.Equal(1f, gauge.value);
+            Assert.True(Find<TextMeshProUGUI>("SkipText").gameObject.activeSelf);
+
+            host.Execute("press rightArrow");
+            Assert.True(Find<RectTransform>("Page2").gameObject.activeSelf);
+            Assert.False(Find<RectTransform>("Page1").gameObject.activeSelf);
+            Assert.True(Find<UnityEngine.Video.VideoPlayer>("Video").isPlaying == false);
+            Assert.Contains(OneShots(2), o => o.clip.name == "se/004");
+
+            host.Execute("press leftArrow");
+            Assert.True(Find<RectTransform>("Page1").gameObject.activeSelf);
+            host.Execute("press leftArrow");
+            Assert.Equal(2, OneShots(2).Count(o => o.clip.name == "se/004"));
+
+            int loads = 0;
+            SceneManager.sceneLoaded += (s, m) => loads++;
+            host.Execute("press rightArrow");
+            host.Execute("press rightArrow");
+            Assert.False(Find<RectTransform>("RightArrow").gameObject.activeSelf == false);
+            host.Execute("press rightArrow");
+            host.Execute("press escape");
+            host.Step(3);
+            Assert.Equal("Title", SceneManager.GetActiveScene().name);
+            Assert.Equal(1, loads);
+            Assert.Null(LoadingScene.Instance);
+            Assert.Empty(Object.FindObjectsOfType<SplashManager>());
+        }
+
+        [Fact]
+        public void A2_PauseGoesToTitleOnlyAfterLoading()
+        {
+            GameHost host = Boot();
+            host.Execute("press escape");
+            host.Step(LoadFrames);
+            Assert.Equal("Splash", SceneManager.GetActiveScene().name);
+            host.Execute("press escape");
+            host.Step(2);
+            Assert.Equal("Title", SceneManager.GetActiveScene().name);
+        }
+
+        [Fact]
+        public void A3_TypingTheCodeUnlocksDebugWithRisingSeAndThePanel()
+        {
+            GameHost host = Boot();
+            host.Step();
+            host.Execute("type top");
+            host.Step(2);
+            Assert.Contains(OneShots(2), o => o.clip.name == "se/120" && System.Math.Abs(o.pitch - Mathf.Pow(2f, 2f / 12f)) < 1e-4f);
+            host.Execute("type gapgg");
+            Assert.True(DebugSettings.IsAdminDebugUnlocked);
+            Assert.True(DebugSettings.IsDebugActive);
+            Assert.Contains(OneShots(2), o => o.clip.name == "se/008");
+            TextMeshProUGUI message = Find<TextMeshProUGUI>("Message");
+            Assert.Equal("デバッグ機能が有効になりました！", message.text);
+            Assert.True(message.gameObject.activeInHierarchy);
+            host.Step(180);
+            Assert.False(message.gameObject.activeInHierarchy);
+        }
+
+        [Fact]
+        public void A3_AFailedAttemptPlaysTheFailSeAndStartsOver_OtherCharactersChangeNothing()
+        {
+            GameHost host = Boot();
+            host.Step();
+            host.Execute("type zzzzzzzz");
+            host.Step(2);
+            Assert.Contains(OneShots(2), o => o.clip.name == "se/121");
+            Assert.False(DebugSettings.IsAdminDebugUnlocked);
+            host.Execute("type TOP1-GA PGG");
+            Assert.True(DebugSettings.IsAdminDebugUnlocked);
+        }
+
+        [Fact]
+        public void CheatCodeBuffer_ClearsEachAttemptAtCodeLength()
+        {
+            var buffer = new CheatCodeBuffer(3);
+            Assert.Equal(CheatCodeInputResult.Ignored, buffer.TryConsumeInput('a', "").Result);
+            Assert.Equal(new CheatCodeInputState(CheatCodeInputResult.Progress, 1), buffer.TryConsumeInput('a', "abc"));
+            Assert.Equal(new CheatCodeInputState(CheatCodeInputResult.Progress, 1), buffer.TryConsumeInput('a', "abc"));
+            Assert.Equal(new CheatCodeInputState(CheatCodeInputResult.FailedAtLength, 2), buffer.TryConsumeInput('b', "abc"));
+            Assert.False(buffer.TryConsumeMatch('c', "abc"));
+            Assert.Equal(CheatCodeInputResult.Progress, buffer.TryConsumeInput('a', "abc").Result);
+            Assert.Equal(CheatCodeInputResult.FailedAtLength, buffer.TryConsumeInput('a', "abc").Result);
+            foreach (char c in "ab") buffer.TryConsumeInput(c, "abc");
+            Assert.True(buffer.TryConsumeMatch('c', "abc"));
+        }
+    }
+}
