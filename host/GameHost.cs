@@ -159,6 +159,7 @@ namespace GameHostProgram
             Transform t = go.transform;
             var parts = new List<string>();
             parts.Add(t is RectTransform rt ? F($"at ({rt.anchoredPosition.x:F1}, {rt.anchoredPosition.y:F1})") : F($"at ({t.position.x:F2}, {t.position.y:F2})"));
+            if (t is RectTransform r && r.sizeDelta != new Vector2(100f, 100f)) parts.Add(F($"size ({r.sizeDelta.x:F0}, {r.sizeDelta.y:F0})"));
             if (t.localScale != Vector3.one) parts.Add(F($"scale ({t.localScale.x:F2}, {t.localScale.y:F2})"));
             if (t.localEulerAngles.z != 0f) parts.Add(F($"rot {t.localEulerAngles.z:F1}"));
             foreach (Component c in go.GetComponents<Component>())

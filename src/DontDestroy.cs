@@ -16,10 +16,10 @@ public class DontDestroy : MonoBehaviour
             return;
         }
 
+        Instance = this;
+
         // コピー。動的インスタンスを作成し、その新しいインスタンスをシーンに配置。
         Instantiate(gameObject);
-
-        Instance = this;
 
         DontDestroyOnLoad(gameObject);
     }

@@ -260,6 +260,46 @@ public class SoundManager : MonoBehaviour
     }
 
     /// <summary>
+    /// 再生種別（BGM は現在鳴っている側の BGM チャンネル）
+    /// </summary>
+    public enum PlayType
+    {
+        BGM
+    }
+
+    /// <summary>
+    /// 再生種別に対応する AudioSource を取得する（BGM はクロスフェード後に鳴っている側）
+    /// </summary>
+    public AudioSource GetAudioSource(PlayType playType)
+    {
+        return _AudioSource[_activeMusicChannel];
+    }
+
+    /// <summary>
+    /// 再生種別のサウンドを停止する（BGM は <see cref="StopBGM"/>）
+    /// </summary>
+    public void Stop(PlayType playType)
+    {
+        StopBGM();
+    }
+
+    /// <summary>
+    /// SE の再生チャンネル種別
+    /// </summary>
+    public enum eSoundSfx
+    {
+        UI = (int)AudioChannel.SFX
+    }
+
+    /// <summary>
+    /// UI 用 SE の ID（AudioClipCatalog 上の SFX ID）
+    /// </summary>
+    public enum eUISfx
+    {
+        CardFocus = 0
+    }
+
+    /// <summary>
     /// 音楽を再生する
     /// </summary>
     /// <param name="clipId">AudioClipCatalog 上の BGM ID</param>
@@ -526,9 +566,12 @@ public class SoundManager : MonoBehaviour
             yield break;
         }
 
-        // Always restarts on BGM_1 and marks it active, whichever channel the last crossfade ended
-        // on.
+        // Restarts on BGM_1 at full volume and marks it active; BGM_2, where the last crossfade may
+        // have ended, is stopped so the old track does not keep playing.
+        Stop((int)AudioChannel.MUSIC2);
+        _AudioSource[(int)AudioChannel.MUSIC2].volume = 1f;
         var source = _AudioSource[(int)AudioChannel.MUSIC];
+        source.volume = 1f;
         source.loop = loop;
         source.clip = loadedClip;
         source.Play();
@@ -600,8 +643,7 @@ public class SoundManager : MonoBehaviour
         // 開始時のボリュームを保存
         float startVolume = (oldSource.isPlaying) ? oldSource.volume : 0f;
 
-        // With a duration of zero or less the loop is skipped and the new source stays at volume 0
-        // while the old one is stopped.
+        // With a duration of zero or less the loop is skipped; the volume is set to full after it.
         while (timer < duration)
         {
             timer += Time.deltaTime;
@@ -616,6 +658,7 @@ public class SoundManager : MonoBehaviour
             yield return null;
         }
 
+        newSource.volume = 1f;
         oldSource.Stop();
         // Volume is restored so this source is at full volume when it is reused as the new side of
         // a later fade, which then ramps it from 0.

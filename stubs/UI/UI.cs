@@ -105,3 +105,32 @@ namespace UnityEngine.EventSystems
         }
     }
 }
+
+namespace UnityEngine.InputSystem.UI
+{
+    using UnityEngine.EventSystems;
+    using UnityEngine.UI;
+
+    /// <summary>Moves the EventSystem selection along each Selectable's navigation on Navigate, and clicks the selected button on Submit.</summary>
+    public sealed class InputSystemUIInputModule : Behaviour
+    {
+        public InputActionAsset actionsAsset;
+
+        private void Update()
+        {
+            EventSystem es = EventSystem.current;
+            if (es == null || actionsAsset == null) return;
+            InputAction navigate = actionsAsset.FindAction("Navigate"), submit = actionsAsset.FindAction("Submit");
+            GameObject selected = es.currentSelectedGameObject;
+            if (navigate != null && navigate.enabled && navigate.WasPressedThisFrame() && selected != null && selected.TryGetComponent(out Selectable from))
+            {
+                Vector2 v = navigate.ReadValue<Vector2>();
+                Navigation n = from.navigation;
+                Selectable to = Mathf.Abs(v.x) >= Mathf.Abs(v.y) ? (v.x > 0f ? n.selectOnRight : n.selectOnLeft) : (v.y > 0f ? n.selectOnUp : n.selectOnDown);
+                if (to != null && to.gameObject.activeInHierarchy) es.SetSelectedGameObject(to.gameObject);
+            }
+            if (submit != null && submit.enabled && submit.WasPressedThisFrame() && selected != null && selected.TryGetComponent(out Button button) && button.interactable)
+                button.onClick.Invoke();
+        }
+    }
+}
