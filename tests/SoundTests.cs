@@ -166,5 +166,21 @@ namespace GameTests
             Assert.True(cache.TryGetLoadedClip(1, out _));
             Assert.False(cache.TryGetLoadedClip(3, out _));
         }
+
+        [Fact]
+        public void TimelineSignalsPlayTheKuramaBgmAndTheHandClap_OrLogWithoutSoundManager()
+        {
+            var (host, sm) = Title();
+            var bridge = new GameObject("Timeline").AddComponent<TimelineSoundBridge>();
+            bridge.PlayKuramaBossBGM();
+            bridge.PlayHandClapSE();
+            host.Step(2);
+            Assert.Equal("bgm/12", Bgm(0).clip.name);
+            Assert.Contains(OneShots((int)AudioChannel.SFX_ENEMY), o => o.clip.name == "se/068");
+
+            Object.DestroyImmediate(sm.gameObject);
+            bridge.PlayHandClapSE();
+            Assert.True(Logged("ERROR SoundManagerのインスタンスが見つかりません！SEを再生できませんでした。"));
+        }
     }
 }
