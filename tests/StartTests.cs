@@ -73,7 +73,8 @@ namespace GameTests
             host.Execute("press rightArrow");
             Assert.True(Find<RectTransform>("Page2").gameObject.activeSelf);
             Assert.False(Find<RectTransform>("Page1").gameObject.activeSelf);
-            Assert.True(Find<UnityEngine.Video.VideoPlayer>("Video").isPlaying == false);
+            Assert.True(Find<RectTransform>("Page2").GetComponentInChildren<UnityEngine.Video.VideoPlayer>().isPlaying);
+            Assert.False(Find<RectTransform>("Page1").GetComponentInChildren<UnityEngine.Video.VideoPlayer>(true).isPlaying);
             Assert.Contains(OneShots(2), o => o.clip.name == "se/004");
 
             host.Execute("press leftArrow");
@@ -85,7 +86,7 @@ namespace GameTests
             SceneManager.sceneLoaded += (s, m) => loads++;
             host.Execute("press rightArrow");
             host.Execute("press rightArrow");
-            Assert.False(Find<RectTransform>("RightArrow").gameObject.activeSelf == false);
+            Assert.True(Find<RectTransform>("RightArrow").gameObject.activeSelf);
             host.Execute("press rightArrow");
             host.Execute("press escape");
             host.Step(3);
