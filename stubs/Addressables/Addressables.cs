@@ -20,7 +20,7 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
     internal sealed class LoadOperation
     {
         public object key; public Type type; public object result; public int createdFrame;
-        public AsyncOperationStatus status; public bool released; public int refCount = 1;
+        public AsyncOperationStatus status; public bool released;
         public event Action<LoadOperation> completed;
         public void Complete(object r, AsyncOperationStatus s) { result = r; status = s; completed?.Invoke(this); }
     }
@@ -61,8 +61,6 @@ namespace UnityEngine.AddressableAssets
 
         /// <summary>Stand-in: the host registers an asset under its address (the catalog's key).</summary>
         public static void Register(string key, Object asset) => registry[key] = asset;
-        /// <summary>Stand-in: how many loads are still running and how many handles are held, for the host's dump.</summary>
-        public static int PendingLoads => pending.Count;
 
         public static AsyncOperationHandle<IResourceLocator> InitializeAsync()
         {

@@ -108,9 +108,7 @@ namespace UnityEngine.InputSystem
 
         public bool WasPressedThisFrame() => pressedFrame == Time.frameCount;
         public bool WasReleasedThisFrame() => releasedFrame == Time.frameCount;
-        public bool WasPerformedThisFrame() => WasPressedThisFrame();
         public bool IsPressed() => value != Vector2.zero;
-        public bool triggered => WasPressedThisFrame();
 
         public T ReadValue<T>() where T : struct
         {
@@ -161,7 +159,6 @@ namespace UnityEngine.InputSystem
             public bool performed => phase == InputActionPhase.Performed;
             public bool canceled => phase == InputActionPhase.Canceled;
             public T ReadValue<T>() where T : struct => action.ReadValue<T>();
-            public bool ReadValueAsButton() => action.IsPressed();
         }
     }
 

@@ -104,8 +104,7 @@ namespace UnityEngine.StandIn
             }
             if (t.IsValueType || t.IsSerializable || t.IsDefined(typeof(SerializableAttribute), false))
             {
-                object copy = t.IsValueType ? v : Activator.CreateInstance(t, true);
-                if (t.IsValueType) copy = System.Runtime.CompilerServices.RuntimeHelpers.GetObjectValue(v);
+                object copy = t.IsValueType ? System.Runtime.CompilerServices.RuntimeHelpers.GetObjectValue(v) : Activator.CreateInstance(t, true);
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
                     if (!f.IsStatic && !typeof(Delegate).IsAssignableFrom(f.FieldType)) f.SetValue(copy, CopyValue(f.GetValue(v), map));
                 return copy;

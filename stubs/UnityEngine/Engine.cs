@@ -210,7 +210,7 @@ namespace UnityEngine.StandIn
 
         // ---------- coroutines ----------
 
-        private sealed class Timer { public float until; public bool realtime; }
+        private sealed class Timer { public float until; }
         private static readonly object NextFrame = new object();
 
         internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)

@@ -141,12 +141,5 @@ namespace UnityEngine
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutine(routine);
         public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutine(this, routine);
         public void StopAllCoroutines() => Engine.StopAllCoroutines(this);
-        public void Invoke(string methodName, float time) => StartCoroutine(InvokeRoutine(methodName, time));
-        private IEnumerator InvokeRoutine(string methodName, float time)
-        {
-            yield return new WaitForSeconds(time);
-            Engine.CallMessage(this, methodName);
-        }
-        public static void print(object message) => Debug.Log(message);
     }
 }

@@ -98,7 +98,6 @@ namespace UnityEngine
     {
         public static bool isPlaying => true;
         public static string persistentDataPath => Engine.PersistentDataPath;
-        public static int targetFrameRate { get; set; } = 60;
     }
 
     public static class Time
@@ -155,13 +154,6 @@ namespace UnityEngine
         private readonly Func<bool> predicate;
         public WaitUntil(Func<bool> predicate) { this.predicate = predicate; }
         public override bool keepWaiting => !predicate();
-    }
-
-    public sealed class WaitWhile : CustomYieldInstruction
-    {
-        private readonly Func<bool> predicate;
-        public WaitWhile(Func<bool> predicate) { this.predicate = predicate; }
-        public override bool keepWaiting => predicate();
     }
 
     public class AsyncOperation : YieldInstruction

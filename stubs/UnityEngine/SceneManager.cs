@@ -43,12 +43,11 @@ namespace UnityEngine.SceneManagement
         internal const int DontDestroyOnLoadHandle = -1;
 
         public static event Action<Scene, LoadSceneMode> sceneLoaded;
-        public static event Action<Scene> sceneUnloaded;
 
         static SceneManager()
         {
             Engine.EarlyUpdate += UpdateAsyncLoads;
-            Engine.Resetting += () => { scenes.Clear(); pending.Clear(); activeHandle = 0; loadingHandle = 0; sceneLoaded = null; sceneUnloaded = null; };
+            Engine.Resetting += () => { scenes.Clear(); pending.Clear(); activeHandle = 0; loadingHandle = 0; sceneLoaded = null; };
         }
 
         /// <summary>Stand-in: what a scene file would hold. The host registers one setup per scene name, in build order.</summary>
@@ -67,10 +66,8 @@ namespace UnityEngine.SceneManagement
         /// <summary>The scene new objects go into: the one being loaded, else the active one.</summary>
         internal static int CurrentTargetHandle => loadingHandle != 0 ? loadingHandle : activeHandle;
 
-        public static int sceneCount => scenes.Count;
         public static Scene GetActiveScene() => new Scene(activeHandle);
         public static Scene GetSceneByName(string name) => new Scene(scenes.FirstOrDefault(s => s.name == name)?.handle ?? 0);
-        public static Scene GetSceneAt(int index) => new Scene(scenes[index].handle);
         public static bool SetActiveScene(Scene scene) { if (!scene.isLoaded) return false; activeHandle = scene.handle; return true; }
 
         public static void LoadScene(string sceneName) => LoadScene(sceneName, LoadSceneMode.Single);
@@ -97,15 +94,6 @@ namespace UnityEngine.SceneManagement
             return op;
         }
 
-        public static AsyncOperation UnloadSceneAsync(string sceneName)
-        {
-            var op = new AsyncOperation();
-            SceneData s = scenes.FirstOrDefault(x => x.name == sceneName);
-            if (s != null) Unload(s);
-            op.Complete();
-            return op;
-        }
-
         private static void NotInBuild(string sceneName) =>
             Debug.LogError($"Scene '{sceneName}' couldn't be loaded because it has not been added to the build settings or the AssetBundle has not been loaded.");
 
@@ -127,7 +115,6 @@ namespace UnityEngine.SceneManagement
         {
             foreach (GameObject root in new Scene(s.handle).GetRootGameObjects()) Engine.DestroyNow(root);
             scenes.Remove(s);
-            sceneUnloaded?.Invoke(new Scene(s.handle));
         }
 
         private static void LoadNow(string sceneName, LoadSceneMode mode)

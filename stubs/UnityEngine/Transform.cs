@@ -49,8 +49,6 @@ namespace UnityEngine
 
         public void SetAsFirstSibling() { if (_parent == null) return; _parent.children.Remove(this); _parent.children.Insert(0, this); }
         public void SetAsLastSibling() { if (_parent == null) return; _parent.children.Remove(this); _parent.children.Add(this); }
-        public void SetSiblingIndex(int i) { if (_parent == null) return; _parent.children.Remove(this); _parent.children.Insert(Mathf.Clamp(i, 0, _parent.children.Count), this); }
-        public int GetSiblingIndex() => _parent == null ? 0 : _parent.children.IndexOf(this);
 
         public Transform Find(string n)
         {
@@ -98,7 +96,6 @@ namespace UnityEngine
 
         public Vector3 up => rotation * Vector3.up;
         public Vector3 right => rotation * Vector3.right;
-        public void Translate(Vector3 d) => localPosition += d;
         public void Rotate(float x, float y, float z) => localRotation = localRotation * Quaternion.Euler(x, y, z);
     }
 
