@@ -34,6 +34,14 @@ public class GameClearStatusManager
     public bool IsHardModeCleared() => isHardModeCleared;
 
     /// <summary>
+    /// 激辛モードのクリアを記録する（Determination のフルバージョンが解放される）。
+    /// </summary>
+    public void UnlockHardModeCleared()
+    {
+        isHardModeCleared = true;
+    }
+
+    /// <summary>
     /// 審査用ビルド向け：セーブデータに関係なく Gallery・Music・激辛を解放する（保存はしない）。
     /// </summary>
     public void ApplyReviewBuildMemoryUnlock()

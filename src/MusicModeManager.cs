@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
@@ -442,19 +443,13 @@ public class MusicModeManager : MonoBehaviour
                 bgmSource.loop = true;
                 bgmSource.clip = data.fullVersionClip;
                 bgmSource.Play();
+                // 保存された位置からシーク
+                bgmSource.time = _playbackPositions[index];
             }
             else
             {
-                // 通常の音楽（エナムで指定されたID）の再生
-                SoundManager.Instance.PlayBGM((int)data.musicId);
-            }
-            
-            // 保存された位置からシーク
-            AudioSource source = SoundManager.Instance.GetAudioSource(SoundManager.PlayType.BGM);
-            
-            if (source != null)
-            {
-                source.time = _playbackPositions[index];
+                // 通常の音楽（エナムで指定されたID）の再生。非同期ロードの完了後にシークする
+                StartCoroutine(PlayBgmFromSavedTime((int)data.musicId, _playbackPositions[index]));
             }
             
             _currentPlayingIndex = index;
@@ -534,6 +529,18 @@ public class MusicModeManager : MonoBehaviour
         }
     }
     
+    // BGM のロードと再生開始を待ってから保存された位置へシークする処理
+    IEnumerator PlayBgmFromSavedTime(int musicId, float time)
+    {
+        yield return SoundManager.Instance.PlayBgmAndWait(musicId);
+
+        AudioSource source = SoundManager.Instance.GetAudioSource(SoundManager.PlayType.BGM);
+        if (source != null)
+        {
+            source.time = time;
+        }
+    }
+
     // 再生時間の保存
     void SaveCurrentPlaybackTime()
     {

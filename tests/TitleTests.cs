@@ -9,10 +9,55 @@ using static GameTests.TestSupport;
 
 namespace GameTests
 {
-    /// <summary>Jobs B7-B8: the photo gallery and the title's UI motions.</summary>
+    /// <summary>Jobs B6-B8: the music room, the photo gallery and the title's UI motions.</summary>
     public class TitleTests
     {
         private static GameObject Selected => EventSystem.current.currentSelectedGameObject;
+
+        private static AudioSource Music => SoundManager.Instance.GetAudioSource(SoundManager.PlayType.BGM);
+
+        [Fact]
+        public void B6_MusicRoomResumesEachTrackWhereItWasLeft_StopsOnALongPress_AndLocksTrack17UntilHardIsCleared()
+        {
+            GameHost host = Boot("Title");
+            host.Execute("click Music");
+            host.Execute("press enter");
+            host.Step(60);
+            Assert.Equal("bgm/00", Music.clip.name);
+            float leftAt = Music.time;
+            host.Execute("press rightArrow");
+            host.Execute("press enter");
+            host.Step(30);
+            Assert.Equal("bgm/01", Music.clip.name);
+            host.Execute("press leftArrow");
+            host.Execute("press enter");
+            host.Step(3);
+            Assert.Equal("bgm/00", Music.clip.name);
+            Assert.InRange(Music.time, leftAt, leftAt + 0.2f);
+
+            host.Execute("hold enter 70");
+            Assert.False(Music.isPlaying);
+            Assert.True(Logged("Music Stopped (Long Press)"));
+            Assert.Equal("stop_mark", Find<Image>("Overlay").sprite.name);
+
+            host.Execute("press leftArrow");
+            Assert.Equal("Track17", Selected.name);
+            Assert.Equal("？？？", Selected.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+            host.Execute("press enter");
+            host.Step(3);
+            Assert.False(Music.isPlaying);
+
+            GameClearStatusManager.Instance.UnlockHardModeCleared();
+            GameObject room = Find<MusicModeManager>("MusicRoom").gameObject;
+            room.SetActive(false);
+            room.SetActive(true);
+            host.Execute("press leftArrow");
+            Assert.Equal("Determination", Selected.GetComponentInChildren<TMPro.TextMeshProUGUI>().text);
+            host.Execute("press enter");
+            host.Step(3);
+            Assert.Equal("bgm/determination_full", Music.clip.name);
+            Assert.True(Music.isPlaying);
+        }
 
         [Fact]
         public void B7_GalleryBuildsThumbnails_ZoomsTheChosenPicture_AndCancelShrinksItBack()

@@ -9,7 +9,7 @@ using static GameHostProgram.SceneBuilder;
 
 namespace GameHostProgram
 {
-    /// <summary>Title.unity: the title visual and logo, the menu buttons, the cursor, the gallery panel, a system message, a persistent object.</summary>
+    /// <summary>Title.unity: the title visual and logo, the menu buttons, the cursor, the gallery and music room panels, a system message, a persistent object.</summary>
     public static class TitleScene
     {
         public static void Setup()
@@ -36,6 +36,11 @@ namespace GameHostProgram
             GameObject gallery = GalleryPanel(canvas);
             Button galleryButton = MenuButton("Gallery", menu, Vector2.zero);
             galleryButton.onClick.AddListener(() => gallery.SetActive(true));
+            GameObject musicRoom = MusicRoomPanel(canvas);
+            Button musicButton = MenuButton("Music", menu, new Vector2(0f, -100f));
+            musicButton.onClick.AddListener(() => musicRoom.SetActive(true));
+            galleryButton.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnDown = musicButton };
+            musicButton.navigation = new Navigation { mode = Navigation.Mode.Explicit, selectOnUp = galleryButton };
             eventSystem.firstSelectedGameObject = galleryButton.gameObject;
             GameObject cursor = UiObject("Cursor", menu, new Vector2(-150f, 0f));
             cursor.AddComponent<Image>().sprite = Sprite("cursor");
@@ -65,6 +70,29 @@ namespace GameHostProgram
             var entry = new EventTrigger.Entry { eventID = id };
             entry.callback.AddListener(_ => action());
             trigger.triggers.Add(entry);
+        }
+
+        /// <summary>The music room panel: one button per database track in rows of 4 (the grid layout), each with a label and an "Overlay" mark.</summary>
+        private static GameObject MusicRoomPanel(Transform canvas)
+        {
+            GameObject panel = UiObject("MusicRoom", canvas, active: false);
+            var database = AssetData.Load<MusicDatabase>("Music/MusicDatabase");
+            Transform buttons = UiObject("MusicButtons", panel.transform).transform;
+            for (int i = 0; i < database.items.Count; i++)
+            {
+                GameObject go = UiObject("Track" + i, buttons, new Vector2(-600f + 400f * (i % 4), 400f - 120f * (i / 4)), new Vector2(360f, 100f));
+                go.AddComponent<Image>().sprite = Sprite("music_button");
+                go.AddComponent<Button>();
+                Text("Label", go.transform, "");
+                UiObject("Overlay", go.transform, new Vector2(-140f, 0f), active: false).AddComponent<Image>();
+            }
+            var manager = panel.AddComponent<MusicModeManager>();
+            Set(manager, "musicButtonsParent", buttons);
+            Set(manager, "musicDatabase", database);
+            Set(manager, "playMark", Sprite("play_mark"));
+            Set(manager, "pauseMark", Sprite("pause_mark"));
+            Set(manager, "stopMark", Sprite("stop_mark"));
+            return panel;
         }
 
         /// <summary>The gallery panel: thumbnails built from the photo database, the zoomed view, the cancel router.</summary>

@@ -38,7 +38,7 @@ namespace UnityEngine
             if (obj is null || obj.destroyed) return;
             Engine.ScheduleDestroy(obj, t);
         }
-        public static void DestroyImmediate(Object obj) { if (!(obj is null) && !obj.destroyed) Engine.DestroyNow(obj); }
+        public static void DestroyImmediate(Object obj, bool allowDestroyingAssets = false) { if (!(obj is null) && !obj.destroyed) Engine.DestroyNow(obj); }
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
