@@ -194,7 +194,6 @@ public class ContinueUIManager : MonoBehaviour
         // A fresh source is made for every show, so one result is never reused.
         ucs = new UniTaskCompletionSource<bool>();
         UpdateDisplay();
-        continueButton.interactable = true;
         giveUpButton.interactable = true;
         rootObject.SetActive(true);
 

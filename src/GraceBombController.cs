@@ -31,6 +31,17 @@ public class GraceBombController : MonoBehaviour
         graceBombTimeScale = timeScale;
     }
 
+    private void OnDisable()
+    {
+        // Deactivating the player stops the window's coroutine, so the slow motion it set is
+        // undone here.
+        if (IsGraceBombActive)
+        {
+            Time.timeScale = 1f;
+            IsGraceBombActive = false;
+        }
+    }
+
     public void TryStartGraceBomb(Collider2D collision)
     {
         if (host == null || host.ShouldBlockGraceBomb() || IsGraceBombActive)

@@ -25,7 +25,7 @@ public class LargeKon : MonoBehaviour
             // A Player-tagged collider without PlayerHealth still collects the pickup.
             if (playerHealth != null)
             {
-                if (playerHealth.IsDead || playerHealth.IsTrapped())
+                if (playerHealth.IsDeath || playerHealth.IsTrapped())
                 {
                     return;
                 }
@@ -93,7 +93,7 @@ public class SmallKon : MonoBehaviour
             PlayerHealth playerHealth = collision.GetComponent<PlayerHealth>();
             if (playerHealth != null)
             {
-                if (playerHealth.IsDead || playerHealth.IsTrapped())
+                if (playerHealth.IsDeath || playerHealth.IsTrapped())
                 {
                     return;
                 }

@@ -388,7 +388,7 @@ public static class KuchinawaTargetFinder
         Vector3 reverseVelocity = shotManager.GetReverseVelocity(shotManager.GameStatus);
         if (reverseVelocity.sqrMagnitude < 0.0001f)
         {
-            return shotManager.GameStatus != default(GameManager.GameStatus) ? Vector3.up : Vector3.down;
+            return shotManager.GameStatus != (int)GameManager.GameState.GameMain ? Vector3.up : Vector3.down;
         }
 
         return reverseVelocity.normalized;

@@ -98,7 +98,7 @@ public class PlayerAttack_ConvertBullet : MonoBehaviour, IPlayerAttack
         {
             // Power is read once per activation. A bullet in flight keeps the value it spawned
             // with unless SetPower replaces it. If no shot manager is found, power is 0.
-            case PowerSourceType.ConvertShotManager:
+            case PowerSourceType.PlayerShotManager:
                 _power = PlayerAccess.GetShotManager()?.GetConvertShotPower() ?? 0f;
                 break;
             case PowerSourceType.Self:

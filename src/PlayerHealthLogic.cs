@@ -260,14 +260,14 @@ public class PlayerHealthLogic : MonoBehaviour
 
     private void KnockBackToCenter()
     {
-        // At the origin the normalized vector is zero, so the player moves to the origin.
-        // Otherwise the end point is 1 unit from the origin toward the player's side: from (3,4)
-        // it is (0.6,0.8).
+        // At the origin the normalized vector is zero, so the player stays where it is.
+        // Otherwise the end point is 1 unit from the player toward the origin: from (3,4) it is
+        // (2.4,3.2).
         Vector3 direction = Vector3.zero - playerTransform.position;
         direction.Normalize();
 
         Debug.Log("<color=yellow>ノックバック！</color>");
-        Vector3 endPosition = direction * knockBackToCenterDistance;
+        Vector3 endPosition = playerTransform.position + direction * knockBackToCenterDistance;
         playerTransform.DOMove(endPosition, knockBackDurationSeconds).SetEase(Ease.Linear);
     }
 }

@@ -1,15 +1,50 @@
+using System;
 using UnityEngine;
 
 /// <summary>
-/// 自機の通常弾。Start で PlayerRuntimeState からショットレベルを受け取る。
+/// 自機の射撃（ファサード）。ショット入力の間、通常弾を一定間隔で撃ち、ショットレベルの UI を更新する。
+/// 値は Start で PlayerRuntimeState から受け取る。
 /// </summary>
 [DisallowMultipleComponent]
 public class PlayerShotManager : MonoBehaviour
 {
+    private const int MaxNormalShotLevel = 3;
+
+    [Header("通常弾")]
+    [SerializeField] private GameObject normalBulletPrefab;
+    [SerializeField] private Transform firePoint;
+
+    [Header("見た目")]
+    [SerializeField] private PlayerShotView shotView;
+    [SerializeField] private GameObject shotPowerIconPrefab;
+    [SerializeField] private GameObject normalShotLevelUpEffectPrefab;
+    [SerializeField] private GameObject konFieldObject;
+    [SerializeField] private GameObject gaugeSlider1;
+    [SerializeField] private GameObject gaugeSlider2;
+
+    [Header("コンバートショット")]
+    [SerializeField] private ConvertShotData convertShotData;
+
+    /// <summary>通常弾を1発撃つたびに通知する</summary>
+    public static event Action OnNormalShotFired;
+
     private PlayerSceneBindings sceneBindings;
+    private PlayerInputHandler inputHandler;
+    private PlayerConfig config;
     private int normalShotLevel;
+    private bool isShotHeld;
+    private bool isShotForbidden;
+    private float shotTimer;
 
     public bool IsShotLogicInitialized { get; private set; }
+
+    /// <summary>コンバートショットが最大溜めか</summary>
+    public bool ConvertIsFullPower { get; set; }
+
+    /// <summary>0: ザコ戦（下向きに撃つ） / それ以外: ボス戦など（上向き）</summary>
+    public int GameStatus => GameManager.Instance != null ? GameManager.Instance.GetGameState() : 0;
+
+    public Transform FirePoint => firePoint;
 
     public void ApplySceneBindings(PlayerSceneBindings bindings)
     {
@@ -18,12 +53,141 @@ public class PlayerShotManager : MonoBehaviour
 
     void Start()
     {
+        PlayerRoot root = PlayerAccess.GetRoot();
+        config = root != null ? root.Config : null;
+        inputHandler = root != null ? root.InputHandler : GetComponent<PlayerInputHandler>();
+        if (inputHandler != null)
+        {
+            inputHandler.OnShotStarted += _ => isShotHeld = true;
+            inputHandler.OnShotCanceled += _ => isShotHeld = false;
+        }
+
         normalShotLevel = PlayerInfoStateSync.GetShotLevel(PlayerAccess.GetRuntimeState());
         IsShotLogicInitialized = true;
+
+        if (shotView != null)
+        {
+            shotView.Bind(shotPowerIconPrefab, sceneBindings != null ? sceneBindings.ShotPowerIconRoot : null,
+                normalShotLevelUpEffectPrefab, transform, konFieldObject, gaugeSlider1, gaugeSlider2,
+                config != null ? config.FieldColorFadeDuration : 0.2f);
+            shotView.BuildShotPowerIcons();
+            shotView.UpdateShotPowerIcon(normalShotLevel);
+        }
+    }
+
+    void Update()
+    {
+        shotTimer -= Time.deltaTime;
+        if (!isShotHeld || isShotForbidden || inputHandler == null || !inputHandler.IsShotInputEnabled)
+        {
+            return;
+        }
+
+        if (shotTimer <= 0f)
+        {
+            FireNormalShot();
+            shotTimer = config != null ? config.ShotInterval : 0.05f;
+        }
+    }
+
+    private void FireNormalShot()
+    {
+        if (normalBulletPrefab == null || firePoint == null)
+        {
+            return;
+        }
+
+        GameObject bulletObj = ObjectPooler.Instance != null
+            ? ObjectPooler.Instance.SpawnFromPool(normalBulletPrefab, firePoint.position, Quaternion.identity, true)
+            : Instantiate(normalBulletPrefab, firePoint.position, Quaternion.identity);
+        NormalBullet bullet = bulletObj != null ? bulletObj.GetComponent<NormalBullet>() : null;
+        if (bullet == null)
+        {
+            return;
+        }
+
+        // プールから再利用されるので毎回設定する
+        bullet.SetPoolPrefab(normalBulletPrefab);
+        bullet.SetVelocity(GetReverseVelocity(GameStatus));
+        OnNormalShotFired?.Invoke();
+    }
+
+    /// <summary>
+    /// 通常弾の速度。ザコ戦は下向き、それ以外は上向き
+    /// </summary>
+    public Vector3 GetReverseVelocity(int gameStatus)
+    {
+        float speed = config != null ? config.NormalBulletSpeed : -20f;
+        return new Vector3(0f, gameStatus == 0 ? speed : -speed, 0f);
+    }
+
+    /// <summary>通常弾の攻撃力（ショットレベル倍）</summary>
+    public float GetNormalShotPower()
+    {
+        float basePower = config != null ? config.NormalShotPowerNormal : 1f;
+        return basePower * normalShotLevel;
+    }
+
+    /// <summary>コンバートショットの攻撃力（現在の妖術の半溜め・最大溜め）</summary>
+    public float GetConvertShotPower()
+    {
+        ConvertShotData.ShotStats stats = convertShotData != null
+            ? convertShotData.GetStats(PlayerInfoStateSync.GetConvertShotType(PlayerAccess.GetRuntimeState()))
+            : null;
+        if (stats == null)
+        {
+            return 0f;
+        }
+
+        return ConvertIsFullPower ? stats.powerFull : stats.powerHalf;
+    }
+
+    public bool IsConvertFullPower()
+    {
+        return ConvertIsFullPower;
     }
 
     public int GetNormalShotLevel()
     {
         return normalShotLevel;
+    }
+
+    /// <summary>ショット禁止（演出中など）</summary>
+    public void SetShotForbidden(bool forbidden)
+    {
+        isShotForbidden = forbidden;
+    }
+
+    /// <summary>ショットレベルを1上げる</summary>
+    public void LevelupNormalShot()
+    {
+        if (normalShotLevel >= MaxNormalShotLevel)
+        {
+            Debug.Log("これ以上ショットレベルが上がりません！");
+            return;
+        }
+
+        SetNormalShotLevel(normalShotLevel + 1);
+    }
+
+    /// <summary>ショットレベルを最大にする</summary>
+    public void MaximizePower()
+    {
+        if (normalShotLevel >= MaxNormalShotLevel)
+        {
+            Debug.Log("ショットレベルは既に最大です。");
+            return;
+        }
+
+        SetNormalShotLevel(MaxNormalShotLevel);
+    }
+
+    private void SetNormalShotLevel(int level)
+    {
+        normalShotLevel = level;
+        PlayerInfoStateSync.SetShotLevel(PlayerAccess.GetRuntimeState(), normalShotLevel);
+        Debug.Log($"ショットレベルが{normalShotLevel}になった！");
+        shotView?.PlayNormalShotLevelUpEffect();
+        shotView?.UpdateShotPowerIcon(normalShotLevel);
     }
 }

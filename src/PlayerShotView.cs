@@ -244,7 +244,7 @@ public class PlayerShotView : MonoBehaviour
             () => fieldSpriteRenderer.color,
             color => fieldSpriteRenderer.color = color,
             goal,
-            time);
+            time).SetTarget(fieldSpriteRenderer);
     }
 
     public void KillKonFieldTweens()
@@ -254,8 +254,8 @@ public class PlayerShotView : MonoBehaviour
             return;
         }
 
-        // DOScale tweens use the transform as their target and DOColor tweens use the renderer, so
-        // each is killed separately.
+        // DOScale tweens use the transform as their target, and DOColor and the alpha tween use the
+        // renderer, so each is killed separately.
         DOTween.Kill(fieldObject);
         DOTween.Kill(fieldObject.transform);
         if (fieldSpriteRenderer != null)

@@ -300,6 +300,24 @@ public class SoundManager : MonoBehaviour
     }
 
     /// <summary>
+    /// SE の再生チャンネル（int のまま PlaySFX に渡せる）
+    /// </summary>
+    public static class SE_Type
+    {
+        public const int SFX = (int)AudioChannel.SFX;
+    }
+
+    /// <summary>
+    /// 泡・無効化演出の SE の ID（AudioClipCatalog 上の SFX ID）
+    /// </summary>
+    public enum SE_SFX
+    {
+        PlayerBalloonBubble1 = 43,
+        POW = 44,
+        Nodamage01 = 45
+    }
+
+    /// <summary>
     /// 音楽を再生する
     /// </summary>
     /// <param name="clipId">AudioClipCatalog 上の BGM ID</param>

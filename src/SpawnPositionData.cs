@@ -40,7 +40,7 @@ public class SpawnPositionData
     public int spawnerId = 5;
 
     // IDを複数指定するリスト (主にバーストで使用  --行動パターンのスポナーID設定から読まれるようになったー)
-    [HideInInspector, AllowNesting, CustomLabel("スポナーIDリスト (バース用)".Length > 0 ? "スポナーIDリスト (バースト用)" : "")]
+    [HideInInspector, AllowNesting, CustomLabel("スポナーIDリスト (バースト用)")]
     public List<int> spawnerIds = new List<int>();
 
     [CustomLabel("基準位置からの調整値")]

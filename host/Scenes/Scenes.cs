@@ -9,6 +9,7 @@ namespace GameHostProgram
         {
             SceneManager.RegisterSceneSetup("Splash", SplashScene.Setup);
             SceneManager.RegisterSceneSetup("Title", TitleScene.Setup);
+            SceneManager.RegisterSceneSetup("Stage01", Stage01Scene.Setup);
         }
     }
 }

@@ -25,6 +25,11 @@ namespace DG.Tweening
     }
 
     public enum LoopType { Restart, Yoyo, Incremental }
+    /// <summary>Fast: each euler axis the short way; FastBeyond360: from the start angles to the end angles as given (whole turns too);
+    /// the Add modes turn by the given angles about the world or the local axes.</summary>
+    public enum RotateMode { Fast, FastBeyond360, WorldAxisAdd, LocalAxisAdd }
+    /// <summary>Normal tweens move once per frame after LateUpdate; Fixed ones once per fixed step by the fixed time step.</summary>
+    public enum UpdateType { Normal, Fixed }
 
     /// <summary>The live list of top-level tweens; hooked into the player loop on first use.</summary>
     internal static class TweenManager
@@ -33,7 +38,8 @@ namespace DG.Tweening
 
         static TweenManager()
         {
-            Engine.AfterLateUpdate += DOTween.Update;
+            Engine.AfterLateUpdate += () => DOTween.Update(UpdateType.Normal);
+            Engine.FixedStep += () => DOTween.Update(UpdateType.Fixed);
             Engine.Resetting += () => { foreach (Tween t in tweens) t.active = false; tweens.Clear(); };
         }
 
@@ -134,6 +140,9 @@ namespace DG.Tweening
         internal GameObject link;
         internal Ease ease;
         internal LoopType loopType;
+        internal UpdateType updateType;
+        /// <summary>Not a DOTween API: told after the kill callback, whatever killed the tween (the UniTask bridge listens here).</summary>
+        internal event Action killWatchers;
         internal int loops = 1;
         internal float delay, delayLeft, elapsed, nestedLast = -1f;
         internal bool active = true, playing = true, started, complete, nested, nestedDone, independent, hasLink;
@@ -215,7 +224,12 @@ namespace DG.Tweening
             Killed();
         }
 
-        internal virtual void Killed() => TweenManager.Fire(onKill);
+        internal virtual void Killed()
+        {
+            TweenManager.Fire(onKill);
+            Action w = killWatchers; killWatchers = null;
+            w?.Invoke();
+        }
 
         internal sealed class Wait : CustomYieldInstruction
         {
@@ -381,6 +395,11 @@ namespace DG.Tweening
             return t;
         }
         public static T SetUpdate<T>(this T t, bool isIndependentUpdate) where T : Tween { if (t != null) t.independent = isIndependentUpdate; return t; }
+        public static T SetUpdate<T>(this T t, UpdateType updateType, bool isIndependentUpdate = false) where T : Tween
+        {
+            if (t != null) { t.updateType = updateType; t.independent = isIndependentUpdate; }
+            return t;
+        }
         public static T SetDelay<T>(this T t, float delay) where T : Tween
         {
             if (t != null && !t.started) { t.delay = Math.Max(0f, delay); t.delayLeft = t.delay; }
@@ -408,12 +427,13 @@ namespace DG.Tweening
     {
         static DOTween() { TweenManager.Hook(); }
 
-        internal static void Update()
+        internal static void Update(UpdateType which)
         {
             foreach (Tween t in TweenManager.tweens.ToArray())
             {
-                if (!t.active || t.nested) continue;
-                try { t.Tick(t.independent ? Time.unscaledDeltaTime : Time.deltaTime); }
+                if (!t.active || t.nested || t.updateType != which) continue;
+                float dt = which == UpdateType.Fixed ? Time.fixedDeltaTime : t.independent ? Time.unscaledDeltaTime : Time.deltaTime;
+                try { t.Tick(dt); }
                 catch (Exception e) { Debug.LogError(e); t.Kill(); }
             }
             TweenManager.tweens.RemoveAll(t => !t.active || t.nested);
@@ -423,6 +443,9 @@ namespace DG.Tweening
 
         public static Tweener To(DOGetter<float> getter, DOSetter<float> setter, float endValue, float duration) =>
             TweenManager.Make(getter, setter, endValue, duration, Mathf.LerpUnclamped);
+        /// <summary>The value is rounded to the nearest int (halves to even) each update.</summary>
+        public static Tweener To(DOGetter<int> getter, DOSetter<int> setter, int endValue, float duration) =>
+            TweenManager.Make(getter, setter, endValue, duration, (a, b, p) => (int)Math.Round(a + (b - a) * (double)p));
         public static Tweener To(DOGetter<Vector2> getter, DOSetter<Vector2> setter, Vector2 endValue, float duration) =>
             TweenManager.Make(getter, setter, endValue, duration, Vector2.LerpUnclamped);
         public static Tweener To(DOGetter<Vector3> getter, DOSetter<Vector3> setter, Vector3 endValue, float duration) =>
@@ -450,6 +473,8 @@ namespace DG.Tweening
         public static int PauseAll() => Each(t => t.playing, t => t.playing = false);
         public static int Kill(object target, bool complete = false) =>
             target == null ? 0 : Each(t => ReferenceEquals(t.target, target), t => t.Kill(complete));
+        public static int Complete(object target) =>
+            target == null ? 0 : Each(t => ReferenceEquals(t.target, target), t => t.Complete());
     }
 
     public static class ShortcutExtensions
@@ -464,14 +489,69 @@ namespace DG.Tweening
         public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration, bool snapping = false) =>
             TweenManager.For(TweenManager.Make(() => target.localPosition, v => target.localPosition = snapping ? Snap(v) : v, endValue, duration, Vector3.LerpUnclamped), target);
 
-        /// <summary>Turns each euler axis the short way round to the target angle.</summary>
-        public static Tweener DOLocalRotate(this Transform target, Vector3 endValue, float duration) =>
+        /// <summary>Moves one axis of the local position; the others are left as they are each update.</summary>
+        public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration, bool snapping = false) =>
+            TweenManager.For(TweenManager.Make(() => target.localPosition.x, v => { Vector3 p = target.localPosition; p.x = snapping ? Mathf.Round(v) : v; target.localPosition = p; }, endValue, duration, Mathf.LerpUnclamped), target);
+        public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration, bool snapping = false) =>
+            TweenManager.For(TweenManager.Make(() => target.localPosition.y, v => { Vector3 p = target.localPosition; p.y = snapping ? Mathf.Round(v) : v; target.localPosition = p; }, endValue, duration, Mathf.LerpUnclamped), target);
+
+        public static Tweener DORotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast) =>
+            Rotate(target, () => target.rotation, q => target.rotation = q, endValue, duration, mode);
+        public static Tweener DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast) =>
+            Rotate(target, () => target.localRotation, q => target.localRotation = q, endValue, duration, mode);
+
+        private static Tweener Rotate(Transform target, Func<Quaternion> get, Action<Quaternion> set, Vector3 endValue, float duration, RotateMode mode) =>
             TweenManager.For(new Tweener(duration, () =>
             {
-                Vector3 a = target.localEulerAngles;
+                Quaternion q0 = get();
+                Vector3 a = q0.eulerAngles;
+                switch (mode)
+                {
+                    case RotateMode.WorldAxisAdd: return p => set(Quaternion.Euler(endValue * p) * q0);
+                    case RotateMode.LocalAxisAdd: return p => set(q0 * Quaternion.Euler(endValue * p));
+                    case RotateMode.FastBeyond360: return p => set(Quaternion.Euler(Vector3.LerpUnclamped(a, endValue, p)));
+                }
                 Vector3 b = new Vector3(Near(a.x, endValue.x), Near(a.y, endValue.y), Near(a.z, endValue.z));
-                return p => target.localEulerAngles = p == 1f ? endValue : Vector3.LerpUnclamped(a, b, p);
+                return p => set(Quaternion.Euler(p == 1f ? endValue : Vector3.LerpUnclamped(a, b, p)));
             }), target);
+
+        /// <summary>Shakes the position in x/y through about vibrato points a second, each turned from the last by 180 +- randomness degrees,
+        /// shrinking to nothing, and ends exactly on the start position.</summary>
+        public static Tweener DOShakePosition(this Transform target, float duration, float strength = 1f, int vibrato = 10, float randomness = 90f) =>
+            TweenManager.For(new Tweener(duration, () =>
+            {
+                Vector3 start = target.localPosition;
+                int n = Math.Max(2, (int)(vibrato * duration));
+                var points = new Vector3[n + 1];
+                float angle = UnityEngine.Random.Range(0f, 360f);
+                for (int i = 1; i < n; i++)
+                {
+                    float r = strength * (1f - (float)i / n);
+                    points[i] = new Vector3(Mathf.Cos(angle * Mathf.Deg2Rad) * r, Mathf.Sin(angle * Mathf.Deg2Rad) * r, 0f);
+                    angle = angle - 180f + UnityEngine.Random.Range(-randomness, randomness);
+                }
+                return p =>
+                {
+                    float f = Mathf.Clamp01(p) * n;
+                    int i = Math.Min((int)f, n - 1);
+                    target.localPosition = start + Vector3.LerpUnclamped(points[i], points[i + 1], f - i);
+                };
+            }).SetEase(Ease.Linear), target);
+
+        public static Tweener DOShakePosition(this Transform target, float duration, Vector3 strength, int vibrato = 10, float randomness = 90f) =>
+            target.DOShakePosition(duration, Mathf.Max(Mathf.Abs(strength.x), Mathf.Abs(strength.y)), vibrato, randomness);
+
+        /// <summary>Shakes the z rotation through about vibrato swings a second, shrinking to nothing, and ends on the start rotation.</summary>
+        public static Tweener DOShakeRotation(this Transform target, float duration, Vector3 strength, int vibrato = 10, float randomness = 90f) =>
+            TweenManager.For(new Tweener(duration, () =>
+            {
+                Quaternion start = target.localRotation;
+                return p => target.localRotation = p >= 1f ? start
+                    : start * Quaternion.Euler(0f, 0f, strength.z * Mathf.Sin(p * Mathf.PI * Math.Max(1, (int)(vibrato * duration))) * (1f - p));
+            }).SetEase(Ease.Linear), target);
+
+        /// <summary>Completes the tweens whose target is this component.</summary>
+        public static int DOComplete(this Component target) => DOTween.Complete(target);
 
         /// <summary>Shakes the scale around its start value with decaying swings, ending exactly on it.</summary>
         public static Tweener DOPunchScale(this Transform target, Vector3 punch, float duration, int vibrato = 10, float elasticity = 1f) =>
@@ -487,9 +567,8 @@ namespace DG.Tweening
                 };
             }), target);
 
-        public static int DOKill(this Transform target, bool complete = false) => DOTween.Kill(target, complete);
-        public static int DOKill(this Graphic target, bool complete = false) => DOTween.Kill(target, complete);
-        public static int DOKill(this CanvasGroup target, bool complete = false) => DOTween.Kill(target, complete);
+        /// <summary>Kills the tweens whose target is this component (those made by its DO shortcuts).</summary>
+        public static int DOKill(this Component target, bool complete = false) => DOTween.Kill(target, complete);
 
         internal static Vector3 Snap(Vector3 v) => new Vector3(Mathf.Round(v.x), Mathf.Round(v.y), Mathf.Round(v.z));
 
@@ -500,6 +579,23 @@ namespace DG.Tweening
             else if (d < -180f) d += 360f;
             return from + d;
         }
+    }
+
+    public static class DOTweenModuleSprite
+    {
+        public static Tweener DOColor(this SpriteRenderer target, Color endValue, float duration) =>
+            TweenManager.For(DOTween.To(() => target.color, c => target.color = c, endValue, duration), target);
+        public static Tweener DOFade(this SpriteRenderer target, float endValue, float duration) =>
+            TweenManager.For(DOTween.ToAlpha(() => target.color, c => target.color = c, endValue, duration), target);
+    }
+
+    /// <summary>Moves a body through MovePosition, so each value lands on the next fixed step.</summary>
+    public static class DOTweenModulePhysics2D
+    {
+        public static Tweener DOMove(this Rigidbody2D target, Vector2 endValue, float duration, bool snapping = false) =>
+            TweenManager.For(TweenManager.Make(() => target.position, v => target.MovePosition(snapping ? (Vector2)ShortcutExtensions.Snap(v) : v), endValue, duration, Vector2.LerpUnclamped), target);
+        public static Tweener DOMoveX(this Rigidbody2D target, float endValue, float duration, bool snapping = false) =>
+            TweenManager.For(TweenManager.Make(() => target.position.x, v => target.MovePosition(new Vector2(snapping ? Mathf.Round(v) : v, target.position.y)), endValue, duration, Mathf.LerpUnclamped), target);
     }
 
     public static class DOTweenModuleUI
@@ -516,6 +612,17 @@ namespace DG.Tweening
         public static Tweener DOAnchorPos(this RectTransform target, Vector2 endValue, float duration, bool snapping = false) =>
             TweenManager.For(TweenManager.Make(() => target.anchoredPosition, v => target.anchoredPosition = snapping ? (Vector2)ShortcutExtensions.Snap(v) : v,
                 endValue, duration, Vector2.LerpUnclamped), target);
+
+        public static Tweener DOAnchorPosX(this RectTransform target, float endValue, float duration, bool snapping = false) =>
+            TweenManager.For(TweenManager.Make(() => target.anchoredPosition.x, v => target.anchoredPosition = new Vector2(snapping ? Mathf.Round(v) : v, target.anchoredPosition.y),
+                endValue, duration, Mathf.LerpUnclamped), target);
+        public static Tweener DOAnchorPosY(this RectTransform target, float endValue, float duration, bool snapping = false) =>
+            TweenManager.For(TweenManager.Make(() => target.anchoredPosition.y, v => target.anchoredPosition = new Vector2(target.anchoredPosition.x, snapping ? Mathf.Round(v) : v),
+                endValue, duration, Mathf.LerpUnclamped), target);
+
+        /// <summary>The end value is clamped to 0..1.</summary>
+        public static Tweener DOFillAmount(this Image target, float endValue, float duration) =>
+            TweenManager.For(TweenManager.Make(() => target.fillAmount, v => target.fillAmount = v, Mathf.Clamp01(endValue), duration, Mathf.LerpUnclamped), target);
 
         public static Tweener DOSizeDelta(this RectTransform target, Vector2 endValue, float duration, bool snapping = false) =>
             TweenManager.For(TweenManager.Make(() => target.sizeDelta, v => target.sizeDelta = snapping ? (Vector2)ShortcutExtensions.Snap(v) : v,

@@ -245,3 +245,19 @@ namespace UnityEngine.InputSystem
         }
     }
 }
+
+namespace UnityEngine.InputSystem
+{
+    /// <summary>A reference to an action of an actions asset.</summary>
+    public class InputActionReference : ScriptableObject
+    {
+        public InputAction action { get; private set; }
+
+        public static InputActionReference Create(InputAction action)
+        {
+            var reference = CreateInstance<InputActionReference>();
+            reference.action = action;
+            return reference;
+        }
+    }
+}

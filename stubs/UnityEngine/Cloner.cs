@@ -12,7 +12,8 @@ namespace UnityEngine.StandIn
     {
         private static readonly Assembly StubAssembly = typeof(Object).Assembly;
 
-        public static Object Clone(Object original, Transform parent)
+        /// <summary>With a pose, the clone's root is put at that world position and rotation before Awake/OnEnable run.</summary>
+        public static Object Clone(Object original, Transform parent, (Vector3 position, Quaternion rotation)? pose = null)
         {
             if (original is ScriptableObject so)
             {
@@ -31,6 +32,7 @@ namespace UnityEngine.StandIn
             {
                 clone = CloneTree(srcGo, parent, map);
                 clone.name = srcGo.name + "(Clone)";
+                if (pose.HasValue) { clone.transform.position = pose.Value.position; clone.transform.rotation = pose.Value.rotation; }
                 foreach (KeyValuePair<object, object> pair in map.ToList())
                     if (pair.Key is Component src && !(src is Transform)) CopyFields(src, pair.Value, map);
             }

@@ -35,6 +35,10 @@ namespace UnityEngine.StandIn
         public static event Action EndOfFrame;
         /// <summary>Run by Reset so each module clears its own state.</summary>
         public static event Action Resetting;
+        /// <summary>Run once per frame after coroutines, before LateUpdate (UniTask continuations).</summary>
+        internal static event Action UpdateTasks;
+        /// <summary>Run when a component is destroyed, after its OnDestroy (UniTask's destroy tokens).</summary>
+        internal static event Action<Component> ComponentDestroyed;
 
         internal static void WriteLog(string level, object message)
         {
@@ -74,6 +78,26 @@ namespace UnityEngine.StandIn
             MethodInfo m = FindMethod(target.GetType(), name);
             if (m == null) return null;
             try { return m.Invoke(target, null); }
+            catch (TargetInvocationException e) { WriteLog("ERROR", e.InnerException); return null; }
+        }
+
+        private static readonly Dictionary<(Type, string, Type), (MethodInfo, bool)> argMethodCache = new Dictionary<(Type, string, Type), (MethodInfo, bool)>();
+
+        /// <summary>Calls a message method that takes one argument (such as OnTriggerEnter2D(Collider2D)), public or not, declared on
+        /// the type or a base type; a method of that name without parameters is called instead if there is no such one.</summary>
+        public static object CallMessage(object target, string name, object arg)
+        {
+            Type type = target.GetType(), argType = arg?.GetType() ?? typeof(object);
+            if (!argMethodCache.TryGetValue((type, name, argType), out var found))
+            {
+                MethodInfo m = null;
+                for (Type t = type; m == null && t != null && t != typeof(MonoBehaviour) && t != typeof(ScriptableObject); t = t.BaseType)
+                    m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
+                        .FirstOrDefault(mi => mi.Name == name && mi.GetParameters().Length == 1 && mi.GetParameters()[0].ParameterType.IsAssignableFrom(argType));
+                found = argMethodCache[(type, name, argType)] = m != null ? (m, true) : (FindMethod(type, name), false);
+            }
+            if (found.Item1 == null) return null;
+            try { return found.Item1.Invoke(target, found.Item2 ? new[] { arg } : null); }
             catch (TargetInvocationException e) { WriteLog("ERROR", e.InnerException); return null; }
         }
 
@@ -148,6 +172,8 @@ namespace UnityEngine.StandIn
 
         internal static bool IsFindable(Object o, bool includeInactive)
         {
+            GameObject owner = o as GameObject ?? (o as Component)?.gameObject;
+            if (owner != null && (owner.hideFlags & HideFlags.DontSave) == HideFlags.DontSave) return false; // never-saved objects are not found, as in Unity
             if (o is GameObject g) return includeInactive || g.activeInHierarchy;
             if (o is Component c) return c.gameObject != null && !c.gameObject.destroyed && (includeInactive || (c.gameObject.activeInHierarchy && (!(c is Behaviour b) || b.enabled)));
             return false;
@@ -201,6 +227,7 @@ namespace UnityEngine.StandIn
 
             RunPass("Update");
             ResumeCoroutines(fixedPhase: false);
+            UpdateTasks?.Invoke();
             RunPass("LateUpdate");
             AfterLateUpdate?.Invoke();
             foreach (Coroutine c in coroutines.ToList()) if (c.waitingFor is WaitForEndOfFrame) Advance(c);
@@ -346,6 +373,7 @@ namespace UnityEngine.StandIn
                 if (b is MonoBehaviour mb) StopAllCoroutines(mb);
                 if (b.awoken) CallMessage(b, "OnDestroy");
             }
+            ComponentDestroyed?.Invoke(c);
             if (!remove) return;
             c.destroyed = true;
             c.gameObject.components.Remove(c);

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's GameObject, Component, Behaviour and MonoBehaviour.
+// Stand-in for the Unity engine's GameObject (with the project's tags), Component, Behaviour and MonoBehaviour.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -100,6 +100,27 @@ namespace UnityEngine
         }
 
         public static GameObject Find(string name) => Engine.allObjects.OfType<GameObject>().FirstOrDefault(g => !g.destroyed && g.activeInHierarchy && g.name == name);
+
+        /// <summary>The tags defined in the project's tag manager.</summary>
+        private static readonly HashSet<string> tags = new HashSet<string>
+        {
+            "Untagged", "Respawn", "Finish", "EditorOnly", "MainCamera", "Player", "GameController", "Enemy", "Boss", "EnemyBullet",
+            "WadatsumiDragonBullet", "WadatsumiPhase3Bubble", "Obstacles", "DeadWall", "DeadWallBottom", "Wall", "BubbleWall", "Item", "PlayerBullet"
+        };
+
+        /// <summary>Active objects with the tag; a tag the project does not define throws, as in Unity.</summary>
+        public static GameObject[] FindGameObjectsWithTag(string tag)
+        {
+            if (tag == null || !tags.Contains(tag)) throw new UnityException($"Tag: {tag} is not defined.");
+            return Engine.allObjects.OfType<GameObject>().Where(g => !g.destroyed && g.activeInHierarchy && g.tag == tag).ToArray();
+        }
+        public static GameObject FindGameObjectWithTag(string tag) => FindGameObjectsWithTag(tag).FirstOrDefault();
+        public static GameObject FindWithTag(string tag) => FindGameObjectWithTag(tag);
+    }
+
+    public class UnityException : Exception
+    {
+        public UnityException(string message) : base(message) { }
     }
 
     public class Component : Object
@@ -140,6 +161,10 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
         public void StopCoroutine(Coroutine routine) => Engine.StopCoroutine(routine);
         public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutine(this, routine);
+        /// <summary>Stops only coroutines started by method name; the game starts none that way, so nothing is stopped.</summary>
+        public void StopCoroutine(string methodName) { }
         public void StopAllCoroutines() => Engine.StopAllCoroutines(this);
+        /// <summary>Nothing is ever pending: the game never calls Invoke.</summary>
+        public void CancelInvoke() { }
     }
 }

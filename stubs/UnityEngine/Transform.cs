@@ -94,7 +94,7 @@ namespace UnityEngine
             return new Vector3(Div(v.x, localScale.x), Div(v.y, localScale.y), Div(v.z, localScale.z));
         }
 
-        public Vector3 up => rotation * Vector3.up;
+        public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
         public Vector3 right => rotation * Vector3.right;
         public void Rotate(float x, float y, float z) => localRotation = localRotation * Quaternion.Euler(x, y, z);
     }
@@ -111,6 +111,12 @@ namespace UnityEngine
         {
             get => new Vector2(localPosition.x, localPosition.y);
             set => localPosition = new Vector3(value.x, value.y, localPosition.z);
+        }
+
+        public Vector3 anchoredPosition3D
+        {
+            get => new Vector3(anchoredPosition.x, anchoredPosition.y, localPosition.z);
+            set => localPosition = value;
         }
 
         public Rect rect => new Rect(-sizeDelta.x * pivot.x, -sizeDelta.y * pivot.y, sizeDelta.x, sizeDelta.y);

@@ -1,0 +1,20 @@
+using UnityEngine;
+
+/// <summary>
+/// ドウジ戦フェーズ3の弾。プレイヤーに当たったときのダメージ（威力）を持つ。
+/// </summary>
+public class DoujiPhase3Bullet : MonoBehaviour
+{
+    [Header("弾の設定")]
+    [SerializeField]
+    [Tooltip("プレイヤーに与えるダメージ")]
+    private int power = 1;
+
+    /// <summary>
+    /// 弾の威力（プレイヤーへのダメージ）を返す
+    /// </summary>
+    public int GetPower()
+    {
+        return power;
+    }
+}
