@@ -10,7 +10,7 @@ using UnityEngine;
 /// HP と EnemyData、プレイヤー攻撃による被弾、撃破時の報酬（魂・パワーアップ）、
 /// 中ボスの共通行動（出現・フェーズ切り替え・中央復帰・基本弾幕）を受け持つ。
 /// </summary>
-public abstract class EnemyBase : MonoBehaviour
+public class EnemyBase : MonoBehaviour
 {
     /// <summary>
     /// 敵の種類。EnemySetting の enemyDartaList から EnemyData を引くキーになる。

@@ -153,6 +153,8 @@ public class GameManager : MonoBehaviour
             return false;
         }
 
+        // コンティニュー画面の間はゲームを止める（画面の演出は時間停止の影響を受けない）
+        Time.timeScale = 0f;
         bool isContinue = await continueUIManager.ShowAsync(ct);
         if (!isContinue)
         {
@@ -170,6 +172,7 @@ public class GameManager : MonoBehaviour
         int souls = MoneyManager.Instance != null ? MoneyManager.Instance.GetMoney() : 0;
         await continueUIManager.PlaySoulAbsorptionEffect(playerTransform, souls, ct);
         MoneyManager.Instance?.SetMoneyAndTarget(0);
+        Time.timeScale = 1f;
         Debug.Log($"コンティニュー（残り{PlayerInfoManager.g_continueCount}）");
         return true;
     }
@@ -180,6 +183,7 @@ public class GameManager : MonoBehaviour
     private async UniTask GiveUpAsync(CancellationToken ct)
     {
         Debug.Log("ゲームオーバー");
+        OnScreenPlayerBulletRegistry.ReturnOrDestroyAllRegistered();
         GameObject gameOverObject = PlayerAccess.GetRoot()?.SceneBindings?.GameOverObject;
         if (gameOverObject != null)
         {
@@ -190,6 +194,7 @@ public class GameManager : MonoBehaviour
         // 体力 0 の状態を次の周回に持ち越さない
         PlayerInfoStateSync.SuppressPushToGlobalOnDestroy = true;
         PlayerInfoManager.ResetInfo();
+        Time.timeScale = 1f;
         LoadingScene.Instance.LoadNextScene("Title");
     }
 }

@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.UI;
+using UnityEngine.StandIn;
 using UnityEngine.UI;
 using static GameHostProgram.SceneBuilder;
 
@@ -62,9 +63,84 @@ namespace GameHostProgram
             Set(player.GetComponent<PlayerSceneBindings>(), "gameManager", gameManager);
             eventSystem.gameObject.AddComponent<InputSystemUIInputModule>().actionsAsset = player.GetComponent<PlayerInput>().actions;
 
+            EnemyManager enemyManager = Object("EnemyManager").AddComponent<EnemyManager>();
+            Set(enemyManager, "enemySetting", AssetData.Load<EnemySetting>("Enemy/EnemySetting"));
+            Set(enemyManager, "controlPoints", ControlPoints());
+            Set(enemyManager, "bossCanvasTransform", canvas);
+            Shooter();
+            Zako("Kooni1", new Vector2(0f, 1f), ePowerupItems.ショット強化);
+            Zako("Kooni2", new Vector2(0f, 0f), ePowerupItems.スピード強化);
+
             Pickup("HealItem", new Vector2(-3f, 0f)).AddComponent<HealItem>();
             Pickup("LargeKon", new Vector2(3f, 0f)).AddComponent<LargeKon>();
             Pickup("SmallKon", new Vector2(4f, 0f)).AddComponent<SmallKon>();
+        }
+
+        /// <summary>The control points: 0 right, 1 upper centre, 2 left, 3 lower centre, 4 the centre of the field.</summary>
+        private static Transform[] ControlPoints()
+        {
+            Vector2[] positions = { new Vector2(4f, -1f), new Vector2(0f, -0.5f), new Vector2(-4f, -1f), new Vector2(0f, -3.5f), new Vector2(0f, -2f) };
+            var points = new Transform[positions.Length];
+            for (int i = 0; i < positions.Length; i++)
+            {
+                points[i] = Object("ControlPoint" + i).transform;
+                points[i].position = positions[i];
+            }
+            return points;
+        }
+
+        /// <summary>The mid-boss TO天狗くん, which snipes pen-light fans at the player (Stage01's shooter).</summary>
+        private static void Shooter()
+        {
+            Transform prefabs = Object("EnemyPrefabs", null, active: false).transform;
+            GameObject penLightA = EnemyBulletPrefab("PenLightA", prefabs).gameObject;
+            penLightA.AddComponent<EnemyBullet>();
+            GameObject penLightB = EnemyBulletPrefab("PenLightB", prefabs).gameObject;
+            penLightB.AddComponent<TurnBullet>();
+
+            GameObject go = Object("TOTengukun");
+            go.tag = "Enemy";
+            go.layer = LayerMask.NameToLayer("Enemy");
+            go.transform.position = new Vector3(0f, -4f, 0f);
+            go.AddComponent<SpriteRenderer>().sprite = Sprite("totengukun");
+            go.AddComponent<BoxCollider2D>().size = new Vector2(1.5f, 1.5f);
+            go.GetComponent<BoxCollider2D>().isTrigger = true;
+            go.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            go.AddComponent<Pauser>();
+            var enemy = go.AddComponent<TOTengukun>();
+            enemy.enemyType = EnemyBase.ENEMY_TYPE.TO天狗くん;
+            enemy.isMidBoss = EnemyBase.IS_MID_BOSS.Yes;
+            Set(enemy, "penLightBulletAPrefab", penLightA);
+            Set(enemy, "penLightBulletBPrefab", penLightB);
+        }
+
+        /// <summary>A small enemy (小鬼) that drops a power-up when shot down.</summary>
+        private static void Zako(string name, Vector2 position, ePowerupItems item)
+        {
+            GameObject go = Object(name);
+            go.tag = "Enemy";
+            go.layer = LayerMask.NameToLayer("Enemy");
+            go.transform.position = position;
+            go.AddComponent<SpriteRenderer>().sprite = Sprite("kooni");
+            go.AddComponent<BoxCollider2D>().isTrigger = true;
+            go.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            go.AddComponent<Pauser>();
+            var enemy = go.AddComponent<EnemyBase>();
+            enemy.enemyType = EnemyBase.ENEMY_TYPE.小鬼_ドロップ;
+            Set(enemy, "powerupItems", item);
+        }
+
+        private static Transform EnemyBulletPrefab(string name, Transform parent)
+        {
+            GameObject bullet = Object(name, parent);
+            bullet.tag = "EnemyBullet";
+            bullet.layer = LayerMask.NameToLayer("EnemyBullet");
+            bullet.AddComponent<SpriteRenderer>().sprite = Sprite(name);
+            bullet.AddComponent<CircleCollider2D>().radius = 0.15f;
+            bullet.GetComponent<CircleCollider2D>().isTrigger = true;
+            bullet.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            bullet.AddComponent<Pauser>();
+            return bullet.transform;
         }
 
         private static GameObject Wall(string name, Vector2 position, Vector2 size, string tag)
@@ -184,6 +260,7 @@ namespace GameHostProgram
             bullet.AddComponent<BoxCollider2D>().size = new Vector2(0.2f, 0.5f);
             bullet.GetComponent<BoxCollider2D>().isTrigger = true;
             bullet.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            bullet.AddComponent<Pauser>();
             bullet.AddComponent<NormalBullet>();
             bullet.AddComponent<PlayerAttack_NormalBullet>();
             return bullet;
