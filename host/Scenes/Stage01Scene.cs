@@ -233,12 +233,16 @@ namespace GameHostProgram
 
             GameObject firePoint = Object("FirePoint", player.transform);
             firePoint.transform.localPosition = new Vector3(0f, -0.5f, 0f);
+            GameObject konField = Object("KonField", player.transform);
+            konField.AddComponent<SpriteRenderer>().sprite = Sprite("kon_field");
+            konField.AddComponent<CircleCollider2D>().isTrigger = true;
             var shot = player.AddComponent<PlayerShotManager>();
             Set(shot, "normalBulletPrefab", NormalBulletPrefab(prefabs));
             Set(shot, "firePoint", firePoint.transform);
             Set(shot, "shotView", player.AddComponent<PlayerShotView>());
             Set(shot, "shotPowerIconPrefab", icon);
             Set(shot, "normalShotLevelUpEffectPrefab", levelUpEffect);
+            Set(shot, "konFieldObject", konField);
 
             var bomb = player.AddComponent<PlayerBombManager>();
             Set(bomb, "bombKonburstView", player.AddComponent<BombKonburstView>());
