@@ -121,11 +121,15 @@ namespace GameHostProgram
             throw new ArgumentException($"unknown key: {name}");
         }
 
-        /// <summary>Clicks the active, interactable button whose label (or object name) is the text given, as the pointer would.</summary>
+        /// <summary>
+        /// Clicks the active, interactable button whose label (or object name) is the text given, as the pointer would;
+        /// without one, an IMGUI button or toggle with that label drawn in the last OnGUI pass gets the click in the next pass.
+        /// </summary>
         public static bool Click(string label)
         {
             Button button = UnityEngine.Object.FindObjectsOfType<Button>()
                 .FirstOrDefault(b => b.interactable && (b.gameObject.name == label || b.GetComponentsInChildren<TMP_Text>().Any(t => t.text == label)));
+            if (button == null && Imgui.WasDrawn(label)) { Imgui.QueueClick(label); return true; }
             if (button == null) { Debug.LogWarning($"[Host] no button '{label}' to click"); return false; }
             EventTrigger trigger = button.GetComponent<EventTrigger>();
             trigger?.Fire(EventTriggerType.PointerDown);
@@ -135,13 +139,14 @@ namespace GameHostProgram
             return true;
         }
 
-        /// <summary>The "screen": every active object with its position and what it shows, then the sounds playing.</summary>
+        /// <summary>The "screen": every active object with its position and what it shows, the IMGUI windows of the last OnGUI pass, then the sounds playing.</summary>
         public static string Dump()
         {
             var sb = new StringBuilder();
             sb.AppendLine($"--- frame {Time.frameCount}, scene {SceneManager.GetActiveScene().name} ---");
             foreach (GameObject go in UnityEngine.Object.FindObjectsOfType<GameObject>().Where(g => g.transform.parent == null))
                 DumpObject(go, "", sb);
+            foreach (string gui in Imgui.Describe()) sb.AppendLine("  " + gui);
             foreach (AudioSource s in UnityEngine.Object.FindObjectsOfType<AudioSource>())
             {
                 int channel = Array.IndexOf(s.GetComponents<AudioSource>(), s);

@@ -34,6 +34,13 @@ public class BombResistant : MonoBehaviour
     {
         PlayerBombManager.OnBombStart -= Hide;
         PlayerBombManager.OnBombEnd -= Show;
+        // An object put away (for example back into a pool) while hidden would miss the end event
+        // and come back invisible, so its parts are shown again here.
+        if (_isHiding)
+        {
+            _isHiding = false;
+            SetPartsEnabled(true);
+        }
     }
 
     /// <summary>
@@ -45,9 +52,7 @@ public class BombResistant : MonoBehaviour
         // the event, so an object that is inactive when the bomb starts is never hidden.
         if (_isHiding || !gameObject.activeInHierarchy) return;
         _isHiding = true;
-        _renderers.ForEach(r => { if (r != null) r.enabled = false; });
-        _colliders.ForEach(c => { if (c != null) c.enabled = false; });
-        _visualEffects.ForEach(vfx => { if (vfx != null) vfx.enabled = false; });
+        SetPartsEnabled(false);
     }
 
     /// <summary>
@@ -55,12 +60,17 @@ public class BombResistant : MonoBehaviour
     /// </summary>
     private void Show()
     {
-        // If the object becomes inactive while hidden, OnDisable unsubscribes it, so the end event
-        // is missed and the parts stay disabled until Show runs on a later bomb end.
+        // If the object becomes inactive while hidden, OnDisable unsubscribes it and shows the parts
+        // again itself.
         if (!_isHiding || !gameObject.activeInHierarchy) return;
         _isHiding = false;
-        _renderers.ForEach(r => { if (r != null) r.enabled = true; });
-        _colliders.ForEach(c => { if (c != null) c.enabled = true; });
-        _visualEffects.ForEach(vfx => { if (vfx != null) vfx.enabled = true; });
+        SetPartsEnabled(true);
+    }
+
+    private void SetPartsEnabled(bool enabled)
+    {
+        _renderers.ForEach(r => { if (r != null) r.enabled = enabled; });
+        _colliders.ForEach(c => { if (c != null) c.enabled = enabled; });
+        _visualEffects.ForEach(vfx => { if (vfx != null) vfx.enabled = enabled; });
     }
 }

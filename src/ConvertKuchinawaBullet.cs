@@ -34,8 +34,8 @@ public class ConvertKuchinawaBullet : MonoBehaviour, IPoolablePlayerBullet
         // Drops a link left over from a previous use without notifying its owner, since that owner
         // belonged to the earlier life.
         RemoveSnakeBitLink(false);
-        useFixedRotation = false;
-        fullPower = false;
+        // The full-power and fixed-rotation flags are cleared on return, not here: the spawner sets
+        // them before activation, and this runs after it.
         hitCountByTarget.Clear();
         // The collider stays off until the first physics step, so the first tick does not hit
         // before the bullet is positioned.

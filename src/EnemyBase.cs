@@ -529,7 +529,15 @@ public class EnemyBase : MonoBehaviour
     protected virtual void ProcessDamageResult(IPlayerAttack playerAttack)
     {
         PlayerAttackType attack_type = playerAttack.GetAttackType();
-        // 転換弾ヒット時の魂バーストゲージ加算は、PlayerBombManager にゲージ加算の入口がまだないため行わない
+        // 転換弾のボムゲージ加算（加算可能な場合のみ。撃破した一撃も数える）
+        if (attack_type == PlayerAttackType.Convert)
+        {
+            bool can_award_gauge = !(playerAttack is PlayerAttack_ConvertBullet convertBullet) || convertBullet.CanAwardGauge(gameObject);
+            if (can_award_gauge && PlayerAccess.GetBombManager() != null)
+            {
+                PlayerAccess.GetBombManager().PlusKonburstGauge(PlayerAccess.GetShotManager().IsConvertFullPower());
+            }
+        }
 
         if (bDeath || this == null)
             return;

@@ -22,6 +22,9 @@ public class GameManager : MonoBehaviour
 
     public static GameManager Instance { get; private set; }
 
+    /// <summary>ショップからコンバートショット選択に来たか（選択後の遷移で1度だけ使って戻す）</summary>
+    public static bool fromShopFlagForConvertSelect = false;
+
     /// <summary>ゲームの状態が変わったときに新しい状態を通知する</summary>
     public static event Action<int> GameStateChanged;
 
@@ -128,6 +131,7 @@ public class GameManager : MonoBehaviour
     public void SetPause(bool isPause)
     {
         pauseSwitch = isPause;
+        StageCameraQualityController.NotifyPauseStateChanged(isPause);
         if (isPause)
         {
             Pauser.Pause();

@@ -5,8 +5,8 @@ using UnityEngine;
 
 public class KonburstCutin : MonoBehaviour
 {
-    // Start is called before the first frame update
-    void Start()
+    // The cut-in is reused from the pool, so it starts over every time it is shown.
+    void OnEnable()
     {
         var rectTran = GetComponent<RectTransform>();
         // Starts off to the right at x=1140, squashed to 20% height, before sliding in.

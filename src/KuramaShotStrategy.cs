@@ -1,8 +1,6 @@
 using Cysharp.Threading.Tasks;
-using ChargeController.Bullet;
 using System.Threading;
 using UnityEngine;
-using Meltenor;
 
 
 /// <summary>

@@ -19,7 +19,8 @@ public class MoneyManager : MonoBehaviour
     [Tooltip("表示が1秒間に数え上げる量")]
     [SerializeField] private float countUpPerSecond = 3000f;
 
-    private float displayedMoney;
+    // 大きな所持数でも1の位まで表示できるよう double で数える
+    private double displayedMoney;
 
     private void Awake()
     {
@@ -40,7 +41,7 @@ public class MoneyManager : MonoBehaviour
     {
         if (displayedMoney < PlayerInfoManager.g_KONNUM)
         {
-            displayedMoney = Mathf.Min(displayedMoney + countUpPerSecond * Time.deltaTime, PlayerInfoManager.g_KONNUM);
+            displayedMoney = System.Math.Min(displayedMoney + countUpPerSecond * Time.deltaTime, PlayerInfoManager.g_KONNUM);
             UpdateText();
         }
     }
@@ -83,7 +84,7 @@ public class MoneyManager : MonoBehaviour
     {
         if (moneyText != null)
         {
-            moneyText.text = Mathf.FloorToInt(displayedMoney).ToString();
+            moneyText.text = ((long)displayedMoney).ToString();
         }
     }
 }

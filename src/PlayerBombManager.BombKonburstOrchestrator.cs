@@ -597,7 +597,9 @@ public class BombKonburstOrchestrator : MonoBehaviour
 
         yield return StartingKonBurst(playerHealth);
         // 魂バースト演出の実行
-        yield return PlayKuramaSoulBurstEffect().ToCoroutine();
+        // A new run of the effect (the Kurama focus shot) cancels this one; the cancel is caught so
+        // the ending below still lifts invincibility, the dark screen and the bomb lock.
+        yield return PlayKuramaSoulBurstEffect().SuppressCancellationThrow().ToCoroutine();
 
         yield return EndingKonBurst(playerHealth);
         Debug.Log("クラマの魂バースト演出終了！");

@@ -1,14 +1,36 @@
 using System;
+using System.Collections;
+using Cysharp.Threading.Tasks;
+using DG.Tweening;
 using UnityEngine;
 
 /// <summary>
-/// 自機のボム（ファサード）。ボム数と魂バーストゲージのロジック・View を束ね、ボム入力でストックを消費する。
+/// 自機のボム（ファサード）。ボム数と魂バーストゲージのロジック・View・演出（BombKonburstOrchestrator）を束ね、
+/// ボム入力でストックを使うボム、またはゲージ MAX で妖術ごとの魂バーストを発動する。
 /// 値は Start で PlayerRuntimeState から受け取る。
 /// </summary>
 [DisallowMultipleComponent]
-public class PlayerBombManager : MonoBehaviour
+public class PlayerBombManager : MonoBehaviour, BombKonburstOrchestrator.IBombKonburstHost
 {
     [SerializeField] private BombKonburstView bombKonburstView;
+    [SerializeField] private BombKonburstOrchestrator bombKonburstOrchestrator;
+    [SerializeField] private KuchinawaSnakeBitManager snakeBitManager;
+
+    [Header("ボム演出")]
+    [SerializeField] private GameObject whiteOutImage;
+    [SerializeField] private GameObject honeGBoomPrefab;
+    [SerializeField] private GameObject bombBoomPrefab;
+    [SerializeField] private GameObject bombParticlePrefab;
+
+    [Header("魂バースト演出")]
+    [SerializeField] private GameObject konburstCutinPrefab;
+    [SerializeField] private GameObject doujiKonburstPrefab;
+    [SerializeField] private GameObject tsukumoKonburstPrefab;
+    [SerializeField] private GameObject kuchinawaKonburstPrefab;
+    [SerializeField] private GameObject[] kuramaSoulBurstIconPrefabs;
+    [SerializeField] private GameObject wadatsumiTamatebakoPrefab;
+    [SerializeField] private ReelManager wadatsumiReelManager;
+    [SerializeField] private GameObject hakumenClonePrefab;
 
     [Header("ボム UI")]
     [SerializeField] private GameObject bombIconPrefab;
@@ -27,6 +49,16 @@ public class PlayerBombManager : MonoBehaviour
     private PlayerConfig config;
 
     public bool IsBombInitialized { get; private set; }
+
+    public Transform PlayerTransform => transform;
+
+    public PlayerHealth PlayerHealth => PlayerAccess.GetHealth();
+
+    public BombKonburstLogic BombLogic => bombKonburstLogic;
+
+    public KuchinawaSnakeBitManager SnakeBitManager => snakeBitManager;
+
+    public PlayerShotManager PlayerShotManager => PlayerAccess.GetShotManager();
 
     public void ApplySceneBindings(PlayerSceneBindings bindings)
     {
@@ -48,6 +80,7 @@ public class PlayerBombManager : MonoBehaviour
         bombKonburstLogic.Bind(convertShotData, config != null ? config.BombMaxNum : 5, config != null ? config.BombPower : 0f);
         bombKonburstLogic.InitializeBombCount(PlayerInfoStateSync.GetBombCount(state));
         bombKonburstLogic.SetCanBomb(true);
+        bombKonburstLogic.SyncInfiniteBomb(DebugSettings.IsInfiniteBomb);
         IsBombInitialized = true;
 
         if (bombKonburstView != null)
@@ -63,6 +96,25 @@ public class PlayerBombManager : MonoBehaviour
             bombKonburstView.BuildBombIcons();
             bombKonburstView.InitializeGaugeVisual();
             bombKonburstView.UpdateBombIcon(bombKonburstLogic.GetBombNum());
+        }
+
+        if (bombKonburstOrchestrator != null)
+        {
+            bombKonburstOrchestrator.Bind(this,
+                sceneBindings != null ? sceneBindings.BombFadeObject : null,
+                sceneBindings != null && sceneBindings.BombFadeCanvas != null ? sceneBindings.BombFadeCanvas.transform : null,
+                sceneBindings != null && sceneBindings.MainCanvas != null ? sceneBindings.MainCanvas.transform : null,
+                sceneBindings != null ? sceneBindings.BombCollision : null,
+                sceneBindings != null ? sceneBindings.KonBurstCollision : null,
+                whiteOutImage, honeGBoomPrefab, bombBoomPrefab, bombParticlePrefab,
+                konburstCutinPrefab, doujiKonburstPrefab, tsukumoKonburstPrefab, kuchinawaKonburstPrefab,
+                config != null ? config.KonburstDuration : 5f,
+                kuramaSoulBurstIconPrefabs,
+                config != null ? config.KuramaEffectRadius : 3f,
+                config != null ? config.KuramaIconsPerSecond : 10,
+                config != null ? config.KuramaIconGenerationDuration : 4f,
+                config != null ? config.KuramaIconCollectDuration : 0.3f,
+                wadatsumiTamatebakoPrefab, wadatsumiReelManager, convertShotData, hakumenClonePrefab);
         }
     }
 
@@ -92,24 +144,125 @@ public class PlayerBombManager : MonoBehaviour
     }
 
     /// <summary>
-    /// 魂バーストゲージが MAX なら魂バースト、そうでなければボムを1つ使う
+    /// 魂バーストゲージが MAX なら妖術ごとの魂バースト、そうでなければボムを1つ使って演出を流す
     /// </summary>
     public void ActivateBombOrKonburst()
     {
+        if (!bombKonburstLogic.GetCanBomb())
+        {
+            return;
+        }
+
+        // ザコ戦（下向きに撃つ）では演出を上下反転する
+        bool flipY = PlayerShotManager == null || PlayerShotManager.GameStatus == 0;
         if (bombKonburstView != null && bombKonburstView.IsKonburstGaugeMax())
         {
-            bombKonburstView.ResetGaugeVisual();
-            Debug.Log("魂バースト発動！");
+            if (!DebugSettings.IsInfiniteKonBurst)
+            {
+                bombKonburstView.ResetGaugeVisual();
+            }
+
+            bombKonburstLogic.SetCanBomb(false);
+            SHOT_TYPE shotType = PlayerInfoStateSync.GetConvertShotType(PlayerAccess.GetRuntimeState());
+            Debug.Log($"魂バースト発動！（{shotType}）");
+            StartCoroutine(KonBurst(shotType, flipY));
             return;
         }
 
-        if (GetBombNum() <= 0 || !bombKonburstLogic.TryConsumeBomb(false))
+        if (GetBombNum() <= 0 || !bombKonburstLogic.TryConsumeBomb(DebugSettings.IsInfiniteBomb))
         {
             return;
         }
 
+        bombKonburstLogic.SetCanBomb(false);
         bombKonburstView?.UpdateBombIcon(GetBombNum());
         Debug.Log($"ボム発動！（残り{GetBombNum()}）");
+        StartCoroutine(BombAnimation());
+    }
+
+    private IEnumerator KonBurst(SHOT_TYPE shotType, bool flipY)
+    {
+        switch (shotType)
+        {
+            case SHOT_TYPE.DOUJI:
+                return DoujiKonBurst(flipY);
+            case SHOT_TYPE.TSUKUMO:
+                return TsukumoKonBurst(flipY);
+            case SHOT_TYPE.KUCHINAWA:
+                return KuchinawaKonBurst(flipY);
+            case SHOT_TYPE.KURAMA:
+                return KuramaKonBurst(flipY);
+            case SHOT_TYPE.WADATSUMI:
+                return WadatsumiKonBurst(flipY);
+            default:
+                return bombKonburstOrchestrator.HakumenKonBurst(flipY);
+        }
+    }
+
+    public IEnumerator BombAnimation(Ease honeGEase = Ease.OutBack, Ease bombEase = Ease.InCirc)
+    {
+        return bombKonburstOrchestrator.BombAnimation(honeGEase, bombEase);
+    }
+
+    public IEnumerator DoujiKonBurst(bool flipY)
+    {
+        return bombKonburstOrchestrator.DoujiKonBurst(flipY);
+    }
+
+    public IEnumerator TsukumoKonBurst(bool flipY)
+    {
+        return bombKonburstOrchestrator.TsukumoKonBurst(flipY);
+    }
+
+    public IEnumerator KuchinawaKonBurst(bool flipY)
+    {
+        return bombKonburstOrchestrator.KuchinawaKonBurst(flipY);
+    }
+
+    public IEnumerator KuramaKonBurst(bool flipY)
+    {
+        return bombKonburstOrchestrator.KuramaKonBurst(flipY);
+    }
+
+    public IEnumerator WadatsumiKonBurst(bool flipY)
+    {
+        return bombKonburstOrchestrator.WadatsumiKonBurst(flipY);
+    }
+
+    public UniTask PlayKuramaSoulBurstEffect()
+    {
+        return bombKonburstOrchestrator.PlayKuramaSoulBurstEffect();
+    }
+
+    public void StartWadatsumiSlotSequence()
+    {
+        bombKonburstOrchestrator.StartWadatsumiSlotSequence();
+    }
+
+    public void NotifySlotSequenceFinished()
+    {
+        bombKonburstOrchestrator.NotifySlotSequenceFinished();
+    }
+
+    public int GetWadatsumiHealOnRedHeart()
+    {
+        return bombKonburstLogic.GetWadatsumiHealOnRedHeart();
+    }
+
+    public void InvokeOnBombStart()
+    {
+        OnBombStart?.Invoke();
+    }
+
+    public void InvokeOnBombEnd()
+    {
+        OnBombEnd?.Invoke();
+    }
+
+    /// <summary>魂バーストゲージを MAX にする</summary>
+    public void SetKonburstGaugeMax()
+    {
+        bombKonburstView?.ApplyGaugeMaxVisual();
     }
 
     /// <summary>
@@ -117,7 +270,7 @@ public class PlayerBombManager : MonoBehaviour
     /// </summary>
     public void PlusKonburstGauge(bool full)
     {
-        if (bombKonburstView != null && bombKonburstLogic.TryCalculateGaugeIncrease(full, false, out float increase))
+        if (bombKonburstView != null && bombKonburstLogic.TryCalculateGaugeIncrease(full, DebugSettings.IsInfiniteKonBurst, out float increase))
         {
             bombKonburstView.AddGaugeValue(increase);
         }

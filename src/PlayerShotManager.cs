@@ -1,12 +1,15 @@
 using System;
+using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.InputSystem;
 
 /// <summary>
 /// 自機の射撃（ファサード）。ショット入力の間、通常弾を一定間隔で撃ち、ショットレベルの UI を更新する。
+/// コンバートショット（溜め撃ち）は ConvertShotStateMachine のホストとして妖術ごとのストラテジーで撃ち分ける。
 /// 値は Start で PlayerRuntimeState から受け取る。
 /// </summary>
 [DisallowMultipleComponent]
-public class PlayerShotManager : MonoBehaviour
+public class PlayerShotManager : MonoBehaviour, ConvertShotStateMachine.IConvertShotHost
 {
     private const int MaxNormalShotLevel = 3;
 
@@ -24,6 +27,23 @@ public class PlayerShotManager : MonoBehaviour
 
     [Header("コンバートショット")]
     [SerializeField] private ConvertShotData convertShotData;
+    [SerializeField] private bool enableFocusCharge = true;
+    [SerializeField] private GameObject chargeIndicatorPrefab;
+    [SerializeField, Tooltip("ハクメンの弾の発射位置")] private Transform firePoint1;
+    [SerializeField] private GameObject doujiBulletPrefab;
+    [SerializeField] private GameObject tsukumoBulletPrefab;
+    [SerializeField] private GameObject kuchinawaSnakeBitPrefab;
+    [SerializeField] private GameObject kuchinawaFullBulletPrefab;
+    [SerializeField] private GameObject kuchinawaSaberSlashPrefab;
+    [SerializeField] private GameObject kuchinawaSaberScarPrefab;
+    [SerializeField] private GameObject[] kuramaFullBulletPrefabs;
+    [SerializeField] private GameObject kuramaHalfBulletPrefab;
+    [SerializeField] private GameObject wadatsumiFullBulletPrefab;
+    [SerializeField] private GameObject wadatsumiHalfBulletPrefab;
+    [SerializeField] private ConvertWadatsumiSettings wadatsumiSettings;
+    [SerializeField] private GameObject hakumenFullBulletPrefab;
+    [SerializeField] private GameObject hakumenHalfBulletPrefab;
+    [SerializeField] private KuchinawaSnakeBitManager snakeBitManager;
 
     /// <summary>通常弾を1発撃つたびに通知する</summary>
     public static event Action OnNormalShotFired;
@@ -36,7 +56,40 @@ public class PlayerShotManager : MonoBehaviour
     private bool isShotForbidden;
     private float shotTimer;
 
+    private readonly ConvertShotStateMachine convertShotStateMachine = new ConvertShotStateMachine();
+    private Dictionary<SHOT_TYPE, IConvertShotStrategy> convertStrategies;
+    private int activeKuramaFullChargeBulletCount;
+    private int activeKuchinawaHalfChargeCount;
+
     public bool IsShotLogicInitialized { get; private set; }
+
+    public PlayerShotManager ShotManager => this;
+
+    public Transform PlayerTransform => transform;
+
+    public PlayerShotView ShotView => shotView;
+
+    public Dictionary<SHOT_TYPE, IConvertShotStrategy> ConvertStrategies => convertStrategies;
+
+    public InputAction ConvertShotAction => inputHandler != null ? inputHandler.GetConvertShotAction() : null;
+
+    public InputAction MoveAction => inputHandler != null ? inputHandler.GetMoveAction() : null;
+
+    public bool EnableFocusCharge => enableFocusCharge;
+
+    public GameObject ChargeIndicatorPrefab => chargeIndicatorPrefab;
+
+    public Transform ConvertCanvasTransform => sceneBindings != null && sceneBindings.MainCanvas != null ? sceneBindings.MainCanvas.transform : null;
+
+    /// <summary>画面に残っているクラマの最大溜め弾の数（残っている間は次の溜めを受け付けない）</summary>
+    public int ActiveKuramaFullChargeBulletCount => activeKuramaFullChargeBulletCount;
+
+    /// <summary>クチナワの半溜め（セイバー）が出ている数</summary>
+    public int ActiveKuchinawaHalfChargeCount => activeKuchinawaHalfChargeCount;
+
+    public PlayerMovement PlayerMovement => PlayerAccess.GetMovement();
+
+    public Transform FirePoint1 => firePoint1;
 
     /// <summary>コンバートショットが最大溜めか</summary>
     public bool ConvertIsFullPower { get; set; }
@@ -72,18 +125,36 @@ public class PlayerShotManager : MonoBehaviour
                 config != null ? config.FieldColorFadeDuration : 0.2f);
             shotView.BuildShotPowerIcons();
             shotView.UpdateShotPowerIcon(normalShotLevel);
+            shotView.ResetKonFieldAndSlidersVisual();
         }
+
+        snakeBitManager?.Configure(kuchinawaSnakeBitPrefab, kuchinawaFullBulletPrefab);
+        convertStrategies = new Dictionary<SHOT_TYPE, IConvertShotStrategy>
+        {
+            { SHOT_TYPE.DOUJI, new DoujiShotStrategy(doujiBulletPrefab) },
+            { SHOT_TYPE.TSUKUMO, new TsukumoShotStrategy(tsukumoBulletPrefab) },
+            { SHOT_TYPE.KUCHINAWA, new KuchinawaShotStrategy(snakeBitManager, kuchinawaFullBulletPrefab, kuchinawaSaberSlashPrefab, kuchinawaSaberScarPrefab, convertShotData) },
+            { SHOT_TYPE.KURAMA, new KuramaShotStrategy(kuramaFullBulletPrefabs, kuramaHalfBulletPrefab) },
+            { SHOT_TYPE.WADATSUMI, new WadatsumiShotStrategy(wadatsumiFullBulletPrefab, wadatsumiHalfBulletPrefab, wadatsumiSettings) },
+            { SHOT_TYPE.HAKUMEN, new HakumenShotStrategy(hakumenFullBulletPrefab, hakumenHalfBulletPrefab) },
+        };
+        convertShotStateMachine.BindRuntimeState(PlayerAccess.GetRuntimeState());
+        convertShotStateMachine.Bind(this, config != null ? config.FocusChargeDuration : 1f);
+        convertShotStateMachine.ResetChargeState();
     }
 
     void Update()
     {
-        shotTimer -= Time.deltaTime;
-        if (!isShotHeld || isShotForbidden || inputHandler == null || !inputHandler.IsShotInputEnabled)
+        if (isShotForbidden || inputHandler == null)
         {
             return;
         }
 
-        if (shotTimer <= 0f)
+        // ザコ戦（下向きに撃つ）では弾と演出を上下反転する
+        convertShotStateMachine.ProcessConvertShot(GameStatus == 0);
+
+        shotTimer -= Time.deltaTime;
+        if (isShotHeld && inputHandler.IsShotInputEnabled && shotTimer <= 0f)
         {
             FireNormalShot();
             shotTimer = config != null ? config.ShotInterval : 0.05f;
@@ -145,6 +216,24 @@ public class PlayerShotManager : MonoBehaviour
     public bool IsConvertFullPower()
     {
         return ConvertIsFullPower;
+    }
+
+    /// <summary>画面に残っているクラマの最大溜め弾の数を増減する</summary>
+    public void UpdateKuramaFullChargeCount(int delta)
+    {
+        activeKuramaFullChargeBulletCount = Mathf.Max(0, activeKuramaFullChargeBulletCount + delta);
+    }
+
+    /// <summary>出ているクチナワの半溜め（セイバー）の数を増減する</summary>
+    public void UpdateKuchinawaHalfChargeCount(int delta)
+    {
+        activeKuchinawaHalfChargeCount = Mathf.Max(0, activeKuchinawaHalfChargeCount + delta);
+    }
+
+    /// <summary>ハクメン魂バーストの分身が撃つ通常弾</summary>
+    public GameObject GetNormalBulletPrefabForClone()
+    {
+        return normalBulletPrefab;
     }
 
     public int GetNormalShotLevel()

@@ -3,9 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Linq;
 using NaughtyAttributes;
-using DamageNumbersPro.Demo;
-using KanKikuchi.AudioManager;
-using UnityEngine.UIElements;
 
 /// <summary>
 /// Per-symbol entry. The weight only counts relative to the sum of all weights, so 10/30/60 gives

@@ -500,6 +500,16 @@ public class SoundManager : MonoBehaviour
     }
 
     /// <summary>
+    /// SEを再生する（プレイヤーの魂バート溜めの SE を種類で指定する場合）
+    /// </summary>
+    /// <param name="category">再生カテゴリ（値がそのままチャンネル）</param>
+    /// <param name="clip">SE の種類（値が AudioClipCatalog 上の SFX ID）</param>
+    public void PlaySFX(SE_Category category, SEKama_Players clip)
+    {
+        PlaySFX((int)category, (int)clip);
+    }
+
+    /// <summary>
     /// SEをピッチ指定で再生する（ピッチで差別化する場合）
     /// </summary>
     /// <param name="channel"></param>

@@ -12,7 +12,16 @@ namespace GameTests
     /// <summary>Boots the game through the host, silently, and reads what the player loop left behind.</summary>
     public static class TestSupport
     {
-        public static GameHost Boot(string scene = "Splash", System.Action beforeStart = null) => GameHost.Boot(scene, beforeStart, TextWriter.Null);
+        private static readonly string SaveFolder = Path.Combine(Path.GetTempPath(), "game-tests-" + System.Environment.ProcessId);
+
+        /// <summary>Each boot starts with an empty save folder, so saved progress never leaks from one test into another.</summary>
+        public static GameHost Boot(string scene = "Splash", System.Action beforeStart = null)
+        {
+            if (Directory.Exists(SaveFolder)) Directory.Delete(SaveFolder, true);
+            Directory.CreateDirectory(SaveFolder);
+            Engine.PersistentDataPath = SaveFolder;
+            return GameHost.Boot(scene, beforeStart, TextWriter.Null);
+        }
 
         public static bool Logged(string fragment) => Engine.LogLines.Any(l => l.Contains(fragment));
 

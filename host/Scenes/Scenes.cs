@@ -9,6 +9,10 @@ namespace GameHostProgram
         {
             SceneManager.RegisterSceneSetup("Splash", SplashScene.Setup);
             SceneManager.RegisterSceneSetup("Title", TitleScene.Setup);
+            SceneManager.RegisterSceneSetup("SelectConvertTrial", SelectConvertTrialScene.Setup);
+            // Intro.unity: loaded after a Stage01 shot selection (ConvertShotSelectFlow); no script of src/ belongs to it,
+            // so its setup holds nothing: only the scene exists, so that the load succeeds.
+            SceneManager.RegisterSceneSetup("Intro", () => { });
             SceneManager.RegisterSceneSetup("Stage01", Stage01Scene.Setup);
         }
     }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -12,7 +13,10 @@ namespace GameHostProgram
     /// <summary>
     /// Stage01.unity: the playfield walls and dead walls, the player prefab with its components and scene bindings,
     /// the game manager, the bullet pool, the money counter, the HUD (hearts, speed/shot icons, bombs, konburst gauge),
-    /// the continue prompt, a heal pickup and soul pickups.
+    /// the continue prompt, the enemy manager with its control points, the mid-boss TO天狗くん, two small enemies carrying
+    /// power-ups, a heal pickup and soul pickups; the main camera and light; the bomb and Konburst stage objects (fade
+    /// canvas, white-out, attack areas, Wadatsumi's slot), the player's bomb, Konburst and convert-shot prefabs; the F12
+    /// debug menu.
     /// </summary>
     public static class Stage01Scene
     {
@@ -22,8 +26,11 @@ namespace GameHostProgram
         {
             SoundManager();
             Object("LoadingScene").AddComponent<LoadingScene>();
-            Object("ObjectPooler").AddComponent<ObjectPooler>();
+            // The pool makes its instances under itself, active for a moment: off the field, so a new convert bullet's spawn
+            // overlap check (PlayerAttack_ConvertBullet.OnEnable) meets no enemy there.
+            Object("ObjectPooler").AddComponent<ObjectPooler>().transform.position = new Vector3(0f, 50f, 0f);
             EventSystem eventSystem = EventSystem();
+            StageCamera();
 
             GameObject wallLeft = Wall("WallLeft", new Vector2(-WallX, 0f), new Vector2(1f, 2f * WallY), "Wall");
             GameObject wallRight = Wall("WallRight", new Vector2(WallX, 0f), new Vector2(1f, 2f * WallY), "Wall");
@@ -52,7 +59,8 @@ namespace GameHostProgram
             Set(money, "moneyText", moneyText);
 
             ContinueUIManager continueUI = ContinuePrompt(canvas);
-            GameObject player = Player(wallLeft, wallRight, wallTop, wallBottom, heartRoot, speedRoot, shotRoot, bombRoot, face, gauge, lamp, gaugeFill, canvas, gameOver);
+            BombStage bombStage = BombStageObjects();
+            GameObject player = Player(wallLeft, wallRight, wallTop, wallBottom, heartRoot, speedRoot, shotRoot, bombRoot, face, gauge, lamp, gaugeFill, canvas, gameOver, bombStage);
 
             var gameManagerInput = Object("GameManager").AddComponent<PlayerInput>();
             gameManagerInput.actions = InputBindings.Create();
@@ -64,16 +72,19 @@ namespace GameHostProgram
             eventSystem.gameObject.AddComponent<InputSystemUIInputModule>().actionsAsset = player.GetComponent<PlayerInput>().actions;
 
             EnemyManager enemyManager = Object("EnemyManager").AddComponent<EnemyManager>();
-            Set(enemyManager, "enemySetting", AssetData.Load<EnemySetting>("Enemy/EnemySetting"));
+            var enemySetting = AssetData.Load<EnemySetting>("Enemy/EnemySetting");
+            Set(enemyManager, "enemySetting", enemySetting);
             Set(enemyManager, "controlPoints", ControlPoints());
             Set(enemyManager, "bossCanvasTransform", canvas);
             Shooter();
             Zako("Kooni1", new Vector2(0f, 1f), ePowerupItems.ショット強化);
             Zako("Kooni2", new Vector2(0f, 0f), ePowerupItems.スピード強化);
+            OssanPrefab(enemySetting);
 
             Pickup("HealItem", new Vector2(-3f, 0f)).AddComponent<HealItem>();
             Pickup("LargeKon", new Vector2(3f, 0f)).AddComponent<LargeKon>();
             Pickup("SmallKon", new Vector2(4f, 0f)).AddComponent<SmallKon>();
+            Object("RuntimeDebugMenu").AddComponent<RuntimeDebugMenu>();
         }
 
         /// <summary>The control points: 0 right, 1 upper centre, 2 left, 3 lower centre, 4 the centre of the field.</summary>
@@ -89,7 +100,7 @@ namespace GameHostProgram
             return points;
         }
 
-        /// <summary>The mid-boss TO天狗くん, which snipes pen-light fans at the player (Stage01's shooter).</summary>
+        /// <summary>The mid-boss TO天狗くん, which snipes pen-light fans at the player (Stage01's shooter), then aimed bars in phase 2.</summary>
         private static void Shooter()
         {
             Transform prefabs = Object("EnemyPrefabs", null, active: false).transform;
@@ -97,6 +108,9 @@ namespace GameHostProgram
             penLightA.AddComponent<EnemyBullet>();
             GameObject penLightB = EnemyBulletPrefab("PenLightB", prefabs).gameObject;
             penLightB.AddComponent<TurnBullet>();
+            // Phase 2's aimed 3-way bars (reached once a bomb or Konburst has taken half its HP).
+            GameObject snipeBar = EnemyBulletPrefab("SnipeBar", prefabs).gameObject;
+            snipeBar.AddComponent<EnemyBullet>();
 
             GameObject go = Object("TOTengukun");
             go.tag = "Enemy";
@@ -112,6 +126,7 @@ namespace GameHostProgram
             enemy.isMidBoss = EnemyBase.IS_MID_BOSS.Yes;
             Set(enemy, "penLightBulletAPrefab", penLightA);
             Set(enemy, "penLightBulletBPrefab", penLightB);
+            Set(enemy, "snipeBarBulletPrefab", snipeBar);
         }
 
         /// <summary>A small enemy (小鬼) that drops a power-up when shot down.</summary>
@@ -128,6 +143,26 @@ namespace GameHostProgram
             var enemy = go.AddComponent<EnemyBase>();
             enemy.enemyType = EnemyBase.ENEMY_TYPE.小鬼_ドロップ;
             Set(enemy, "powerupItems", item);
+        }
+
+        /// <summary>
+        /// The ossan that a losing Wadatsumi slot sends in: a plain enemy prefab, which EnemySetting's おっさん entry points at
+        /// (a data file cannot hold a prefab, so the reference is set here, as the asset would hold it).
+        /// </summary>
+        private static void OssanPrefab(EnemySetting setting)
+        {
+            Transform prefabs = Object("SlotEnemyPrefabs", null, active: false).transform;
+            GameObject go = Object("Ossan", prefabs);
+            go.tag = "Enemy";
+            go.layer = LayerMask.NameToLayer("Enemy");
+            go.AddComponent<SpriteRenderer>().sprite = Sprite("ossan");
+            go.AddComponent<BoxCollider2D>().isTrigger = true;
+            go.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            go.AddComponent<Pauser>();
+            go.AddComponent<EnemyBase>().enemyType = EnemyBase.ENEMY_TYPE.おっさん;
+            foreach (StageData stage in setting.allStageData)
+                foreach (EnemyData data in stage.enemyDartaList)
+                    if (data.enemyType == EnemyBase.ENEMY_TYPE.おっさん) data.prefab = go;
         }
 
         private static Transform EnemyBulletPrefab(string name, Transform parent)
@@ -163,10 +198,13 @@ namespace GameHostProgram
             return go;
         }
 
-        /// <summary>The player prefab: root, input, bindings, the four facades with their logic and view components.</summary>
+        /// <summary>
+        /// The player prefab: root, input, bindings (the bomb section from the bomb stage), the four facades with their logic and
+        /// view components, the snake-bit manager and the Konburst orchestrator, and the convert-shot, bomb and Konburst prefabs.
+        /// </summary>
         private static GameObject Player(GameObject wallLeft, GameObject wallRight, GameObject wallTop, GameObject wallBottom,
             GameObject heartRoot, GameObject speedRoot, GameObject shotRoot, GameObject bombRoot, GameObject face,
-            Slider gauge, GameObject lamp, GameObject gaugeFill, Transform canvas, GameObject gameOver)
+            Slider gauge, GameObject lamp, GameObject gaugeFill, Transform canvas, GameObject gameOver, BombStage bombStage)
         {
             GameObject player = Object("Player");
             player.tag = "Player";
@@ -199,6 +237,12 @@ namespace GameHostProgram
             Set(bindings, "konburstGaugeFill", gaugeFill);
             Set(bindings, "mainCanvas", canvas.gameObject);
             Set(bindings, "gameOverObject", gameOver);
+            Set(bindings, "bombFadeCanvas", bombStage.FadeCanvas);
+            Set(bindings, "bombFadeObject", bombStage.FadePanel);
+            Set(bindings, "bombFade", bombStage.Fade);
+            Set(bindings, "bombCollision", bombStage.BombCollision);
+            Set(bindings, "konBurstCollision", bombStage.KonburstCollision);
+            Set(bindings, "directionalLight", bombStage.DirectionalLight);
 
             Transform prefabs = Object("PlayerPrefabs", null, active: false).transform;
             GameObject icon = UiObject("LevelIcon", prefabs);
@@ -236,6 +280,9 @@ namespace GameHostProgram
             GameObject konField = Object("KonField", player.transform);
             konField.AddComponent<SpriteRenderer>().sprite = Sprite("kon_field");
             konField.AddComponent<CircleCollider2D>().isTrigger = true;
+            // Its own body: a trigger on the player's body would pass its contacts (up to 3 units away while charging) to
+            // PlayerHealthLogic as hits on the player.
+            konField.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
             var shot = player.AddComponent<PlayerShotManager>();
             Set(shot, "normalBulletPrefab", NormalBulletPrefab(prefabs));
             Set(shot, "firePoint", firePoint.transform);
@@ -243,15 +290,377 @@ namespace GameHostProgram
             Set(shot, "shotPowerIconPrefab", icon);
             Set(shot, "normalShotLevelUpEffectPrefab", levelUpEffect);
             Set(shot, "konFieldObject", konField);
+            var convertShotData = AssetData.Load<ConvertShotData>("Player/ConvertShotData");
+            var snakeBitManager = player.AddComponent<KuchinawaSnakeBitManager>();
+            ConvertShots(player, shot, snakeBitManager, convertShotData, prefabs, canvas);
 
             var bomb = player.AddComponent<PlayerBombManager>();
             Set(bomb, "bombKonburstView", player.AddComponent<BombKonburstView>());
             Set(bomb, "bombIconPrefab", bombIcon);
             Set(bomb, "gaugeDefaultSprite", Sprite("gauge_fill"));
+            Set(bomb, "bombKonburstOrchestrator", player.AddComponent<BombKonburstOrchestrator>());
+            Set(bomb, "snakeBitManager", snakeBitManager);
+            Set(bomb, "convertShotData", convertShotData);
+            Set(bomb, "whiteOutImage", bombStage.WhiteOut);
+            Set(bomb, "wadatsumiReelManager", bombStage.Reel);
+            BombEffects(bomb, prefabs);
+            KonburstEffects(bomb, prefabs);
 
             var root = player.AddComponent<PlayerRoot>();
             Set(root, "config", ScriptableObject.CreateInstance<PlayerConfig>());
             return player;
+        }
+
+        /// <summary>The main camera: orthographic, 10 units high, looking at the field (Wadatsumi's bounce bounds, the slot's ossans and the charge indicator read it).</summary>
+        private static void StageCamera()
+        {
+            GameObject camera = Object("Main Camera");
+            camera.tag = "MainCamera";
+            camera.transform.position = new Vector3(0f, 0f, -10f);
+            camera.AddComponent<Camera>().orthographicSize = 5f;
+        }
+
+        /// <summary>The scene-root objects that PlayerSceneBindings' bomb section and the bomb manager point at.</summary>
+        private sealed class BombStage
+        {
+            public GameObject FadeCanvas, FadePanel, WhiteOut, BombCollision, KonburstCollision, DirectionalLight;
+            public BombFade Fade;
+            public ReelManager Reel;
+        }
+
+        /// <summary>
+        /// The bomb and Konburst stage objects: the bomb-fade canvas with its black fade panel (Image + BombFade, clear until a
+        /// bomb) and the white-out image waiting below the screen, the two attack areas the effects switch on, the directional
+        /// light and Wadatsumi's slot.
+        /// </summary>
+        private static BombStage BombStageObjects()
+        {
+            var stage = new BombStage();
+            stage.FadeCanvas = UiObject("BombFadeCanvas", null, size: new Vector2(1920f, 1080f));
+            stage.FadeCanvas.AddComponent<Canvas>();
+            stage.FadePanel = UiObject("BombFade", stage.FadeCanvas.transform, size: new Vector2(1920f, 1080f));
+            Image black = stage.FadePanel.AddComponent<Image>();
+            black.sprite = Sprite("bomb_fade");
+            black.color = new Color(0f, 0f, 0f, 0f);
+            stage.Fade = stage.FadePanel.AddComponent<BombFade>();
+            stage.WhiteOut = UiObject("WhiteOut", stage.FadeCanvas.transform, new Vector2(0f, -360f), new Vector2(1920f, 720f), active: false);
+            stage.WhiteOut.AddComponent<Image>().sprite = Sprite("white_out");
+
+            stage.BombCollision = AttackArea("BombCollision");
+            stage.BombCollision.AddComponent<PlayerAttack_Bomb>();
+            stage.KonburstCollision = AttackArea("KonburstCollision");
+            // One area serves every shot type; its characterType only matters for Kurama's boss rate, so it keeps the default.
+            stage.KonburstCollision.AddComponent<PlayerAttack_Konburst>();
+            stage.DirectionalLight = Object("Directional Light");
+            stage.Reel = WadatsumiSlot();
+            return stage;
+        }
+
+        /// <summary>
+        /// A field-wide attack area, off until a bomb or Konburst turns it on: trigger box + kinematic Rigidbody2D, and a
+        /// BulletEraser for enemy shots that come in while it is on (BombResistant objects are spared).
+        /// </summary>
+        private static GameObject AttackArea(string name)
+        {
+            GameObject area = Object(name, null, active: false);
+            area.AddComponent<BoxCollider2D>().size = new Vector2(2f * WallX, 2f * WallY);
+            area.GetComponent<BoxCollider2D>().isTrigger = true;
+            area.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            var eraser = area.AddComponent<BulletEraser>();
+            Set(eraser, "erasableLayerMask", (LayerMask)LayerMask.GetMask("EnemyBullet"));
+            Set(eraser, "erasableTags", new[] { "EnemyBullet" });
+            return area;
+        }
+
+        /// <summary>
+        /// Wadatsumi's slot: a hidden panel (the reel's grandparent, which the Konburst shows and the reel hides again) holding the
+        /// frame and the reel of 7 symbol sprites; red heart, ossan and golden heart by weight. Space also spins it (SlotInputController).
+        /// </summary>
+        private static ReelManager WadatsumiSlot()
+        {
+            GameObject panel = Object("WadatsumiSlot", null, active: false);
+            panel.transform.position = new Vector3(0f, 1f, 0f);
+            GameObject frame = Object("Frame", panel.transform);
+            frame.AddComponent<SpriteRenderer>().sprite = Sprite("slot_frame");
+            GameObject reel = Object("Reel", frame.transform);
+            var renderers = new List<SpriteRenderer>();
+            for (int i = 0; i < 7; i++)
+            {
+                GameObject symbol = Object("Symbol" + i, reel.transform);
+                symbol.transform.localPosition = new Vector3(0f, 3f - i, 0f);
+                renderers.Add(symbol.AddComponent<SpriteRenderer>());
+            }
+            var manager = reel.AddComponent<ReelManager>();
+            manager.symbolList = new List<SymbolData>
+            {
+                new SymbolData { type = SymbolType.RedHeart, sprite = Sprite("slot_red_heart"), probabilityWeight = 50 },
+                new SymbolData { type = SymbolType.Ossan, sprite = Sprite("slot_ossan"), probabilityWeight = 35 },
+                new SymbolData { type = SymbolType.GoldenHeart, sprite = Sprite("slot_golden_heart"), probabilityWeight = 15 },
+            };
+            manager.symbolRenderers = renderers;
+            Set(panel.AddComponent<SlotInputController>(), "reelManager", manager);
+            return manager;
+        }
+
+        /// <summary>
+        /// Convert (charge) shots: the two charge gauges, the data, Hakumen's fire point and focus-charge indicator, each shot
+        /// type's bullet prefabs, Wadatsumi's settings (data file; its defense effect is a prefab, so it is set here) and the
+        /// Kuchinawa snake-bit manager that the shot and the bomb share.
+        /// </summary>
+        private static void ConvertShots(GameObject player, PlayerShotManager shot, KuchinawaSnakeBitManager snakeBitManager,
+            ConvertShotData data, Transform prefabs, Transform canvas)
+        {
+            Set(shot, "gaugeSlider1", ChargeGauge("ConvertGauge1", canvas, new Vector2(-800f, -50f)));
+            Set(shot, "gaugeSlider2", ChargeGauge("ConvertGauge2", canvas, new Vector2(-800f, -100f)));
+            Set(shot, "convertShotData", data);
+            Set(shot, "chargeIndicatorPrefab", ChargeIndicatorPrefab(prefabs));
+            GameObject firePoint1 = Object("FirePoint1", player.transform);
+            firePoint1.transform.localPosition = new Vector3(0f, -0.3f, 0f);
+            Set(shot, "firePoint1", firePoint1.transform);
+
+            GameObject douji = ConvertBullet("ConvertDoujiBullet", prefabs, SHOT_TYPE.DOUJI, false, 0.6f);
+            douji.AddComponent<ConvertDoujiBullet>();
+            Set(shot, "doujiBulletPrefab", douji);
+            GameObject tsukumo = ConvertBullet("ConvertTsukumoBullet", prefabs, SHOT_TYPE.TSUKUMO, true, 0.4f);
+            tsukumo.AddComponent<ConvertTsukumoBullet>();
+            Set(shot, "tsukumoBulletPrefab", tsukumo);
+
+            KuchinawaPrefabs(shot, snakeBitManager, prefabs);
+            KuramaPrefabs(shot, prefabs);
+            WadatsumiPrefabs(shot, prefabs);
+
+            GameObject hakumenFull = ConvertBullet("ConvertHakumenFullBullet", prefabs, SHOT_TYPE.HAKUMEN, true, 0.2f);
+            hakumenFull.AddComponent<ConvertHakumenBullet_Full>();
+            Set(shot, "hakumenFullBulletPrefab", hakumenFull);
+            GameObject hakumenHalf = ConvertBullet("ConvertHakumenHalfBullet", prefabs, SHOT_TYPE.HAKUMEN, true, 0.2f);
+            hakumenHalf.AddComponent<ConvertHakumenBullet_Half>();
+            Set(shot, "hakumenHalfBulletPrefab", hakumenHalf);
+        }
+
+        /// <summary>A charge gauge slider of the HUD (hidden until a charge starts) with its fill image.</summary>
+        private static GameObject ChargeGauge(string name, Transform canvas, Vector2 position)
+        {
+            GameObject go = UiObject(name, canvas, position, new Vector2(200f, 20f));
+            go.AddComponent<Slider>();
+            UiObject("Fill", go.transform).AddComponent<Image>().sprite = Sprite("convert_gauge_fill");
+            return go;
+        }
+
+        /// <summary>Hakumen's focus-charge wedge: a radial-filled Image with ChargeIndicator, made under the main canvas.</summary>
+        private static GameObject ChargeIndicatorPrefab(Transform prefabs)
+        {
+            GameObject go = UiObject("ChargeIndicator", prefabs, size: new Vector2(400f, 400f));
+            Image image = go.AddComponent<Image>();
+            image.sprite = Sprite("charge_indicator");
+            image.type = Image.Type.Filled;
+            go.AddComponent<ChargeIndicator>();
+            return go;
+        }
+
+        /// <summary>
+        /// Kuchinawa: the snake bit (sprite, "LaunchPoint" and "LockOnCursor" children), the full-charge breath bound to the player
+        /// or a snake (multi-hit, ticks its own hits), the Saber half-charge slash and the scar it leaves.
+        /// </summary>
+        private static void KuchinawaPrefabs(PlayerShotManager shot, KuchinawaSnakeBitManager snakeBitManager, Transform prefabs)
+        {
+            GameObject snake = Object("KuchinawaSnakeBit", prefabs);
+            snake.AddComponent<SpriteRenderer>().sprite = Sprite("kuchinawa_snake_bit");
+            GameObject launchPoint = Object("LaunchPoint", snake.transform);
+            launchPoint.transform.localPosition = new Vector3(0f, 0.5f, 0f);
+            GameObject cursor = Object("LockOnCursor", snake.transform);
+            SpriteRenderer cursorRenderer = cursor.AddComponent<SpriteRenderer>();
+            cursorRenderer.sprite = Sprite("lock_on_cursor");
+            var bit = snake.AddComponent<KuchinawaSnakeBit>();
+            Set(bit, "launchPoint", launchPoint.transform);
+            Set(bit, "lockOnCursorRenderer", cursorRenderer);
+
+            // The breath's sprite faces down from the mouth, so the box hangs below the origin.
+            GameObject full = ConvertBullet("ConvertKuchinawaBullet", prefabs, SHOT_TYPE.KUCHINAWA, false, 0f);
+            BoxCollider2D breath = full.AddComponent<BoxCollider2D>();
+            breath.size = new Vector2(1f, 4f);
+            breath.offset = new Vector2(0f, -2.2f);
+            breath.isTrigger = true;
+            full.AddComponent<ConvertKuchinawaBullet>();
+
+            GameObject slash = ConvertBullet("KuchinawaSaberSlash", prefabs, SHOT_TYPE.KUCHINAWA, false, 0f);
+            BoxCollider2D blade = slash.AddComponent<BoxCollider2D>();
+            blade.size = new Vector2(1f, 3f);
+            blade.offset = new Vector2(0f, 1.5f);
+            blade.isTrigger = true;
+            slash.AddComponent<ConvertKuchinawaBullet_Half>();
+            GameObject scar = Object("KuchinawaSaberScar", prefabs);
+            scar.AddComponent<SpriteRenderer>().sprite = Sprite("saber_scar");
+            scar.AddComponent<SaberSlashScarEffect>();
+
+            Set(snakeBitManager, "snakeBitPrefab", snake);
+            Set(snakeBitManager, "fullChargeBulletPrefab", full);
+            Set(shot, "kuchinawaSnakeBitPrefab", snake);
+            Set(shot, "kuchinawaFullBulletPrefab", full);
+            Set(shot, "kuchinawaSaberSlashPrefab", slash);
+            Set(shot, "kuchinawaSaberScarPrefab", scar);
+            Set(shot, "snakeBitManager", snakeBitManager);
+        }
+
+        /// <summary>
+        /// Kurama: the half-charge fan bullet and the full-charge orbiting souls: index 0 the normal ring (one layer of 4), 1..3 the
+        /// three rings of speed level MAX (index 1 carries the MAX layout).
+        /// </summary>
+        private static void KuramaPrefabs(PlayerShotManager shot, Transform prefabs)
+        {
+            GameObject half = ConvertBullet("ConvertKuramaHalfBullet", prefabs, SHOT_TYPE.KURAMA, true, 0.25f);
+            half.AddComponent<HalfConvertKuramaBullet>();
+            Set(shot, "kuramaHalfBulletPrefab", half);
+
+            var full = new GameObject[4];
+            for (int i = 0; i < full.Length; i++)
+            {
+                full[i] = ConvertBullet(i == 0 ? "ConvertKuramaOrbit" : "ConvertKuramaOrbitMax" + i, prefabs, SHOT_TYPE.KURAMA, false, 0.3f);
+                full[i].AddComponent<ConvertKuramaBulletFull>();
+            }
+            Set(shot, "kuramaFullBulletPrefabs", full);
+        }
+
+        /// <summary>
+        /// Wadatsumi: the bouncing full-charge bullet, the half-charge bubble shield that follows the player and blocks enemy
+        /// shots, and the flash it leaves on a blocked shot (pooled: ReturnToPoolAfterEffect).
+        /// </summary>
+        private static void WadatsumiPrefabs(PlayerShotManager shot, Transform prefabs)
+        {
+            GameObject full = ConvertBullet("ConvertWadatsumiFullBullet", prefabs, SHOT_TYPE.WADATSUMI, false, 0.9f);
+            full.AddComponent<ConvertWadatsumiBullet_Full>();
+            GameObject half = ConvertBullet("ConvertWadatsumiHalfBullet", prefabs, SHOT_TYPE.WADATSUMI, false, 1f);
+            half.AddComponent<ConvertWadatsumiBullet_Half>();
+            GameObject flash = Object("WadatsumiDefenseEffect", prefabs);
+            flash.AddComponent<SpriteRenderer>().sprite = Sprite("wadatsumi_defense");
+            Set(flash.AddComponent<ReturnToPoolAfterEffect>(), "effectDuration", 0.3f);
+
+            var settings = AssetData.Load<ConvertWadatsumiSettings>("Player/ConvertWadatsumiSettings");
+            settings.halfChargeDefenseEffectPrefab = flash;
+            Set(shot, "wadatsumiFullBulletPrefab", full);
+            Set(shot, "wadatsumiHalfBulletPrefab", half);
+            Set(shot, "wadatsumiSettings", settings);
+        }
+
+        /// <summary>
+        /// A convert bullet: tagged PlayerBullet, a sprite, a trigger circle (radius 0: the caller adds its own collider), a
+        /// kinematic Rigidbody2D so triggers fire, Pauser, and PlayerAttack_ConvertBullet of the shot type (power from the shot
+        /// manager).
+        /// </summary>
+        private static GameObject ConvertBullet(string name, Transform prefabs, SHOT_TYPE type, bool singleHit, float radius)
+        {
+            GameObject bullet = AttackBody(name, prefabs, radius);
+            bullet.AddComponent<Pauser>();
+            var attack = bullet.AddComponent<PlayerAttack_ConvertBullet>();
+            Set(attack, "characterType", type);
+            Set(attack, "isSingleHit", singleHit);
+            return bullet;
+        }
+
+        /// <summary>A player attack's body: tag PlayerBullet, a sprite named after it, a trigger circle (unless radius is 0), a kinematic Rigidbody2D.</summary>
+        private static GameObject AttackBody(string name, Transform prefabs, float radius)
+        {
+            GameObject go = Object(name, prefabs);
+            go.tag = "PlayerBullet";
+            go.AddComponent<SpriteRenderer>().sprite = Sprite(name);
+            if (radius > 0f)
+            {
+                go.AddComponent<CircleCollider2D>().radius = radius;
+                go.GetComponent<CircleCollider2D>().isTrigger = true;
+            }
+            go.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            return go;
+        }
+
+        /// <summary>
+        /// The bomb's effect prefabs: the beam (HoneGBoom) and blast (BombBoom) sprites that grow and fade, and the particle burst
+        /// (a ParticleSystem; ReturnToPoolAfterEffect stands for its stop action, which the stand-in system does not run).
+        /// </summary>
+        private static void BombEffects(PlayerBombManager bomb, Transform prefabs)
+        {
+            GameObject beam = Object("HoneGBoom", prefabs);
+            beam.AddComponent<SpriteRenderer>().sprite = Sprite("hone_g_boom");
+            GameObject blast = Object("BombBoom", prefabs);
+            blast.AddComponent<SpriteRenderer>().sprite = Sprite("bomb_boom");
+            GameObject particle = Object("BombParticle", prefabs);
+            particle.AddComponent<ParticleSystem>();
+            Set(particle.AddComponent<ReturnToPoolAfterEffect>(), "effectDuration", 1.5f);
+            Set(bomb, "honeGBoomPrefab", beam);
+            Set(bomb, "bombBoomPrefab", blast);
+            Set(bomb, "bombParticlePrefab", particle);
+        }
+
+        /// <summary>
+        /// The Konburst prefabs: the cut-in (RectTransform + Image + KonburstCutin, moved under the main canvas), then per shot type
+        /// Douji's burst (gone after the 5 s burst), Tsukumo's dolls, Kuchinawa's snake, Kurama's soul icons, Wadatsumi's
+        /// tamatebako and Hakumen's clone. The attacks carry PlayerAttack_Konburst of their type.
+        /// </summary>
+        private static void KonburstEffects(PlayerBombManager bomb, Transform prefabs)
+        {
+            GameObject cutin = UiObject("KonburstCutin", prefabs, size: new Vector2(1920f, 400f));
+            cutin.AddComponent<Image>().sprite = Sprite("konburst_cutin");
+            cutin.AddComponent<KonburstCutin>();
+            Set(bomb, "konburstCutinPrefab", cutin);
+
+            GameObject douji = KonburstAttack("DoujiKonburst", prefabs, SHOT_TYPE.DOUJI, 3f);
+            Set(douji.AddComponent<ReturnToPoolAfterEffect>(), "effectDuration", 5f);
+            Set(bomb, "doujiKonburstPrefab", douji);
+            GameObject doll = KonburstAttack("TsukumoKonburst", prefabs, SHOT_TYPE.TSUKUMO, 1f);
+            doll.AddComponent<KonburstTsukumoBullet>();
+            Set(bomb, "tsukumoKonburstPrefab", doll);
+
+            // The snake hangs 2 units below the player and reaches far down the field; the polygon is its hit area.
+            GameObject snake = KonburstAttack("KuchinawaKonburst", prefabs, SHOT_TYPE.KUCHINAWA, 0f);
+            PolygonCollider2D body = snake.AddComponent<PolygonCollider2D>();
+            body.points = new[] { new Vector2(-1f, -7f), new Vector2(1f, -7f), new Vector2(1f, 1f), new Vector2(-1f, 1f) };
+            body.isTrigger = true;
+            snake.AddComponent<CircleCollider2D>().isTrigger = true;
+            var snakeBullet = snake.AddComponent<KonburstKuchinawaBullet>();
+            Set(snakeBullet, "positionStrength", new Vector3(0.2f, 0.2f, 0f));
+            Set(snakeBullet, "rotationStrength", new Vector3(0f, 0f, 2f));
+            Set(bomb, "kuchinawaKonburstPrefab", snake);
+
+            // Kurama's icons: the burst disables each icon's first MonoBehaviour (its own motion) while it pulls them in.
+            var icons = new GameObject[3];
+            for (int i = 0; i < icons.Length; i++)
+            {
+                icons[i] = AttackBody("KuramaSoulIcon" + i, prefabs, 0.3f);
+                icons[i].AddComponent<KonburstKuramaBullet>();
+                Set(icons[i].AddComponent<PlayerAttack_Konburst>(), "characterType", SHOT_TYPE.KURAMA);
+            }
+            Set(bomb, "kuramaSoulBurstIconPrefabs", icons);
+
+            GameObject box = Object("WadatsumiTamatebako", prefabs);
+            box.AddComponent<SpriteRenderer>().sprite = Sprite("wadatsumi_tamatebako");
+            box.AddComponent<CircleCollider2D>().radius = 0.8f;
+            box.GetComponent<CircleCollider2D>().isTrigger = true;
+            box.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
+            box.AddComponent<KonburstWadatsumiBullet>();
+            Set(bomb, "wadatsumiTamatebakoPrefab", box);
+
+            Set(bomb, "hakumenClonePrefab", HakumenClonePrefab(prefabs));
+        }
+
+        /// <summary>A Konburst attack: a player attack body with PlayerAttack_Konburst of the type (hits each enemy once per burst).</summary>
+        private static GameObject KonburstAttack(string name, Transform prefabs, SHOT_TYPE type, float radius)
+        {
+            GameObject go = AttackBody(name, prefabs, radius);
+            Set(go.AddComponent<PlayerAttack_Konburst>(), "characterType", type);
+            return go;
+        }
+
+        /// <summary>Hakumen's clone: sprite, Animator with its six facing controllers, a "FirePoint" child; it fires the player's normal bullet.</summary>
+        private static GameObject HakumenClonePrefab(Transform prefabs)
+        {
+            GameObject clone = Object("HakumenClone", prefabs);
+            clone.AddComponent<SpriteRenderer>().sprite = Sprite("hakumen_clone");
+            clone.AddComponent<Animator>();
+            GameObject firePoint = Object("FirePoint", clone.transform);
+            firePoint.transform.localPosition = new Vector3(0f, -0.5f, 0f);
+            var follower = clone.AddComponent<KonburstHakumenBullet>();
+            Set(follower, "firePoint", firePoint.transform);
+            foreach (string facing in new[] { "Front", "FrontLeft", "FrontRight", "Back", "BackLeft", "BackRight" })
+                Set(follower, "animController" + facing, Controller("hakumen_clone_" + facing));
+            return clone;
         }
 
         private static RuntimeAnimatorController Controller(string name) => new RuntimeAnimatorController { name = name };

@@ -9,7 +9,7 @@ using static GameHostProgram.SceneBuilder;
 
 namespace GameHostProgram
 {
-    /// <summary>Title.unity: the title visual and logo, the menu buttons, the cursor, the gallery and music room panels, a system message, a persistent object.</summary>
+    /// <summary>Title.unity: the title visual and logo, the menu buttons, the cursor, the gallery and music room panels, a system message, a persistent object, the F12 debug menu.</summary>
     public static class TitleScene
     {
         public static void Setup()
@@ -47,6 +47,7 @@ namespace GameHostProgram
             cursor.AddComponent<CursorScaling>();
 
             Text("SystemMessage", canvas, "", new Vector2(0f, -400f)).gameObject.AddComponent<SystemMessage>();
+            Object("RuntimeDebugMenu").AddComponent<RuntimeDebugMenu>();
         }
 
         /// <summary>A menu button: label, hover scaling wired to pointer enter/exit and to selection.</summary>

@@ -3,7 +3,19 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using UnityEngine.InputSystem.Controls;
 using UnityEngine.StandIn;
+
+namespace UnityEngine.InputSystem.Controls
+{
+    public sealed class KeyControl
+    {
+        internal bool down, wasDown;
+        public bool isPressed => down;
+        public bool wasPressedThisFrame => down && !wasDown;
+        public bool wasReleasedThisFrame => !down && wasDown;
+    }
+}
 
 namespace UnityEngine.InputSystem
 {
@@ -14,14 +26,6 @@ namespace UnityEngine.InputSystem
         Digit1, Digit2, Digit3, Digit4, Digit5, Digit6, Digit7, Digit8, Digit9, Digit0,
         LeftShift, RightShift, LeftAlt, RightAlt, LeftCtrl, RightCtrl, Escape, LeftArrow, RightArrow, UpArrow, DownArrow, Backspace,
         F1, F2, F3, F4, F5, F6, F7, F8, F9, F10, F11, F12
-    }
-
-    public sealed class KeyControl
-    {
-        internal bool down, wasDown;
-        public bool isPressed => down;
-        public bool wasPressedThisFrame => down && !wasDown;
-        public bool wasReleasedThisFrame => !down && wasDown;
     }
 
     public sealed class Keyboard
@@ -259,5 +263,17 @@ namespace UnityEngine.InputSystem
             reference.action = action;
             return reference;
         }
+    }
+}
+
+namespace UnityEngine.InputSystem
+{
+    /// <summary>A serialized field that holds an action, or a reference to one.</summary>
+    public struct InputActionProperty
+    {
+        private readonly InputAction _action;
+        public InputActionProperty(InputAction action) { _action = action; }
+        public InputActionProperty(InputActionReference reference) { _action = reference != null ? reference.action : null; }
+        public InputAction action => _action;
     }
 }

@@ -286,6 +286,15 @@ namespace Cysharp.Threading.Tasks
             awaiter.GetResult();
         }
 
+        /// <summary>The same for a task with a result, which is handed to resultHandler when it completes.</summary>
+        public static System.Collections.IEnumerator ToCoroutine<T>(this UniTask<T> task, Action<T> resultHandler = null)
+        {
+            UniTask<T>.Awaiter awaiter = task.GetAwaiter();
+            while (!awaiter.IsCompleted) yield return null;
+            T result = awaiter.GetResult();
+            resultHandler?.Invoke(result);
+        }
+
         /// <summary>A token cancelled when the component (or its GameObject) is destroyed.</summary>
         public static CancellationToken GetCancellationTokenOnDestroy(this Component component)
         {

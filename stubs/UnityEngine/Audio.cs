@@ -77,9 +77,12 @@ namespace UnityEngine
 namespace UnityEngine.Video
 {
     /// <summary>Stand-in: plays nothing; keeps the play state.</summary>
+    public sealed class VideoClip : Object { }
+
     public sealed class VideoPlayer : Behaviour
     {
         public RenderTexture targetTexture;
+        public VideoClip clip;
         public bool isLooping = true;
         public bool isPlaying { get; private set; }
         public void Play() { isPlaying = true; }

@@ -54,6 +54,14 @@ namespace UnityEngine
 
     public static class RectTransformUtility
     {
+        /// <summary>The world point in screen pixels; without a camera (overlay canvas) a world unit is a screen pixel.</summary>
+        public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
+        {
+            if (cam == null) return new Vector2(worldPoint.x, worldPoint.y);
+            Vector3 screen = cam.WorldToScreenPoint(worldPoint);
+            return new Vector2(screen.x, screen.y);
+        }
+
         /// <summary>The screen point on the rect's plane, in the rect's local space. Without a camera (overlay canvas) a screen pixel is a world unit.</summary>
         public static bool ScreenPointToLocalPointInRectangle(RectTransform rect, Vector2 screenPoint, Camera cam, out Vector2 localPoint)
         {

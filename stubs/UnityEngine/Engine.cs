@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's player loop: object registry, Awake/OnEnable/Start/Update/LateUpdate/FixedUpdate/OnDisable/OnDestroy,
+// Stand-in for the Unity engine's player loop: object registry, Awake/OnEnable/Start/Update/LateUpdate/OnGUI/FixedUpdate/OnDisable/OnDestroy,
 // coroutines, end-of-frame destroys and logging. Not a Unity API: the host program drives it one frame at a time.
 using System;
 using System.Collections;
@@ -230,6 +230,9 @@ namespace UnityEngine.StandIn
             UpdateTasks?.Invoke();
             RunPass("LateUpdate");
             AfterLateUpdate?.Invoke();
+            Imgui.BeginPass();
+            RunPass("OnGUI");
+            Imgui.EndPass();
             foreach (Coroutine c in coroutines.ToList()) if (c.waitingFor is WaitForEndOfFrame) Advance(c);
             ProcessDestroys();
             EndOfFrame?.Invoke();

@@ -289,5 +289,14 @@ namespace UnityEngine
         public static float value => (float)rng.NextDouble();
         public static float Range(float min, float max) => min + (max - min) * (float)rng.NextDouble();
         public static int Range(int min, int max) => max <= min ? min : rng.Next(min, max);
+        /// <summary>A point spread evenly over the disc of radius 1 (the square root keeps the density uniform).</summary>
+        public static Vector2 insideUnitCircle
+        {
+            get
+            {
+                float r = Mathf.Sqrt((float)rng.NextDouble()), a = (float)rng.NextDouble() * 2f * Mathf.PI;
+                return new Vector2(r * Mathf.Cos(a), r * Mathf.Sin(a));
+            }
+        }
     }
 }

@@ -50,6 +50,14 @@ namespace UnityEngine
         public void SetAsFirstSibling() { if (_parent == null) return; _parent.children.Remove(this); _parent.children.Insert(0, this); }
         public void SetAsLastSibling() { if (_parent == null) return; _parent.children.Remove(this); _parent.children.Add(this); }
 
+        /// <summary>True for the parent itself and for any child or deeper descendant of it.</summary>
+        public bool IsChildOf(Transform parent)
+        {
+            if (parent == null) return false;
+            for (Transform t = this; t != null; t = t._parent) if (ReferenceEquals(t, parent)) return true;
+            return false;
+        }
+
         public Transform Find(string n)
         {
             foreach (Transform c in children) if (c.gameObject.name == n) return c;
