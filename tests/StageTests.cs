@@ -11,35 +11,6 @@ namespace GameTests
     /// <summary>Jobs C2-C10 on the Stage01 setup: input, movement, shots, hits, grace bomb, pickups, pool, pause, continue; then their rules.</summary>
     public class StageTests
     {
-        /// <summary>Stage01 with a new run's state, without the shooter and the small enemies unless asked for.</summary>
-        private static GameHost Stage(bool quiet = true, System.Action beforeStart = null)
-        {
-            GameHost host = Boot("Stage01", () =>
-            {
-                PlayerInfoManager.ResetInfo();
-                PlayerInfoManager.g_gameMode = PlayerInfoManager.GameMode.Normal;
-                beforeStart?.Invoke();
-            });
-            if (quiet)
-            {
-                foreach (string name in new[] { "TOTengukun", "Kooni1", "Kooni2" }) Object.Destroy(GameObject.Find(name));
-            }
-            host.Step(2);
-            return host;
-        }
-
-        private static Transform PlayerTransform => PlayerAccess.GetGameObject().transform;
-
-        /// <summary>An enemy bullet from the pool, laid on the given point.</summary>
-        private static EnemyBullet Bullet(Vector3 position, int power)
-        {
-            GameObject prefab = Find<Transform>("PenLightA").gameObject;
-            var bullet = ObjectPooler.Instance.SpawnFromPool(prefab, position, Quaternion.identity).GetComponent<EnemyBullet>();
-            bullet.SetPoolPrefab(prefab);
-            bullet.SetPower(power);
-            return bullet;
-        }
-
         private static int ActiveIcons(string root) => GameObject.Find(root).GetComponentsInChildren<Image>().Length;
 
         [Fact]

@@ -23,6 +23,35 @@ namespace GameTests
             return GameHost.Boot(scene, beforeStart, TextWriter.Null);
         }
 
+        /// <summary>Stage01 with a new run's state, without the shooter and the small enemies unless asked for.</summary>
+        public static GameHost Stage(bool quiet = true, System.Action beforeStart = null)
+        {
+            GameHost host = Boot("Stage01", () =>
+            {
+                PlayerInfoManager.ResetInfo();
+                PlayerInfoManager.g_gameMode = PlayerInfoManager.GameMode.Normal;
+                beforeStart?.Invoke();
+            });
+            if (quiet)
+            {
+                foreach (string name in new[] { "TOTengukun", "Kooni1", "Kooni2" }) Object.Destroy(GameObject.Find(name));
+            }
+            host.Step(2);
+            return host;
+        }
+
+        public static Transform PlayerTransform => PlayerAccess.GetGameObject().transform;
+
+        /// <summary>An enemy bullet from the pool, laid on the given point.</summary>
+        public static EnemyBullet Bullet(Vector3 position, int power)
+        {
+            GameObject prefab = Find<Transform>("PenLightA").gameObject;
+            var bullet = ObjectPooler.Instance.SpawnFromPool(prefab, position, Quaternion.identity).GetComponent<EnemyBullet>();
+            bullet.SetPoolPrefab(prefab);
+            bullet.SetPower(power);
+            return bullet;
+        }
+
         public static bool Logged(string fragment) => Engine.LogLines.Any(l => l.Contains(fragment));
 
         /// <summary>The one-shots channel ch of the SoundManager has started and is still sounding.</summary>
