@@ -751,6 +751,9 @@ public class BombKonburstOrchestrator : MonoBehaviour
     /// </summary>
     public void NotifySlotSequenceFinished()
     {
+        // 結果表示が終わった（またはリールがなく回せなかった）ので、スロットの表示を閉じる
+        HideWadatsumiSlot();
+        Debug.Log("ワダツミのスロットが終了しました。");
     }
 
     public void StartWadatsumiSlotSequence()

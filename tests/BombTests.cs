@@ -79,6 +79,7 @@ namespace GameTests
             Assert.NotNull(GameObject.Find("WadatsumiSlot"));
             host.Step(400);
             Assert.True(Logged("スロット結果: "));
+            Assert.True(Logged("ワダツミのスロットが終了しました。"));
             Assert.Null(GameObject.Find("WadatsumiSlot"));
             string result = UnityEngine.StandIn.Engine.LogLines.First(l => l.Contains("スロット結果: "));
             if (result.Contains("GoldenHeart")) Assert.Equal(8, PlayerAccess.GetHealth().GetCurrentMaxHealth());
