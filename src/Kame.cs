@@ -3,7 +3,6 @@ using DG.Tweening;
 using System;
 using System.Threading;
 using UnityEngine;
-using UnityEngine.Animations;
 
 public class Kame : EnemyBase
 {

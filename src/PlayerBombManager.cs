@@ -259,6 +259,46 @@ public class PlayerBombManager : MonoBehaviour, BombKonburstOrchestrator.IBombKo
         OnBombEnd?.Invoke();
     }
 
+    /// <summary>実行時状態からボム数を読み直して表示し直す（テストモード開始時など）</summary>
+    public void ReapplyBombFromRuntime()
+    {
+        bombKonburstLogic.InitializeBombCount(PlayerInfoStateSync.GetBombCount(PlayerAccess.GetRuntimeState()));
+        bombKonburstView?.UpdateBombIcon(GetBombNum());
+    }
+
+    /// <summary>ボムを使える状態に戻す</summary>
+    public void EnableBomb()
+    {
+        bombKonburstLogic.SetCanBomb(true);
+        inputHandler?.SetBombInputEnabled(true);
+    }
+
+    /// <summary>
+    /// ボム・魂バーストの演出をすべて止めて後片付けする（無敵・ボム禁止・隠したオブジェクトも戻す）
+    /// </summary>
+    public void ForceStopAllEffects()
+    {
+        StopAllCoroutines();
+        if (bombKonburstOrchestrator != null)
+        {
+            bombKonburstOrchestrator.StopAllCoroutines();
+            bombKonburstOrchestrator.CancelKuramaEffect();
+            bombKonburstOrchestrator.DestroyAllSpawnedEffects();
+            bombKonburstOrchestrator.HideWadatsumiSlot();
+            bombKonburstOrchestrator.ResetHakumenClones();
+        }
+
+        if (sceneBindings != null)
+        {
+            sceneBindings.BombCollision?.SetActive(false);
+            sceneBindings.KonBurstCollision?.SetActive(false);
+        }
+
+        PlayerAccess.GetHealth()?.SetSuperMode(false);
+        bombKonburstLogic.SetCanBomb(true);
+        InvokeOnBombEnd();
+    }
+
     /// <summary>魂バーストゲージを MAX にする</summary>
     public void SetKonburstGaugeMax()
     {

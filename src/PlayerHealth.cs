@@ -59,10 +59,7 @@ public class PlayerHealth : MonoBehaviour, PlayerHealthLogic.IPlayerHealthCombat
         config = root != null ? root.Config : null;
         inputHandler = root != null ? root.InputHandler : GetComponent<PlayerInputHandler>();
 
-        PlayerRuntimeState state = PlayerAccess.GetRuntimeState();
-        maxHealth = PlayerInfoStateSync.GetMaxHealth(state);
-        currentHealth = PlayerInfoStateSync.GetCurrentHealth(state);
-        IsShielded = PlayerInfoStateSync.GetIsShielded(state);
+        ReadStateFromRuntime();
         IsHealthInitialized = true;
 
         healthLogic?.Bind(this, transform);
@@ -79,6 +76,25 @@ public class PlayerHealth : MonoBehaviour, PlayerHealthLogic.IPlayerHealthCombat
 
         BuildHearts();
         UpdateHeartUI();
+    }
+
+    /// <summary>
+    /// 実行時状態から体力・盾を読み直して表示し直す（テストモード開始時など）
+    /// </summary>
+    public void ReapplyStateFromRuntime()
+    {
+        ReadStateFromRuntime();
+        IsDeath = false;
+        BuildHearts();
+        UpdateHeartUI();
+    }
+
+    private void ReadStateFromRuntime()
+    {
+        PlayerRuntimeState state = PlayerAccess.GetRuntimeState();
+        maxHealth = PlayerInfoStateSync.GetMaxHealth(state);
+        currentHealth = PlayerInfoStateSync.GetCurrentHealth(state);
+        IsShielded = PlayerInfoStateSync.GetIsShielded(state);
     }
 
     public int GetCurrentHealth()

@@ -141,6 +141,13 @@ public class PlayerMovement : MonoBehaviour, IPlayerPositionHistory
         return movementLogic.GetSpeedLevel();
     }
 
+    /// <summary>スピードレベルを設定する（範囲外はエラー）</summary>
+    public void SetSpeedLevel(int level)
+    {
+        movementLogic.SetSpeedLevel(level);
+        RefreshSpeedView();
+    }
+
     /// <summary>スピードレベルを1上げる（上がったときはエフェクトと SE）</summary>
     public void LevelupMoveSpeed()
     {

@@ -247,6 +247,26 @@ public class PlayerShotManager : MonoBehaviour, ConvertShotStateMachine.IConvert
         isShotForbidden = forbidden;
     }
 
+    /// <summary>ショットを撃てる状態に戻す（テストモード開始時など）</summary>
+    public void EnableShot()
+    {
+        isShotForbidden = false;
+        inputHandler?.SetShotInputEnabled(true);
+    }
+
+    /// <summary>
+    /// 溜め撃ちの状態・フィールド・スネークビットを初期状態に戻す（テストモードの出入りなど）
+    /// </summary>
+    public void ForceReset()
+    {
+        isShotHeld = false;
+        activeKuramaFullChargeBulletCount = 0;
+        activeKuchinawaHalfChargeCount = 0;
+        convertShotStateMachine.ResetChargeState();
+        shotView?.ApplyKonFieldDisabledVisual();
+        snakeBitManager?.ForceReset();
+    }
+
     /// <summary>ショットレベルを1上げる</summary>
     public void LevelupNormalShot()
     {
@@ -271,7 +291,7 @@ public class PlayerShotManager : MonoBehaviour, ConvertShotStateMachine.IConvert
         SetNormalShotLevel(MaxNormalShotLevel);
     }
 
-    private void SetNormalShotLevel(int level)
+    public void SetNormalShotLevel(int level)
     {
         normalShotLevel = level;
         PlayerInfoStateSync.SetShotLevel(PlayerAccess.GetRuntimeState(), normalShotLevel);

@@ -160,7 +160,8 @@ public class SceneToggleManager : MonoBehaviour
             StopTestModeCombatEffects();
 
             if (SoundManager.Instance != null) {
-                SoundManager.Instance.Stop(SoundBGM.BGM_SELECT);
+                // StopBGM stops whichever music channel is playing; Stop takes a channel, not a BGM id.
+                SoundManager.Instance.StopBGM();
             }
 
             // 1. 選択シーンのオブジェクトを先に非表示

@@ -483,6 +483,9 @@ namespace DG.Tweening
         public static Tweener DOScale(this Transform target, Vector3 endValue, float duration) =>
             TweenManager.For(TweenManager.Make(() => target.localScale, v => target.localScale = v, endValue, duration, Vector3.LerpUnclamped), target);
 
+        public static Tweener DOScaleX(this Transform target, float endValue, float duration) =>
+            TweenManager.For(TweenManager.Make(() => target.localScale.x, v => { Vector3 s = target.localScale; s.x = v; target.localScale = s; }, endValue, duration, Mathf.LerpUnclamped), target);
+
         public static Tweener DOMove(this Transform target, Vector3 endValue, float duration) =>
             TweenManager.For(TweenManager.Make(() => target.position, v => target.position = v, endValue, duration, Vector3.LerpUnclamped), target);
 

@@ -277,3 +277,15 @@ namespace UnityEngine.InputSystem
         public InputAction action => _action;
     }
 }
+
+namespace UnityEngine
+{
+    /// <summary>Keys of the old input manager that the game reads.</summary>
+    public enum KeyCode { Q, W }
+
+    /// <summary>The old input manager, read from the same keyboard as the Input System.</summary>
+    public static class Input
+    {
+        public static bool GetKey(KeyCode key) => InputSystem.Keyboard.current[key == KeyCode.Q ? InputSystem.Key.Q : InputSystem.Key.W].isPressed;
+    }
+}

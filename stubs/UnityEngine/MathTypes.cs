@@ -153,6 +153,7 @@ namespace UnityEngine
     {
         public float x, y, z, w;
         public Vector4(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
+        public static implicit operator Vector4(Color c) => new Vector4(c.r, c.g, c.b, c.a);
     }
 
     public struct Quaternion

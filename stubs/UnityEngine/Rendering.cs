@@ -67,6 +67,7 @@ namespace UnityEngine
         [NonSerialized] private bool instanced; // a clone shares the material, and copies it on its own first read
         public bool enabled { get; set; } = true;
         public int sortingOrder { get; set; }
+        public int sortingLayerID { get; set; }
         public string sortingLayerName { get; set; } = "Default";
         /// <summary>Reading gives this renderer its own copy of the assigned material (once), as Unity does.</summary>
         public Material material
@@ -191,5 +192,6 @@ namespace UnityEngine.VFX
         public void Stop() { }
         public void SetFloat(string name, float f) { }
         public void SetVector3(string name, Vector3 v) { }
+        public void SetVector4(string name, Vector4 v) { }
     }
 }

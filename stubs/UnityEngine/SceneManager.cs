@@ -17,6 +17,12 @@ namespace UnityEngine.SceneManagement
         public bool isLoaded => Data != null && Data.loaded;
         public bool IsValid() => Data != null;
         public int buildIndex => Data != null ? Data.buildIndex : -1;
+        public void GetRootGameObjects(System.Collections.Generic.List<GameObject> rootGameObjects)
+        {
+            rootGameObjects.Clear();
+            rootGameObjects.AddRange(GetRootGameObjects());
+        }
+
         public GameObject[] GetRootGameObjects()
         {
             int h = handle;

@@ -105,6 +105,7 @@ namespace UnityEngine
         public Vector3 up { get => rotation * Vector3.up; set => rotation = Quaternion.FromToRotation(Vector3.up, value); }
         public Vector3 right => rotation * Vector3.right;
         public void Rotate(float x, float y, float z) => localRotation = localRotation * Quaternion.Euler(x, y, z);
+        public void Rotate(Vector3 eulers) => Rotate(eulers.x, eulers.y, eulers.z);
     }
 
     public sealed class RectTransform : Transform

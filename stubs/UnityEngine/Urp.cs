@@ -4,6 +4,8 @@ namespace UnityEngine.Rendering.Universal
     public class UniversalAdditionalCameraData : Behaviour
     {
         public bool renderPostProcessing { get; set; } = true;
+        public bool requiresDepthTexture { get; set; } = true;
+        public bool requiresColorTexture { get; set; } = true;
     }
 
     public static class CameraExtensions
