@@ -9,8 +9,8 @@ using UnityEngine.UI;
 /// <summary>
 /// 全ボスの基底クラス。
 /// HPバー、HPによるフェーズ移行(Phase1→Phase2→Phase3)と狂化、無敵状態、撃ったボス弾の管理、
-/// 共通の移動・攻撃（LoopMove / MoveToCenter / ChargeAtPlayer / 乱射・狙い撃ち）、パートナーボスとの連携を受け持つ。
-/// 各フェーズの行動は派生クラスが Phase1/Phase2/Phase3 を上書きして実装する。
+/// 共通の移動（LoopMove / MoveToCenter / ChargeAtPlayer）と警告演出、パートナーボスとの連携を受け持つ。
+/// 各フェーズ・攻撃・狂化中の行動は派生クラスが Phase1/Phase2/Phase3 などを上書きして実装する。
 /// </summary>
 public abstract class BossBase : EnemyBase
 {
@@ -20,6 +20,8 @@ public abstract class BossBase : EnemyBase
     private const float WEAKENED_HP_MARGIN = 0.02f;
     // 弾リストの掃除を行う登録数の間隔
     private const int BULLET_LIST_PRUNE_INTERVAL = 64;
+    // 最終フェーズの番号
+    private const int FINAL_PHASE = 3;
 
     [Header("ボス設定")]
     [SerializeField, Tooltip("HPバー。値は 現在HP / 最大HP (0〜1) で表示します。")]
@@ -47,9 +49,7 @@ public abstract class BossBase : EnemyBase
     [SerializeField, Tooltip("パートナーが生きている間は無敵になるか")]
     protected bool isInvincibleByPartner = false;
 
-    [Header("ボス共通攻撃設定")]
-    [SerializeField, Tooltip("標準の Shot で使う乱射の弾速")]
-    private float defaultWildlyShotSpeed = 4f;
+    [Header("狂化設定")]
     [SerializeField, Tooltip("狂化中の移動時間(秒)")]
     private float berserkMoveDuration = 0.6f;
 
@@ -81,9 +81,6 @@ public abstract class BossBase : EnemyBase
         get { return partnerBoss; }
         set { partnerBoss = value; }
     }
-
-    /// <summary>このボスのフェーズ数</summary>
-    protected virtual int MaxPhase => 3;
 
     private readonly HashSet<GameObject> bulletList = new HashSet<GameObject>();
     private int bulletsSinceLastPrune = 0;
@@ -153,7 +150,7 @@ public abstract class BossBase : EnemyBase
             int startPhase = 1;
             if (DebugSettings.IsDebugActive && DebugSettings.BossStartPhase > 1)
             {
-                startPhase = Mathf.Min(DebugSettings.BossStartPhase, MaxPhase);
+                startPhase = Mathf.Min(DebugSettings.BossStartPhase, FINAL_PHASE);
             }
 
             if (startPhase > 1)
@@ -233,45 +230,11 @@ public abstract class BossBase : EnemyBase
     }
 
     /// <summary>
-    /// フェーズ1の行動。標準では移動と攻撃(Shot)を交互に繰り返す。
+    /// 各フェーズの行動。派生クラスが上書きする（フェーズ移行・死亡で phaseCts がキャンセルされるまで続ける）。
     /// </summary>
-    protected virtual async UniTask Phase1()
-    {
-        while (!bDeath)
-        {
-            await LoopMove(1.5f, 0.5f);
-            await Shot();
-        }
-    }
-
-    /// <summary>
-    /// フェーズ2の行動。標準では警告の後、中央からの攻撃と移動を繰り返す。
-    /// </summary>
-    protected virtual async UniTask Phase2()
-    {
-        Warning().Forget();
-        while (!bDeath)
-        {
-            await MoveToCenter(1.0f);
-            await Shot();
-            await LoopMove(1.0f, 0.3f);
-            await SnipeShot();
-        }
-    }
-
-    /// <summary>
-    /// フェーズ3の行動。標準では乱射と狙い撃ちを短い間隔で繰り返す。
-    /// </summary>
-    protected virtual async UniTask Phase3()
-    {
-        while (!bDeath)
-        {
-            await LoopMove(0.8f, 0.2f);
-            await WildlyShot(defaultWildlyShotSpeed * 1.5f);
-            await SnipeShot();
-            await GenerateBerserkBullet(1.0f);
-        }
-    }
+    protected virtual UniTask Phase1() => UniTask.CompletedTask;
+    protected virtual UniTask Phase2() => UniTask.CompletedTask;
+    protected virtual UniTask Phase3() => UniTask.CompletedTask;
 
     /// <summary>
     /// 狂化中の行動。左右への素早い移動・ガトリング・狂化弾を繰り返す。
@@ -296,7 +259,7 @@ public abstract class BossBase : EnemyBase
             return;
 
         float maxHp = GetMaxHp();
-        if (currentPhase < MaxPhase)
+        if (currentPhase < FINAL_PHASE)
         {
             if (hp <= maxHp * GetPhaseEndRate(currentPhase))
             {
@@ -320,7 +283,7 @@ public abstract class BossBase : EnemyBase
     {
         if (bDeath || _phaseChangeInitiatedForCurrentPhase)
             return;
-        if (currentPhase >= MaxPhase)
+        if (currentPhase >= FINAL_PHASE)
             return;
 
         _phaseChangeInitiatedForCurrentPhase = true;
@@ -424,7 +387,7 @@ public abstract class BossBase : EnemyBase
     {
         if (!bIsWeakened) return;
         float maxHp = GetMaxHp();
-        float endRate = phase < MaxPhase ? GetPhaseEndRate(phase) : 0f;
+        float endRate = phase < FINAL_PHASE ? GetPhaseEndRate(phase) : 0f;
         float weakenedHp = maxHp * (endRate + WEAKENED_HP_MARGIN);
         if (hp > weakenedHp)
         {
@@ -487,7 +450,7 @@ public abstract class BossBase : EnemyBase
             return;
 
         hp -= value;
-        if (isPhaseRunnerActive && currentPhase >= 1 && currentPhase < MaxPhase)
+        if (isPhaseRunnerActive && currentPhase >= 1 && currentPhase < FINAL_PHASE)
         {
             hp = Mathf.Max(hp, GetMaxHp() * GetPhaseEndRate(currentPhase));
         }
@@ -763,7 +726,7 @@ public abstract class BossBase : EnemyBase
     }
 
     /// <summary>
-    /// 溜め（震え）の後、溜め開始時のプレイヤーの方向へ突進する。壁があれば手前で止まり、画面を揺らす。
+    /// 溜め（震え）の後、溜め終わりのプレイヤーの位置へ一定の速度で突進する。
     /// </summary>
     /// <param name="chargeUpDuration">溜め時間(秒)</param>
     /// <param name="speed">突進速度(単位/秒)</param>
@@ -776,221 +739,38 @@ public abstract class BossBase : EnemyBase
         // 溜め：その場で震える
         transform.DOKill();
         Vector3 startPosition = transform.position;
-        transform.DOShakePosition(chargeUpDuration, 0.3f, 20).ToUniTask(TweenCancelBehaviour.Kill, token).Forget();
-        SoundManager.Instance?.PlaySFX((int)AudioChannel.SFX_ENEMY, 90);
+        transform.DOShakePosition(chargeUpDuration, 0.3f, 20).SetLink(gameObject).ToUniTask(TweenCancelBehaviour.Kill, token).Forget();
 
         await UniTask.Delay(TimeSpan.FromSeconds(chargeUpDuration), cancellationToken: token);
-        if (this == null) return;
+        if (this == null || player == null) return;
         transform.DOKill();
         transform.position = startPosition;
 
-        // 溜め終わりのプレイヤーの方向へ突進する
-        if (player == null) return;
-        Vector3 direction = player.transform.position - transform.position;
-        direction.z = 0f;
-        if (direction == Vector3.zero) direction = Vector3.down;
-        direction = direction.normalized;
-
-        RaycastHit2D hit = Physics2D.Raycast((Vector2)transform.position + (Vector2)direction * 0.1f, direction, 40f, LayerMask.GetMask("Wall"));
-        Vector3 targetPosition;
-        if (hit.collider != null)
-        {
-            // 壁にめり込まないよう手前で止まる
-            float wallThickness = 1.2f;
-            targetPosition = (Vector3)(hit.point - (Vector2)direction * wallThickness);
-        }
-        else
-        {
-            targetPosition = player.transform.position;
-        }
+        // 溜め終わりのプレイヤーの位置へ突進する
+        Vector3 targetPosition = player.transform.position;
         targetPosition.z = transform.position.z;
-
         float moveTime = Vector3.Distance(transform.position, targetPosition) / Mathf.Max(0.01f, speed);
-        SoundManager.Instance?.PlaySFX((int)AudioChannel.SFX_ENEMY, 91);
         await transform.DOMove(targetPosition, moveTime).SetEase(Ease.Linear).SetLink(gameObject)
             .ToUniTask(TweenCancelBehaviour.KillAndCancelAwait, token);
-
-        if (hit.collider != null)
-        {
-            ShakeMainCamera(0.2f, 0.5f, 10, 90);
-            SoundManager.Instance?.PlaySFX((int)AudioChannel.SFX_ENEMY, 73);
-        }
-    }
-
-    /// <summary>
-    /// 狂化中の移動。今いる場所以外の定位置へ素早く移動し、interval 秒待つ。
-    /// </summary>
-    protected virtual async UniTask LoopMoveBerserk(float duration = 0, float interval = .5f)
-    {
-        CancellationToken token = GetPhaseToken();
-        if (EnemyManager.Instance != null)
-        {
-            int currentId = GetNearId();
-            int targetId;
-            do
-            {
-                targetId = UnityEngine.Random.Range(0, 3);
-            }
-            while (targetId == currentId);
-
-            Vector3 target = EnemyManager.Instance.GetControlPointPos(targetId);
-            target.z = transform.position.z;
-            transform.DOKill();
-            if (duration <= 0f)
-            {
-                transform.position = target;
-            }
-            else
-            {
-                await transform.DOMove(target, duration).SetEase(Ease.OutQuad).SetLink(gameObject)
-                    .ToUniTask(TweenCancelBehaviour.KillAndCancelAwait, token);
-            }
-        }
-
-        await UniTask.Delay(TimeSpan.FromSeconds(interval), cancellationToken: token);
     }
     #endregion
 
     #region 攻撃
     /// <summary>
-    /// 標準の攻撃の組み合わせ（乱射 → 狙い撃ち → 固有攻撃）。
+    /// 攻撃の組み合わせと各攻撃。使うボスが上書きする。
     /// </summary>
-    protected virtual async UniTask Shot()
-    {
-        await WildlyShot(defaultWildlyShotSpeed);
-        await SnipeShot();
-        await OriginalShot();
-    }
+    protected virtual UniTask Shot() => UniTask.CompletedTask;
+    protected virtual UniTask WildlyShot(float speed) => UniTask.CompletedTask;
+    protected virtual UniTask SnipeShot() => UniTask.CompletedTask;
+    protected virtual UniTask OriginalShot() => UniTask.CompletedTask;
 
     /// <summary>
-    /// 全方位の乱射。1回ごとに半分の間隔だけずらして3回撃つ。
+    /// 狂化中の移動・ガトリング・狂化弾。使うボスが上書きする（狂化弾は標準では duration 秒待つだけ）。
     /// </summary>
-    protected virtual async UniTask WildlyShot(float speed)
-    {
-        CancellationToken token = GetPhaseToken();
-        GameObject bulletPrefab = GetBossBulletPrefab(BULLET_TYPE.Wildly_Normal);
-        if (bulletPrefab == null)
-        {
-            // 呼び出し側のループが空回りしないよう、撃たずに待ってから戻る
-            await UniTask.Delay(TimeSpan.FromSeconds(1.0f), cancellationToken: token);
-            return;
-        }
-
-        int wayNum = Mathf.Max(1, wildlyShotWayNum);
-        float step = 360f / wayNum;
-        for (int j = 0; j < 3; j++)
-        {
-            float offset = (j % 2 == 0) ? 0f : step * 0.5f;
-            for (int i = 0; i < wayNum; i++)
-            {
-                Vector3 dir = Quaternion.Euler(0, 0, offset + step * i) * Vector3.down;
-                FireBossBullet(bulletPrefab, dir, speed);
-            }
-            SoundManager.Instance?.PlaySFX((int)AudioChannel.ENEMY_SHOT, 40);
-            await UniTask.Delay(TimeSpan.FromSeconds(0.3f), cancellationToken: token);
-        }
-        await UniTask.Delay(TimeSpan.FromSeconds(0.5f), cancellationToken: token);
-    }
-
-    /// <summary>
-    /// プレイヤーを狙った3way弾の連射。
-    /// </summary>
-    protected virtual async UniTask SnipeShot()
-    {
-        CancellationToken token = GetPhaseToken();
-        GameObject bulletPrefab = GetBossBulletPrefab(BULLET_TYPE.Snipe_Normal);
-        if (bulletPrefab == null)
-        {
-            // 呼び出し側のループが空回りしないよう、撃たずに待ってから戻る
-            await UniTask.Delay(TimeSpan.FromSeconds(1.0f), cancellationToken: token);
-            return;
-        }
-
-        int chain = 5;
-        float spreadAngle = 15f;
-        for (int j = 0; j < chain; j++)
-        {
-            Vector3 aim = GetDirectionToPlayer();
-            for (int i = -1; i <= 1; i++)
-            {
-                FireBossBullet(bulletPrefab, Quaternion.Euler(0, 0, spreadAngle * i) * aim, snipeShotSpeed);
-            }
-            SoundManager.Instance?.PlaySFX((int)AudioChannel.ENEMY_SHOT, 40);
-            await UniTask.Delay(TimeSpan.FromSeconds(DAMAGE_SFX_COOLDOWN * 4f), cancellationToken: token);
-        }
-        await UniTask.Delay(TimeSpan.FromSeconds(0.5f), cancellationToken: token);
-    }
-
-    /// <summary>
-    /// ボス固有の攻撃。標準では回転しながら撃つ渦巻き弾。
-    /// </summary>
-    protected virtual async UniTask OriginalShot()
-    {
-        CancellationToken token = GetPhaseToken();
-        GameObject bulletPrefab = GetBossBulletPrefab(BULLET_TYPE.Wildly_Normal);
-        if (bulletPrefab == null)
-        {
-            // 呼び出し側のループが空回りしないよう、撃たずに待ってから戻る
-            await UniTask.Delay(TimeSpan.FromSeconds(1.0f), cancellationToken: token);
-            return;
-        }
-
-        int bulletCount = 36;
-        float angleStep = 20f;
-        for (int i = 0; i < bulletCount; i++)
-        {
-            Vector3 dir = Quaternion.Euler(0, 0, angleStep * i) * Vector3.down;
-            FireBossBullet(bulletPrefab, dir, defaultWildlyShotSpeed);
-            if (i % 4 == 0) SoundManager.Instance?.PlaySFX((int)AudioChannel.ENEMY_SHOT, 40);
-            await UniTask.Delay(TimeSpan.FromSeconds(0.05f), cancellationToken: token);
-        }
-        await UniTask.Delay(TimeSpan.FromSeconds(0.5f), cancellationToken: token);
-    }
-
-    /// <summary>
-    /// 狂化弾。大玉弾を全方位に撃ち、duration 秒待つ。
-    /// </summary>
-    protected virtual async UniTask GenerateBerserkBullet(float duration)
-    {
-        CancellationToken token = GetPhaseToken();
-        GameObject bulletPrefab = GetBossBulletPrefab(BULLET_TYPE.Wildly_Big);
-        if (bulletPrefab != null)
-        {
-            int wayNum = 12;
-            float offset = UnityEngine.Random.Range(0f, 360f / wayNum);
-            for (int i = 0; i < wayNum; i++)
-            {
-                Vector3 dir = Quaternion.Euler(0, 0, offset + 360f / wayNum * i) * Vector3.down;
-                FireBossBullet(bulletPrefab, dir, defaultWildlyShotSpeed);
-            }
-            SoundManager.Instance?.PlaySFX((int)AudioChannel.ENEMY_SHOT, 40);
-        }
-        await UniTask.Delay(TimeSpan.FromSeconds(duration), cancellationToken: token);
-    }
-
-    /// <summary>
-    /// 狂化中のガトリング。プレイヤーを狙った単発弾を素早く連射する。
-    /// </summary>
-    protected virtual async UniTask BerserkGatling()
-    {
-        CancellationToken token = GetPhaseToken();
-        GameObject bulletPrefab = GetBossBulletPrefab(BULLET_TYPE.Snipe_Normal);
-        if (bulletPrefab == null)
-        {
-            // 呼び出し側のループが空回りしないよう、撃たずに待ってから戻る
-            await UniTask.Delay(TimeSpan.FromSeconds(1.0f), cancellationToken: token);
-            return;
-        }
-
-        int chain = 8;
-        for (int i = 0; i < chain; i++)
-        {
-            FireBossBullet(bulletPrefab, GetDirectionToPlayer(), snipeShotSpeed * 1.25f);
-            SoundManager.Instance?.PlaySFX((int)AudioChannel.ENEMY_SHOT, 40);
-            await UniTask.Delay(TimeSpan.FromSeconds(0.1f), cancellationToken: token);
-        }
-        await UniTask.Delay(TimeSpan.FromSeconds(0.5f), cancellationToken: token);
-    }
+    protected virtual UniTask LoopMoveBerserk(float duration = 0, float interval = .5f) => UniTask.CompletedTask;
+    protected virtual UniTask BerserkGatling() => UniTask.CompletedTask;
+    protected virtual UniTask GenerateBerserkBullet(float duration) =>
+        UniTask.Delay(TimeSpan.FromSeconds(duration), cancellationToken: GetPhaseToken());
 
     /// <summary>
     /// 警告演出。警告表示を出し、ボスを赤く点滅させる。
@@ -1025,50 +805,6 @@ public abstract class BossBase : EnemyBase
             if (sp != null) sp.color = new Color(baseColor.r, baseColor.g, baseColor.b, sp.color.a);
             if (warningObject != null) Destroy(warningObject);
         }
-    }
-
-    /// <summary>
-    /// EnemyManager からボス弾のプレハブを取得する。
-    /// </summary>
-    protected GameObject GetBossBulletPrefab(BULLET_TYPE type)
-    {
-        GameObject prefab = EnemyManager.Instance != null ? EnemyManager.Instance.GetBulletPrefab((int)type) : null;
-        if (prefab == null)
-        {
-            Debug.LogError($"{name}: 弾のプレハブ({type})が取得できませんでした。", this);
-        }
-        return prefab;
-    }
-
-    /// <summary>
-    /// ボス弾を1発撃ち、リストに登録する。
-    /// </summary>
-    protected GameObject FireBossBullet(GameObject prefab, Vector3 direction, float speed)
-    {
-        GameObject obj = InstantiateAndRegisterBullet(prefab, transform.position, Quaternion.identity);
-        if (obj == null) return null;
-
-        EnemyBullet bullet = obj.GetComponent<EnemyBullet>();
-        if (bullet != null)
-        {
-            bullet.SetSpeed(speed);
-            bullet.SetVelocity(direction);
-            bullet.SetPower(enemyData != null ? enemyData.Attack : 1);
-        }
-        return obj;
-    }
-
-    /// <summary>
-    /// プレイヤーへの向き（プレイヤーがいない・重なっている場合は真下）。
-    /// </summary>
-    protected Vector3 GetDirectionToPlayer()
-    {
-        GameObject player = PlayerAccess.GetGameObject();
-        if (player == null) return Vector3.down;
-        Vector3 dir = player.transform.position - transform.position;
-        dir.z = 0f;
-        if (dir == Vector3.zero) return Vector3.down;
-        return dir.normalized;
     }
     #endregion
 }

@@ -355,8 +355,8 @@ public class BossHakumen : BossBase
             return;
         }
 
-        // 本体が被弾し、かつ分身チェック待機中でない場合にトリガー
-        if (isVulnerablePhase && mainBodyHitCheckTcs == null)
+        // 本体が被弾し、かつプレイヤーの行動猶予中（分身チェックの待機を受け付けている）場合にトリガー
+        if (isVulnerablePhase && mainBodyHitCheckTcs != null)
         {
             CheckClonesAfterMainBodyHit().AttachExternalCancellation(lifeTimeCts.Token).Forget();
             if (this == null) { return; }
@@ -1627,7 +1627,7 @@ public class BossHakumen : BossBase
                 segmentGapCenters = BuildZigZagGapCenters(zigzagCount, halfFan, gapHalf, playerSpeed, playerTravelDistance, centerExclusion);
                 break;
             case BarrageEscapeRoute.DodgeLeft:
-                if (!TryPickDodgeGapCenter(-halfFan, gapHalf, reachableAngle, centerExclusion, false, out var leftGapCenter))
+                if (!TryPickDodgeGapCenter(halfFan, gapHalf, reachableAngle, centerExclusion, false, out var leftGapCenter))
                 {
                     leftGapCenter = GetForcedOffCenterGapCenter(halfFan, gapHalf, centerExclusion, false);
                 }

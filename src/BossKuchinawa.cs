@@ -4,9 +4,8 @@ using Cysharp.Threading.Tasks;
 using UnityEngine;
 
 /// <summary>
-/// ボス『クチナワ』。2段階のフェーズを持つ。
-/// フェーズ1は移動しながら全方位弾幕と突進を交互に行い、フェーズ2は蛇行弾と連続突進で攻め立てる。
-/// 弾幕(KuchinawaBarrageAttack)と突進(KuchinawaChargeAttack)は、白面との合体攻撃で白面側からも呼ばれる。
+/// ボス『クチナワ』。
+/// 弾幕(KuchinawaBarrageAttack)と突進(KuchinawaChargeAttack)は、白面との合体攻撃で白面側から呼ばれる。
 /// </summary>
 public class BossKuchinawa : BossBase
 {
@@ -25,106 +24,18 @@ public class BossKuchinawa : BossBase
     private float barrageEndWait = 1.5f;
 
     [Header("クチナワ 突進設定")]
-    [SerializeField, Tooltip("突進の溜め時間(秒)")]
-    private float chargeUpDuration = 0.8f;
-    [SerializeField, Tooltip("突進の速度")]
-    private float chargeSpeed = 15f;
     [SerializeField, Tooltip("突進後に撃ち返す弾の方向数")]
     private int counterShotWayNum = 8;
     [SerializeField, Tooltip("突進後に撃ち返す弾の速度")]
     private float counterShotSpeed = 2.5f;
 
-    [Header("フェーズ2 設定")]
-    [SerializeField, Tooltip("フェーズ2で続けて行う突進の回数")]
-    private int phase2ChargeCount = 3;
-    [SerializeField, Tooltip("フェーズ2の突進の溜め時間(秒)")]
-    private float phase2ChargeUpDuration = 0.4f;
-    [SerializeField, Tooltip("蛇行弾の連射回数")]
-    private int snakeShotCount = 20;
-    [SerializeField, Tooltip("蛇行弾の連射間隔(秒)")]
-    private float snakeShotInterval = 0.1f;
-    [SerializeField, Tooltip("蛇行弾の速度")]
-    private float snakeBulletSpeed = 4f;
-    [SerializeField, Tooltip("蛇行の速さ")]
-    private float snakeSwayFrequency = 5f;
-    [SerializeField, Tooltip("蛇行の振れ幅")]
-    private float snakeSwayAmplitude = 1f;
-    [SerializeField, Tooltip("蛇行を続ける最大時間(秒)")]
-    private float snakeSwayLifeTime = 8f;
-
-    /// <summary>クチナワは2段階のフェーズ</summary>
-    protected override int MaxPhase => 2;
-
     /// <summary>
-    /// フェーズ1：移動 → 全方位弾幕 → 移動 → 突進 を繰り返す。
-    /// </summary>
-    protected override async UniTask Phase1()
-    {
-        Debug.Log("クチナワ フェーズ1開始");
-        try
-        {
-            while (!bDeath)
-            {
-                await LoopMove(1.5f, 0.5f).AttachExternalCancellation(phaseCts.Token);
-                if (this == null) return;
-                await KuchinawaBarrageAttack().AttachExternalCancellation(phaseCts.Token);
-                if (this == null) return;
-                await LoopMove(1.5f, 0.5f).AttachExternalCancellation(phaseCts.Token);
-                if (this == null) return;
-                await KuchinawaChargeAttack(chargeUpDuration, chargeSpeed).AttachExternalCancellation(phaseCts.Token);
-                if (this == null) return;
-            }
-        }
-        catch (OperationCanceledException)
-        {
-            Debug.Log("クチナワ フェーズ1が終了しました。");
-            throw;
-        }
-    }
-
-    /// <summary>
-    /// フェーズ2：警告の後、中央から蛇行弾 → 連続突進 → 全方位弾幕 を繰り返す。
-    /// この間は接触してもプレイヤーはノックバックしない（PlayerHealthLogic 側の判定）。
-    /// </summary>
-    protected override async UniTask Phase2()
-    {
-        Debug.Log("クチナワ フェーズ2開始");
-        Warning().Forget();
-        try
-        {
-            while (!bDeath)
-            {
-                await MoveToCenter(1.0f).AttachExternalCancellation(phaseCts.Token);
-                if (this == null) return;
-                await KuchinawaSnakeShot().AttachExternalCancellation(phaseCts.Token);
-                if (this == null) return;
-
-                for (int i = 0; i < phase2ChargeCount; i++)
-                {
-                    await KuchinawaChargeAttack(phase2ChargeUpDuration, chargeSpeed).AttachExternalCancellation(phaseCts.Token);
-                    if (this == null) return;
-                }
-
-                await LoopMove(1.0f, 0.3f).AttachExternalCancellation(phaseCts.Token);
-                if (this == null) return;
-                await KuchinawaBarrageAttack().AttachExternalCancellation(phaseCts.Token);
-                if (this == null) return;
-            }
-        }
-        catch (OperationCanceledException)
-        {
-            Debug.Log("クチナワ フェーズ2が終了しました。");
-            throw;
-        }
-    }
-
-    /// <summary>
-    /// 全方位弾幕。波ごとに少しずつ回転・加速する弾の輪を撃つ。白面との合体攻撃でも使われる。
+    /// 全方位弾幕。波ごとに少しずつ回転・加速する弾の輪を撃つ。白面との合体攻撃で使われる。
     /// </summary>
     public async UniTask KuchinawaBarrageAttack()
     {
         CancellationToken token = GetPhaseToken();
-        GameObject bulletPrefab = GetBossBulletPrefab(BULLET_TYPE.Wildly_Normal);
+        GameObject bulletPrefab = GetBulletPrefab(BULLET_TYPE.Wildly_Normal);
         if (bulletPrefab == null)
         {
             // 弾がなくても攻撃の時間だけは待つ（合体攻撃の進行を保つため）
@@ -144,7 +55,7 @@ public class BossKuchinawa : BossBase
             for (int i = 0; i < bulletsPerWave; i++)
             {
                 Vector3 dir = Quaternion.Euler(0, 0, waveOffset + angleStep * i) * Vector3.down;
-                FireBossBullet(bulletPrefab, dir, speed);
+                FireBullet(bulletPrefab, dir, speed);
             }
             SoundManager.Instance?.PlaySFX((int)AudioChannel.ENEMY_SHOT, 40);
             await UniTask.Delay(TimeSpan.FromSeconds(barrageWaveInterval), cancellationToken: token);
@@ -154,7 +65,7 @@ public class BossKuchinawa : BossBase
     }
 
     /// <summary>
-    /// 突進攻撃。溜めの後にプレイヤーへ突進し、止まった場所から全方位に撃ち返す。白面との合体攻撃でも使われる。
+    /// 突進攻撃。溜めの後にプレイヤーへ突進し、止まった場所から全方位に撃ち返す。白面との合体攻撃で使われる。
     /// </summary>
     /// <param name="chargeUp">溜め時間(秒)</param>
     /// <param name="speed">突進速度</param>
@@ -169,77 +80,52 @@ public class BossKuchinawa : BossBase
     }
 
     /// <summary>
-    /// 突進を終えた位置から全方位に撃ち返す。
+    /// 突進を終えた位置から全方位に撃ち返す。1発目はプレイヤーを狙う。
     /// </summary>
     private void KuchinawaCounterShot()
     {
-        GameObject bulletPrefab = GetBossBulletPrefab(BULLET_TYPE.Snipe_Normal);
+        GameObject bulletPrefab = GetBulletPrefab(BULLET_TYPE.Snipe_Normal);
         if (bulletPrefab == null) return;
 
+        GameObject player = PlayerAccess.GetGameObject();
+        Vector3 aim = player != null ? player.transform.position - transform.position : Vector3.down;
+        aim.z = 0f;
+        // プレイヤーと重なっていて方向が決まらない場合は真下へ撃つ
+        aim = aim == Vector3.zero ? Vector3.down : aim.normalized;
+
         int wayNum = Mathf.Max(1, counterShotWayNum);
-        // 1発目はプレイヤーを狙う
-        Vector3 aim = GetDirectionToPlayer();
         for (int i = 0; i < wayNum; i++)
         {
             Vector3 dir = Quaternion.Euler(0, 0, 360f / wayNum * i) * aim;
-            FireBossBullet(bulletPrefab, dir, counterShotSpeed);
+            FireBullet(bulletPrefab, dir, counterShotSpeed);
         }
         SoundManager.Instance?.PlaySFX((int)AudioChannel.ENEMY_SHOT, 40);
     }
 
     /// <summary>
-    /// 蛇行弾。プレイヤーへ向けて、左右に揺れながら進む弾を2発ずつ連射する。
+    /// EnemyManager から弾のプレハブを取得する。
     /// </summary>
-    private async UniTask KuchinawaSnakeShot()
+    private GameObject GetBulletPrefab(BULLET_TYPE type)
     {
-        CancellationToken token = GetPhaseToken();
-        GameObject bulletPrefab = GetBossBulletPrefab(BULLET_TYPE.Wildly_Long);
-        if (bulletPrefab == null)
+        GameObject prefab = EnemyManager.Instance != null ? EnemyManager.Instance.GetBulletPrefab((int)type) : null;
+        if (prefab == null)
         {
-            await UniTask.Delay(TimeSpan.FromSeconds(1.0f), cancellationToken: token);
-            return;
+            Debug.LogError($"{name}: 弾のプレハブ({type})が取得できませんでした。", this);
         }
-
-        for (int i = 0; i < snakeShotCount; i++)
-        {
-            if (this == null || bDeath) return;
-            Vector3 aim = GetDirectionToPlayer();
-            // 左右対称に揺れる2発
-            for (int side = 0; side < 2; side++)
-            {
-                GameObject obj = FireBossBullet(bulletPrefab, aim, snakeBulletSpeed);
-                EnemyBullet bullet = obj != null ? obj.GetComponent<EnemyBullet>() : null;
-                if (bullet != null)
-                {
-                    SwayBullet(bullet, aim, side == 0 ? 1f : -1f).Forget();
-                }
-            }
-            if (i % 2 == 0) SoundManager.Instance?.PlaySFX((int)AudioChannel.ENEMY_SHOT, 40);
-            await UniTask.Delay(TimeSpan.FromSeconds(snakeShotInterval), cancellationToken: token);
-        }
-
-        await UniTask.Delay(TimeSpan.FromSeconds(1.0f), cancellationToken: token);
+        return prefab;
     }
 
     /// <summary>
-    /// 弾の進行方向を、基準方向に対して左右へ cos 波で揺らし続ける。弾が消えるか最大時間で終わる。
+    /// 弾を1発撃ち、リストに登録する。
     /// </summary>
-    private async UniTask SwayBullet(EnemyBullet bullet, Vector3 baseDirection, float sign)
+    private void FireBullet(GameObject prefab, Vector3 direction, float speed)
     {
-        // 進行方向に垂直な向き
-        Vector3 side = Quaternion.Euler(0, 0, -90f) * baseDirection * sign;
-        float time = 0f;
-        CancellationToken token = lifeTimeCts.Token;
+        GameObject obj = InstantiateAndRegisterBullet(prefab, transform.position, Quaternion.identity);
+        EnemyBullet bullet = obj != null ? obj.GetComponent<EnemyBullet>() : null;
+        if (bullet == null) return;
 
-        while (bullet != null && bullet.gameObject.activeSelf && time < snakeSwayLifeTime)
-        {
-            time += Time.deltaTime;
-            Vector3 direction = baseDirection + side * (Mathf.Cos(time * snakeSwayFrequency) * snakeSwayAmplitude);
-            if (direction != Vector3.zero)
-            {
-                bullet.SetVelocity(direction.normalized);
-            }
-            await UniTask.Yield(token);
-        }
+        bullet.SetSpeed(speed);
+        bullet.SetVelocity(direction);
+        bullet.SetPower(enemyData != null ? enemyData.Attack : 1);
     }
 }

@@ -322,12 +322,12 @@ public class BossKurama : BossBase
         // --- 1. 世界が静まる (背景が暗くなる) ---
         GameManager.Instance.ChangeBackGroundBrightness(0.2f).ToUniTask(PlayerLoopTiming.Update, phaseCts.Token).Forget();
 
-        await MoveToCenterOfOrigin().AttachExternalCancellation(phaseCts.Token);
-        if (this == null) return;
-        phaseCts.Token.ThrowIfCancellationRequested();
-
         try
         {
+            await MoveToCenterOfOrigin().AttachExternalCancellation(phaseCts.Token);
+            if (this == null) return;
+            phaseCts.Token.ThrowIfCancellationRequested();
+
             while (!phaseCts.Token.IsCancellationRequested)
             {
 
@@ -348,10 +348,12 @@ public class BossKurama : BossBase
             Debug.Log("Phase2が終了しました。");
             throw;
         }
-        // --- 2. 世界が明るくなる (背景が明るくなる) ---
-        await GameManager.Instance.ChangeBackGroundBrightness(1.0f).ToUniTask(PlayerLoopTiming.Update, phaseCts.Token);
-        if (this == null) return;
-
+        finally
+        {
+            // --- 2. 世界が明るくなる (背景が明るくなる) ---
+            // フェーズ2はキャンセル（フェーズ移行・撃破）でしか終わらないので、終わるときにここで戻す
+            GameManager.Instance?.ChangeBackGroundBrightness(1.0f).ToUniTask(PlayerLoopTiming.Update).Forget();
+        }
     }
 
     /// <summary>
@@ -922,8 +924,8 @@ public class BossKurama : BossBase
 
         float timer = 0.0f;
 
-        //狙い撃ちペンライトの生成間隔
-        int snipeInterval = (int)PenLightThrowDuration / 3; //3回
+        //狙い撃ちペンライトの生成間隔（5秒 ÷ 3 を切り上げた2秒ごと：0, 2, 4秒の3回）
+        int snipeInterval = Mathf.CeilToInt(PenLightThrowDuration / 3); //3回
 
         //生成するオブジェクトの情報を取得しておく
         GameObject bulletPrefab = EnemyManager.Instance.GetBulletPrefab((int)eBulletType.CLAMA_PENLLIGHT_B);
@@ -942,7 +944,7 @@ public class BossKurama : BossBase
 
 
             //一定間隔で狙い撃つタイプも配置する
-            if (Mathf.RoundToInt(timer)% snipeInterval == 0)
+            if (timer % snipeInterval == 0)
             {
                 //左右どちらかからトリッキーペンライトをSPAWNさせる
                 if (UnityEngine.Random.Range(0, 2) == 0)
@@ -1191,8 +1193,8 @@ public class BossKurama : BossBase
          EnemyManager.Instance.GetBulletPrefab((int)eBulletType.CLAMA_P3_H),
         };
 
-        //360 ÷ (弾の数 - 1)　弾を打つ間隔
-        float degree = 360f / (wayNum - 1);                //扇の範囲な
+        //360 ÷ 弾の数　弾を打つ間隔（一周なので最初と最後の弾が重ならないように弾の数で割る）
+        float degree = 360f / wayNum;                //扇の範囲な
 
         float speed = 2.0f;     //弾スピード
 

@@ -81,9 +81,9 @@ public class BubbleMovement : MonoBehaviour
             if (isScaling)
                 return;
 
-            // Bursts only once currentBounces exceeds maxBounces, so with maxBounces = 3 the
-            // bubble bounces four times (counts 0 to 3) and bursts on the fifth wall contact.
-            if (currentBounces > maxBounces) // 跳ね返り回数が上限を超えたら消滅
+            // Bursts once currentBounces reaches maxBounces, so with maxBounces = 3 the bubble
+            // bounces three times and bursts on the fourth wall contact.
+            if (currentBounces >= maxBounces) // 跳ね返り回数が上限を超えたら消滅
             {
                 SoundManager.Instance.PlaySFX(4, 80);
                 Destroy(gameObject);

@@ -8,6 +8,7 @@ using TMPro;
 using UnityEngine.UI;
 using System.Linq;
 using System;
+using System.Globalization;
 using UnityEngine.InputSystem;
 using System.Text.RegularExpressions;
 using NaughtyAttributes;
@@ -192,12 +193,12 @@ public class ClearEventManager : MonoBehaviour
             {
                 // Voices and system sounds of the current line are cut so they do not overlap the
                 // next one.
-                SoundManager.Instance.Stop(SfxCategory.BossVoice);
-                SoundManager.Instance.Stop(SfxCategory.BossVoice2);
-                SoundManager.Instance.Stop(SfxCategory.BossVoice3);
-                SoundManager.Instance.Stop(SfxCategory.System);
+                SoundManager.Instance.Stop(SFXCategory.BossVoice);
+                SoundManager.Instance.Stop(SFXCategory.BossVoice2);
+                SoundManager.Instance.Stop(SFXCategory.BossVoice3);
+                SoundManager.Instance.Stop(SFXCategory.System);
 
-                SoundManager.Instance.PlaySFX(SfxCategory.System, (int)SFXList.Comfirm_01);
+                SoundManager.Instance.PlaySFX(SFXCategory.System, (int)SFXList.Comfirm_01);
                 // Clamped so the index stops at Count; ProcessLine then sees the end and flags the
                 // event finished.
                 if (currentTextIndex < textData.Count)
@@ -336,8 +337,8 @@ public class ClearEventManager : MonoBehaviour
                         break;
                     case "Face":
                         // Commands that read args[0], args[1] or args[2] without a length check
-                        // throw if the script gives fewer arguments, and float.Parse uses the
-                        // current culture's decimal separator.
+                        // throw if the script gives fewer arguments. Numbers are read with the
+                        // invariant culture, so "1.5" means 1.5 on every machine.
                         string faceTypeName = args[0];
                         bool noZoom = args.Length > 1 && args[1].ToLower() == "nozoom";
 
@@ -378,7 +379,7 @@ public class ClearEventManager : MonoBehaviour
 
                     case "ZoomIn":
                         string zoomName = args[0];
-                        float zoomDelay = float.Parse(args[1]);
+                        float zoomDelay = float.Parse(args[1], CultureInfo.InvariantCulture);
                         ZoomTarget targetZoom = zoomTargets.FirstOrDefault(t => t.name == zoomName);
                         if (targetZoom != null)
                         {
@@ -395,7 +396,7 @@ public class ClearEventManager : MonoBehaviour
                         break;
 
                     case "ZoomOut":
-                        float zoomOutDuration = float.Parse(args[0]);
+                        float zoomOutDuration = float.Parse(args[0], CultureInfo.InvariantCulture);
                         // カメラを元の位置に戻す
                         mainCamera.transform.DOMove(initialCameraPosition, zoomOutDuration);
                         mainCamera.DOOrthoSize(initialCameraSize, zoomOutDuration);
@@ -405,7 +406,7 @@ public class ClearEventManager : MonoBehaviour
                         break;
 
                     case "Flash":
-                        float flashDuration = float.Parse(args[0]);
+                        float flashDuration = float.Parse(args[0], CultureInfo.InvariantCulture);
 
                         // 1. 背景を白くする
                         if (backgroundImage != null)
@@ -429,9 +430,9 @@ public class ClearEventManager : MonoBehaviour
                         break;
 
                     case "ChihimeMove":
-                        float targetX = float.Parse(args[0]);
-                        float targetY = float.Parse(args[1]);
-                        float moveDuration = float.Parse(args[2]);
+                        float targetX = float.Parse(args[0], CultureInfo.InvariantCulture);
+                        float targetY = float.Parse(args[1], CultureInfo.InvariantCulture);
+                        float moveDuration = float.Parse(args[2], CultureInfo.InvariantCulture);
 
                         if (chihimeImage != null)
                         {
@@ -442,8 +443,8 @@ public class ClearEventManager : MonoBehaviour
                         yield return new WaitForSeconds(moveDuration);
                         break;
                     case "IrisOut":
-                        float targetScale = float.Parse(args[0]);
-                        float duration = float.Parse(args[1]);
+                        float targetScale = float.Parse(args[0], CultureInfo.InvariantCulture);
+                        float duration = float.Parse(args[1], CultureInfo.InvariantCulture);
                         // ExecuteIrisOut only starts the tween; the wait below is what holds the
                         // script for the animation.
                         StartCoroutine(ExecuteIrisOut(targetScale, duration));
@@ -451,12 +452,12 @@ public class ClearEventManager : MonoBehaviour
                         break;
 
                     case "Wait":
-                        float waitTime = float.Parse(args[0]);
+                        float waitTime = float.Parse(args[0], CultureInfo.InvariantCulture);
                         yield return new WaitForSeconds(waitTime);
                         break;
 
                     case "FadeToBlack":
-                        float blackFadeDuration = float.Parse(args[0]);
+                        float blackFadeDuration = float.Parse(args[0], CultureInfo.InvariantCulture);
 
                         // 暗転を開始する
                         if (backFadeImage != null)
@@ -480,8 +481,8 @@ public class ClearEventManager : MonoBehaviour
                             {
                                 // Any previous system sound is stopped so this cue does not
                                 // overlap it.
-                                SoundManager.Instance.Stop(SfxCategory.System);
-                                SoundManager.Instance.PlaySFX(SfxCategory.System, (int)seToPlay);
+                                SoundManager.Instance.Stop(SFXCategory.System);
+                                SoundManager.Instance.PlaySFX(SFXCategory.System, (int)seToPlay);
                             }
                             else
                             {

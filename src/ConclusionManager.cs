@@ -34,7 +34,8 @@ public class ConclusionManager : MonoBehaviour
     private ScrollAnimation Scroll; // 前後の帯が閉じるアニメーション
     /// <summary>
     /// Stays false through the intro, so Pause is ignored until the scroll opens and the two-second
-    /// wait ends. It is set false again on skip so the skip runs once.
+    /// wait ends. It is set false again on skip so the skip runs once, and before the unlock popup,
+    /// where Pause only closes the popup.
     /// </summary>
     private bool canContorol = false; // プレイヤーの操作可能フラグ
 
@@ -285,6 +286,9 @@ public class ConclusionManager : MonoBehaviour
         // バウンド演出終了後に待機
         await UniTask.Delay(System.TimeSpan.FromSeconds(titleLogoAnimeDuration + 5f), cancellationToken: _sceneCts.Token);
 
+        // ここから先はスキップを受け付けない（解放通知は Submit か Pause で閉じる）
+        canContorol = false;
+
         // 解放通知メッセージの表示
         await ShowUnlockMessageSequence();
 
@@ -388,8 +392,6 @@ public class ConclusionManager : MonoBehaviour
             .SetEase(Ease.InBack)
             .WithCancellation(_sceneCts.Token);
             
-        // The flag is cleared only after the window closes; a cancel before that point leaves it
-        // set.
         unlockMessageWindow.SetActive(false);
 
         // 二重ポップアップ防止

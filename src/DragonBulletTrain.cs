@@ -180,9 +180,9 @@ public class DragonBulletTrain : MonoBehaviour
     }
     
     /// <summary>
-    /// The head is checked before the rest, so its death starts the chain and returns before
-    /// anyBulletDead is set. Only other dead segments mark the train for a health reset on the next
-    /// run.
+    /// The head is checked before the rest; its death starts the chain and marks the train for a
+    /// health reset on the next run, as any other dead segment does, so a dragon that leaves the
+    /// screen before the chain reaches its body does not come back with a dead head.
     /// </summary>
     void CheckBulletDeathStatus()
     {
@@ -195,6 +195,7 @@ public class DragonBulletTrain : MonoBehaviour
             if (headHealth != null && headHealth.IsDead() && !isChainDestruction)
             {
                 // 頭部が破壊されたら連鎖破壊開始
+                anyBulletDead = true;
                 StartChainDestruction();
                 return;
             }

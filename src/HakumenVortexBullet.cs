@@ -153,9 +153,9 @@ public class HakumenVortexBullet : MonoBehaviour
         // bullet still bends a little when it starts escaping.
         float turnRate = Mathf.Lerp(initialStraightenTurnRate, currentTurnRate, t);
 
-        // The rate is in degrees per second. For example, 180 deg/s at a 0.02 s step turns the
-        // heading 3.6 degrees.
-        velocity = (Quaternion.Euler(0, 0, turnRate * Time.fixedDeltaTime) * velocity).normalized;
+        // The rate is in degrees per second, positive clockwise as while curving. For example, 180
+        // deg/s at a 0.02 s step turns the heading 3.6 degrees.
+        velocity = (Quaternion.Euler(0, 0, -turnRate * Time.fixedDeltaTime) * velocity).normalized;
 
         if (straightenTimer >= STRAIGHTEN_DURATION)
         {

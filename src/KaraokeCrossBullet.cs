@@ -29,8 +29,8 @@ public class KaraokeCrossBullet : MonoBehaviour
     private static Vector3[] savedPositions = new Vector3[5];   // 各IDの位置を保存する配列
     private static bool[] positionsSaved = new bool[5];         // 各IDが位置を保存したか
     /// <summary>
-    /// Counts bullets that have finished their stop; at 5 the vertex phase starts and the count
-    /// returns to 0.
+    /// Counts bullets that have finished their stop; at 5 every bullet starts the vertex phase, and
+    /// the last one to leave returns the count to 0.
     /// </summary>
     private static int savedPositionCount = 0;                  // 保存された位置の数
     private int vertexMoveCount;                                // 移動回数のカウント用
@@ -60,18 +60,17 @@ public class KaraokeCrossBullet : MonoBehaviour
     // Start is called once before the first execution of Update after the MonoBehaviour is created
     void Start()
     {
+        // 着弾点への移動は1回だけ始める（SetFirstTarget は生成直後に呼ばれる）
+        Move();
     }
 
     // Update is called every frame, if the MonoBehaviour is enabled.
     void Update()
     {
-        // MoveToVertex does nothing per frame because the edge walk is driven by tween callbacks.
+        // Move and MoveToVertex do nothing per frame because those moves are driven by tweens.
         switch (step)
         {
             case eStep.Move:
-                // Runs every frame while in Move, so a new DOMove starts each frame until the
-                // first one completes and sets Stop.
-                Move();
                 break;
 
             case eStep.Stop:
@@ -108,17 +107,19 @@ public class KaraokeCrossBullet : MonoBehaviour
     // 位置保存と、次のステップに進む
     void PrepareVertexMove()
     {
-        // Each bullet reports once; a repeated Id overwrites its slot but still counts, so the
-        // count can reach 5 early.
-        savedPositions[Id] = transform.position;
-        positionsSaved[Id] = true;
-        savedPositionCount++;
+        // 各弾は1回だけ報告する
+        if (!positionsSaved[Id])
+        {
+            savedPositions[Id] = transform.position;
+            positionsSaved[Id] = true;
+            savedPositionCount++;
+        }
 
-        // Only the fifth bullet to report reaches this branch, so only that one starts its edge
-        // walk from here.
+        // 5つ揃ったら全ての弾が辺をたどり始める（最後に出発した弾が次の弾幕のためにリセットする）
         if (savedPositionCount == 5)
         {
-            ResetPositionSaved();
+            positionsSaved[Id] = false;
+            if (System.Array.IndexOf(positionsSaved, true) < 0) ResetPositionSaved();
             vertexMoveCount = 0;
             step = eStep.MoveToVertex;
             MoveToVertex();
@@ -213,6 +214,9 @@ public class KaraokeCrossBullet : MonoBehaviour
 
         // KurabaのBossのflagを戻す
         bossKurama.SetKaraokePointFlag(false);
+
+        // 途中で消えた弾幕の報告が次の弾幕に残らないようにする
+        ResetPositionSaved();
     }
 
     // 当たり判定

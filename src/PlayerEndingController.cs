@@ -469,6 +469,15 @@ public class PlayerEndingController : MonoBehaviour
 
     private IEnumerator RespawnSequence()
     {
+        // すり抜け中に落ちた場合は点滅を止め、見た目を通常に戻す
+        if (manualInvincibleAnimationCoroutine != null)
+        {
+            StopCoroutine(manualInvincibleAnimationCoroutine);
+            manualInvincibleAnimationCoroutine = null;
+        }
+        spriteRenderer.material = defaultMaterial;
+        spriteRenderer.color = Color.white;
+
         currentState = PlayerState.Respawning;
         SetReturnToHome(false);
 

@@ -8,6 +8,7 @@ public enum SFXList : int
     SFX_CONVERT_SHOT_FAIL = 17,      // 魂バート失敗（溜めキャンセルと同じ音）
     SFX_KURAMA_DRUMROLL_START = 65,  // クラマ戦の得点表示ドラムロール
     SFX_KURAMA_DRUMROLL_END = 66,    // ドラムロールの締め（カーン）
+    Comfirm_01 = 5,                  // 決定（会話イベントのテキスト送り。メニューの決定と同じ音）
     /// <summary>
     /// CLIP_MAX is the SE count (123); keep it last.
     /// </summary>

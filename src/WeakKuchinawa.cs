@@ -139,6 +139,19 @@ public class WeakKuchinawa : EnemyBase
         float fireInterval = 0.1f;
         float approachSpeed = 5.0f;
 
+        // 撃破やフェーズ移行で中断されたら、まだ突撃していないファンネル（当たり判定なし・DeadWallで消えない）をプールへ戻す
+        List<GameObject> remainingFunnels = funnels;
+        using CancellationTokenRegistration returnHeldFunnels = token.Register(() =>
+        {
+            foreach (GameObject funnel in remainingFunnels)
+            {
+                if (funnel != null && funnel.activeSelf && ObjectPooler.Instance != null)
+                {
+                    ObjectPooler.Instance.ReturnToPool(snipeBarBulletPrefab, funnel);
+                }
+            }
+        });
+
         for (int i = 0; i < funnelCount; i++)
         {
             // The funnels are spread evenly around the ring: with 6 funnels the slots are 0, 60,
@@ -330,7 +343,7 @@ public class WeakKuchinawa : EnemyBase
 
         // The working copy shrinks from the front, one funnel per dive. The original list keeps
         // its order so offsets can still be looked up by index.
-        List<GameObject> remainingFunnels = new List<GameObject>(funnels);
+        remainingFunnels = new List<GameObject>(funnels);
 
         for (int i = 0; i < funnels.Count; i++)
         {
@@ -610,10 +623,12 @@ public class WeakKuchinawa : EnemyBase
             // The afterimage draws one sorting order below the boss, so it appears behind it.
             spriteRenderer.sortingOrder = sp.sortingOrder - 1;
 
+            // The fade is not tied to the boss's life: killing it would skip OnComplete and leave the
+            // afterimage behind when the boss dies mid-dash.
             spriteRenderer.DOFade(0.0f, fadeOutDuration)
                 .SetEase(Ease.InQuad)
                 .OnComplete(() => { if (afterimage != null) Destroy(afterimage); })
-                .ToUniTask(TweenCancelBehaviour.Kill, lifeTimeCts.Token)
+                .ToUniTask(TweenCancelBehaviour.Kill)
                 .Forget();
 
             elapsedTime += afterimageInterval;

@@ -14,6 +14,14 @@ namespace GameHostProgram
             // so its setup holds nothing: only the scene exists, so that the load succeeds.
             SceneManager.RegisterSceneSetup("Intro", () => { });
             SceneManager.RegisterSceneSetup("Stage01", Stage01Scene.Setup);
+            // TestMode.unity: loaded additively by the select scene's SceneToggleManager (trial build).
+            SceneManager.RegisterSceneSetup("TestMode", TestModeScene.Setup);
+            SceneManager.RegisterSceneSetup("Stage04", Stage04Scene.Setup);
+            SceneManager.RegisterSceneSetup("Stage06", Stage06Scene.Setup);
+            SceneManager.RegisterSceneSetup("ClearEventScene", ClearEventScene.Setup);
+            SceneManager.RegisterSceneSetup("Ending", EndingScene.Setup);
+            SceneManager.RegisterSceneSetup("Conclusion", ConclusionScene.Setup);
+            SceneManager.RegisterSceneSetup("TrialEnding", TrialEndingScene.Setup);
         }
     }
 }

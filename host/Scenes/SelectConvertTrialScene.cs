@@ -13,7 +13,7 @@ namespace GameHostProgram
     /// SelectConvertTrial.unity (the trial build's convert-shot select): the 3D drum with a face per shot type, a button and
     /// an explanation text per shot type (the manager hides and locks the four boss ones), the explanation video with its
     /// raw image, the up/down arrows, the background, the fade, the scroll bands, the SoundManager prefab, LoadingScene,
-    /// the EventSystem with its input module, and the manager with its PlayerInput.
+    /// the EventSystem with its input module, the manager with its PlayerInput, and the SceneToggleManager of the test mode.
     /// </summary>
     public static class SelectConvertTrialScene
     {
@@ -116,6 +116,13 @@ namespace GameHostProgram
             shotButtons[0].onClick.AddListener(manager.OnDoujiButtonDown);
             shotButtons[1].onClick.AddListener(manager.OnTsukumoButtonDown);
             for (int i = 2; i < Shots.Length; i++) shotButtons[i].onClick.AddListener(manager.OnLockedBossButtonDown);
+
+            // The toggle to the test mode: it loads TestMode additively and hidden, and Pause (of the select's UI map) shows it.
+            var toggle = Object("SceneToggleManager").AddComponent<SceneToggleManager>();
+            Set(toggle, "playerInput", input);
+            Set(toggle, "selectPauseAction", new InputActionProperty(actions.FindAction("Title_UI/Pause")));
+            // Coming back from test mode activates every root object, so the inactive prefab holder sits under an active root.
+            prefabs.SetParent(Object("Inactive").transform, true);
         }
 
         private static Button ShotButton(string name, string label, Transform parent, Vector2 position)

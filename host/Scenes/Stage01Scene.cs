@@ -11,25 +11,79 @@ using static GameHostProgram.SceneBuilder;
 namespace GameHostProgram
 {
     /// <summary>
-    /// Stage01.unity: the playfield walls and dead walls, the player prefab with its components and scene bindings,
+    /// Stage01.unity: the playfield walls, dead walls and bubble walls, the player prefab with its components and scene bindings,
     /// the game manager, the bullet pool, the money counter, the HUD (hearts, speed/shot icons, bombs, konburst gauge),
-    /// the continue prompt, the enemy manager with its control points, the mid-boss TO天狗くん, two small enemies carrying
-    /// power-ups, a heal pickup and soul pickups; the main camera and light; the bomb and Konburst stage objects (fade
-    /// canvas, white-out, attack areas, Wadatsumi's slot), the player's bomb, Konburst and convert-shot prefabs; the F12
+    /// the continue prompt, the enemy manager with its control points, spawners and Stage01's waves, the mid-boss TO天狗くん,
+    /// two small enemies carrying power-ups, the enemy prefabs the waves spawn, a heal pickup and soul pickups; the main camera,
+    /// the stage cameras of the camera profile (VFX, pause, convert gauge) and the light; the bomb and Konburst stage objects
+    /// (fade canvas, white-out, attack areas, Wadatsumi's slot), the player's bomb, Konburst and convert-shot prefabs; the F12
     /// debug menu.
     /// </summary>
     public static class Stage01Scene
     {
         public const float WallX = 6f, WallY = 5f;
 
+        /// <summary>What a playfield gives the rest of its scene.</summary>
+        public sealed class Field
+        {
+            public GameObject Player;
+            public Transform Canvas;
+        }
+
         public static void Setup()
         {
             SoundManager();
             Object("LoadingScene").AddComponent<LoadingScene>();
-            // The pool makes its instances under itself, active for a moment: off the field, so a new convert bullet's spawn
-            // overlap check (PlayerAttack_ConvertBullet.OnEnable) meets no enemy there.
-            Object("ObjectPooler").AddComponent<ObjectPooler>().transform.position = new Vector3(0f, 50f, 0f);
+            Pooler();
             EventSystem eventSystem = EventSystem();
+            ContinueUIManager continueUI = null;
+            Field field = Playfield(canvas => continueUI = ContinuePrompt(canvas));
+            GameObject player = field.Player;
+
+            var gameManagerInput = Object("GameManager").AddComponent<PlayerInput>();
+            gameManagerInput.actions = InputBindings.Create();
+            gameManagerInput.defaultActionMap = "Player";
+            var gameManager = gameManagerInput.gameObject.AddComponent<GameManager>();
+            Set(gameManager, "playerInput", gameManagerInput);
+            Set(gameManager, "continueUIManager", continueUI);
+            Set(player.GetComponent<PlayerSceneBindings>(), "gameManager", gameManager);
+            eventSystem.gameObject.AddComponent<InputSystemUIInputModule>().actionsAsset = player.GetComponent<PlayerInput>().actions;
+
+            var enemySetting = AssetData.Load<EnemySetting>("Enemy/EnemySetting");
+            EnemyManager enemyManager = Enemies(enemySetting, field.Canvas);
+            Set(enemyManager, "stageWaves", AssetData.Load<StageWaveDatabase>("Enemy/StageWaveDatabase").stage1Waves);
+            Transform prefabs = Object("EnemyPrefabs", null, active: false).transform;
+            GameObject[] penLights = { EnemyBullet("PenLightA", prefabs), TurnBullet("PenLightB", prefabs) };
+            // Phase 2's aimed 3-way bars (reached once a bomb or Konburst has taken half its HP).
+            GameObject snipeBar = EnemyBullet("SnipeBar", prefabs);
+            Tengu(null, penLights, snipeBar).transform.position = new Vector3(0f, -4f, 0f);
+            Set(Zako("Kooni1", null, EnemyBase.ENEMY_TYPE.小鬼_ドロップ).GetComponent<EnemyBase>(), "powerupItems", ePowerupItems.ショット強化).transform.position = new Vector2(0f, 1f);
+            Set(Zako("Kooni2", null, EnemyBase.ENEMY_TYPE.小鬼_ドロップ).GetComponent<EnemyBase>(), "powerupItems", ePowerupItems.スピード強化).transform.position = new Vector2(0f, 0f);
+            // The ossan that a losing Wadatsumi slot sends in: a plain enemy.
+            SetPrefab(enemySetting, EnemyBase.ENEMY_TYPE.おっさん, Zako("Ossan", Object("SlotEnemyPrefabs", null, active: false).transform, EnemyBase.ENEMY_TYPE.おっさん, "ossan"));
+            // The enemies of the waves: the small ones and, last, TO天狗くん.
+            SetPrefab(enemySetting, EnemyBase.ENEMY_TYPE.小鬼, Zako("Kooni", prefabs, EnemyBase.ENEMY_TYPE.小鬼));
+            SetPrefab(enemySetting, EnemyBase.ENEMY_TYPE.小鬼_ドロップ, Zako("KooniDrop", prefabs, EnemyBase.ENEMY_TYPE.小鬼_ドロップ));
+            SetPrefab(enemySetting, EnemyBase.ENEMY_TYPE.TO天狗くん, Tengu(prefabs, penLights, snipeBar));
+
+            Pickup("HealItem", new Vector2(-3f, 0f)).AddComponent<HealItem>();
+            Pickup("LargeKon", new Vector2(3f, 0f)).AddComponent<LargeKon>();
+            Pickup("SmallKon", new Vector2(4f, 0f)).AddComponent<SmallKon>();
+            Object("RuntimeDebugMenu").AddComponent<RuntimeDebugMenu>();
+        }
+
+        /// <summary>
+        /// The pool. It makes its instances under itself, active for a moment: off the field, so a new convert bullet's spawn
+        /// overlap check (PlayerAttack_ConvertBullet.OnEnable) meets no enemy there.
+        /// </summary>
+        public static void Pooler() => Object("ObjectPooler").AddComponent<ObjectPooler>().transform.position = new Vector3(0f, 50f, 0f);
+
+        /// <summary>
+        /// What a stage and the test mode share: the cameras, the walls, the HUD and money counter, (what the scene puts on the
+        /// canvas before the bomb objects), the bomb and Konburst stage objects and the player.
+        /// </summary>
+        public static Field Playfield(System.Action<Transform> onCanvas)
+        {
             StageCamera();
 
             GameObject wallLeft = Wall("WallLeft", new Vector2(-WallX, 0f), new Vector2(1f, 2f * WallY), "Wall");
@@ -40,6 +94,11 @@ namespace GameHostProgram
             Wall("DeadWallRight", new Vector2(WallX + 4f, 0f), new Vector2(1f, 40f), "DeadWall");
             Wall("DeadWallTop", new Vector2(0f, WallY + 4f), new Vector2(40f, 1f), "DeadWall");
             Wall("DeadWallBottom", new Vector2(0f, -WallY - 4f), new Vector2(40f, 1f), "DeadWall");
+            // The walls bubbles bounce off (BubbleMovement), on the field's edges.
+            Wall("BubbleWallLeft", new Vector2(-WallX, 0f), new Vector2(1f, 2f * WallY), "BubbleWall");
+            Wall("BubbleWallRight", new Vector2(WallX, 0f), new Vector2(1f, 2f * WallY), "BubbleWall");
+            Wall("BubbleWallTop", new Vector2(0f, WallY), new Vector2(2f * WallX, 1f), "BubbleWall");
+            Wall("BubbleWallBottom", new Vector2(0f, -WallY), new Vector2(2f * WallX, 1f), "BubbleWall");
 
             Transform canvas = UiObject("Canvas", null, size: new Vector2(1920f, 1080f)).transform;
             GameObject heartRoot = UiObject("Hearts", canvas, new Vector2(-800f, 450f));
@@ -58,33 +117,21 @@ namespace GameHostProgram
             var money = Object("MoneyManager").AddComponent<MoneyManager>();
             Set(money, "moneyText", moneyText);
 
-            ContinueUIManager continueUI = ContinuePrompt(canvas);
+            onCanvas?.Invoke(canvas);
             BombStage bombStage = BombStageObjects();
             GameObject player = Player(wallLeft, wallRight, wallTop, wallBottom, heartRoot, speedRoot, shotRoot, bombRoot, face, gauge, lamp, gaugeFill, canvas, gameOver, bombStage);
+            return new Field { Player = player, Canvas = canvas };
+        }
 
-            var gameManagerInput = Object("GameManager").AddComponent<PlayerInput>();
-            gameManagerInput.actions = InputBindings.Create();
-            gameManagerInput.defaultActionMap = "Player";
-            var gameManager = gameManagerInput.gameObject.AddComponent<GameManager>();
-            Set(gameManager, "playerInput", gameManagerInput);
-            Set(gameManager, "continueUIManager", continueUI);
-            Set(player.GetComponent<PlayerSceneBindings>(), "gameManager", gameManager);
-            eventSystem.gameObject.AddComponent<InputSystemUIInputModule>().actionsAsset = player.GetComponent<PlayerInput>().actions;
-
+        /// <summary>The enemy manager with the setting, the control points, the spawners and the canvas for boss scores.</summary>
+        public static EnemyManager Enemies(EnemySetting setting, Transform canvas)
+        {
             EnemyManager enemyManager = Object("EnemyManager").AddComponent<EnemyManager>();
-            var enemySetting = AssetData.Load<EnemySetting>("Enemy/EnemySetting");
-            Set(enemyManager, "enemySetting", enemySetting);
+            Set(enemyManager, "enemySetting", setting);
             Set(enemyManager, "controlPoints", ControlPoints());
+            Set(enemyManager, "spawnPoints", SpawnPoints());
             Set(enemyManager, "bossCanvasTransform", canvas);
-            Shooter();
-            Zako("Kooni1", new Vector2(0f, 1f), ePowerupItems.ショット強化);
-            Zako("Kooni2", new Vector2(0f, 0f), ePowerupItems.スピード強化);
-            OssanPrefab(enemySetting);
-
-            Pickup("HealItem", new Vector2(-3f, 0f)).AddComponent<HealItem>();
-            Pickup("LargeKon", new Vector2(3f, 0f)).AddComponent<LargeKon>();
-            Pickup("SmallKon", new Vector2(4f, 0f)).AddComponent<SmallKon>();
-            Object("RuntimeDebugMenu").AddComponent<RuntimeDebugMenu>();
+            return enemyManager;
         }
 
         /// <summary>The control points: 0 right, 1 upper centre, 2 left, 3 lower centre, 4 the centre of the field.</summary>
@@ -100,72 +147,87 @@ namespace GameHostProgram
             return points;
         }
 
-        /// <summary>The mid-boss TO天狗くん, which snipes pen-light fans at the player (Stage01's shooter), then aimed bars in phase 2.</summary>
-        private static void Shooter()
+        /// <summary>The spawners 0-11, one unit apart in a row below the field (the player sits at the top and shoots down).</summary>
+        private static Transform[] SpawnPoints()
         {
-            Transform prefabs = Object("EnemyPrefabs", null, active: false).transform;
-            GameObject penLightA = EnemyBulletPrefab("PenLightA", prefabs).gameObject;
-            penLightA.AddComponent<EnemyBullet>();
-            GameObject penLightB = EnemyBulletPrefab("PenLightB", prefabs).gameObject;
-            penLightB.AddComponent<TurnBullet>();
-            // Phase 2's aimed 3-way bars (reached once a bomb or Konburst has taken half its HP).
-            GameObject snipeBar = EnemyBulletPrefab("SnipeBar", prefabs).gameObject;
-            snipeBar.AddComponent<EnemyBullet>();
+            var points = new Transform[12];
+            for (int i = 0; i < points.Length; i++)
+            {
+                points[i] = Object("Spawner" + i).transform;
+                points[i].position = new Vector2(-5.5f + i, -6.5f);
+            }
+            return points;
+        }
 
-            GameObject go = Object("TOTengukun");
+        /// <summary>The mid-boss TO天狗くん, which snipes pen-light fans (A, and the turning B in phase 2) at the player, then aimed bars in phase 2.</summary>
+        public static GameObject Tengu(Transform parent, GameObject[] penLights, GameObject snipeBar)
+        {
+            var enemy = MidBoss<TOTengukun>("TOTengukun", parent, "totengukun", EnemyBase.ENEMY_TYPE.TO天狗くん);
+            Set(enemy, "penLightBulletAPrefab", penLights[0]);
+            Set(enemy, "penLightBulletBPrefab", penLights[1]);
+            Set(enemy, "snipeBarBulletPrefab", snipeBar);
+            return enemy.gameObject;
+        }
+
+        /// <summary>A mid-boss: an enemy body with a larger box and the mid-boss's script, of its type.</summary>
+        public static T MidBoss<T>(string name, Transform parent, string sprite, EnemyBase.ENEMY_TYPE type) where T : EnemyBase
+        {
+            var enemy = EnemyBody(name, parent, sprite, new Vector2(1.5f, 1.5f)).AddComponent<T>();
+            enemy.enemyType = type;
+            enemy.isMidBoss = EnemyBase.IS_MID_BOSS.Yes;
+            return enemy;
+        }
+
+        /// <summary>A small enemy: a plain EnemyBase of the type (小鬼 by default).</summary>
+        public static GameObject Zako(string name, Transform parent, EnemyBase.ENEMY_TYPE type, string sprite = "kooni")
+        {
+            GameObject go = EnemyBody(name, parent, sprite, Vector2.one);
+            go.AddComponent<EnemyBase>().enemyType = type;
+            return go;
+        }
+
+        /// <summary>An enemy's body: tag and layer Enemy, a sprite, a trigger box, a kinematic Rigidbody2D (so triggers fire), Pauser.</summary>
+        private static GameObject EnemyBody(string name, Transform parent, string sprite, Vector2 size)
+        {
+            GameObject go = Object(name, parent);
             go.tag = "Enemy";
             go.layer = LayerMask.NameToLayer("Enemy");
-            go.transform.position = new Vector3(0f, -4f, 0f);
-            go.AddComponent<SpriteRenderer>().sprite = Sprite("totengukun");
-            go.AddComponent<BoxCollider2D>().size = new Vector2(1.5f, 1.5f);
+            go.AddComponent<SpriteRenderer>().sprite = Sprite(sprite);
+            go.AddComponent<BoxCollider2D>().size = size;
             go.GetComponent<BoxCollider2D>().isTrigger = true;
             go.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
             go.AddComponent<Pauser>();
-            var enemy = go.AddComponent<TOTengukun>();
-            enemy.enemyType = EnemyBase.ENEMY_TYPE.TO天狗くん;
-            enemy.isMidBoss = EnemyBase.IS_MID_BOSS.Yes;
-            Set(enemy, "penLightBulletAPrefab", penLightA);
-            Set(enemy, "penLightBulletBPrefab", penLightB);
-            Set(enemy, "snipeBarBulletPrefab", snipeBar);
-        }
-
-        /// <summary>A small enemy (小鬼) that drops a power-up when shot down.</summary>
-        private static void Zako(string name, Vector2 position, ePowerupItems item)
-        {
-            GameObject go = Object(name);
-            go.tag = "Enemy";
-            go.layer = LayerMask.NameToLayer("Enemy");
-            go.transform.position = position;
-            go.AddComponent<SpriteRenderer>().sprite = Sprite("kooni");
-            go.AddComponent<BoxCollider2D>().isTrigger = true;
-            go.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
-            go.AddComponent<Pauser>();
-            var enemy = go.AddComponent<EnemyBase>();
-            enemy.enemyType = EnemyBase.ENEMY_TYPE.小鬼_ドロップ;
-            Set(enemy, "powerupItems", item);
+            return go;
         }
 
         /// <summary>
-        /// The ossan that a losing Wadatsumi slot sends in: a plain enemy prefab, which EnemySetting's おっさん entry points at
-        /// (a data file cannot hold a prefab, so the reference is set here, as the asset would hold it).
+        /// Points every EnemySetting entry of the type at the prefab (a data file cannot hold a prefab, so the reference is set here,
+        /// as the asset would hold it).
         /// </summary>
-        private static void OssanPrefab(EnemySetting setting)
+        public static void SetPrefab(EnemySetting setting, EnemyBase.ENEMY_TYPE type, GameObject prefab)
         {
-            Transform prefabs = Object("SlotEnemyPrefabs", null, active: false).transform;
-            GameObject go = Object("Ossan", prefabs);
-            go.tag = "Enemy";
-            go.layer = LayerMask.NameToLayer("Enemy");
-            go.AddComponent<SpriteRenderer>().sprite = Sprite("ossan");
-            go.AddComponent<BoxCollider2D>().isTrigger = true;
-            go.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
-            go.AddComponent<Pauser>();
-            go.AddComponent<EnemyBase>().enemyType = EnemyBase.ENEMY_TYPE.おっさん;
             foreach (StageData stage in setting.allStageData)
                 foreach (EnemyData data in stage.enemyDartaList)
-                    if (data.enemyType == EnemyBase.ENEMY_TYPE.おっさん) data.prefab = go;
+                    if (data.enemyType == type) data.prefab = prefab;
         }
 
-        private static Transform EnemyBulletPrefab(string name, Transform parent)
+        /// <summary>A pooled enemy bullet (EnemyBullet): tag and layer EnemyBullet, a sprite named after it, a trigger circle, Pauser.</summary>
+        public static GameObject EnemyBullet(string name, Transform parent)
+        {
+            GameObject bullet = BulletBody(name, parent);
+            bullet.AddComponent<EnemyBullet>();
+            return bullet;
+        }
+
+        /// <summary>A pooled bullet that turns as it flies (TurnBullet).</summary>
+        public static GameObject TurnBullet(string name, Transform parent)
+        {
+            GameObject bullet = BulletBody(name, parent);
+            bullet.AddComponent<TurnBullet>();
+            return bullet;
+        }
+
+        private static GameObject BulletBody(string name, Transform parent)
         {
             GameObject bullet = Object(name, parent);
             bullet.tag = "EnemyBullet";
@@ -175,13 +237,15 @@ namespace GameHostProgram
             bullet.GetComponent<CircleCollider2D>().isTrigger = true;
             bullet.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
             bullet.AddComponent<Pauser>();
-            return bullet.transform;
+            return bullet;
         }
 
+        /// <summary>A trigger box with the tag; the playfield walls are on the Wall layer too (the mid-bosses' charges raycast for it).</summary>
         private static GameObject Wall(string name, Vector2 position, Vector2 size, string tag)
         {
             GameObject go = Object(name);
             go.tag = tag;
+            if (tag == "Wall") go.layer = LayerMask.NameToLayer("Wall");
             go.transform.position = position;
             go.AddComponent<BoxCollider2D>().size = size;
             go.GetComponent<BoxCollider2D>().isTrigger = true;
@@ -261,6 +325,12 @@ namespace GameHostProgram
             Set(health, "healthLogic", player.AddComponent<PlayerHealthLogic>());
             Set(health, "graceBombController", player.AddComponent<GraceBombController>());
             Set(health, "spriteRenderer", player.GetComponent<SpriteRenderer>());
+            // The bubble trap and the icon over the player that asks for left/right struggling while trapped.
+            Set(health, "bubbleTrapController", player.AddComponent<BubbleTrapController>());
+            GameObject struggleIcon = Object("StruggleIcon", player.transform);
+            struggleIcon.transform.localPosition = new Vector3(0f, 0.8f, 0f);
+            struggleIcon.AddComponent<SpriteRenderer>().sprite = Sprite("struggle_icon");
+            Set(health, "struggleIcon", struggleIcon);
             Set(health, "heartPrefab", heart);
             Set(health, "heartSprites", new[] { Sprite("heart_half"), Sprite("heart_full"), Sprite("shield_none"), Sprite("shield_half"), Sprite("shield_full") });
             Set(health, "deathEffectPrefab", deathEffect);
@@ -311,13 +381,19 @@ namespace GameHostProgram
             return player;
         }
 
-        /// <summary>The main camera: orthographic, 10 units high, looking at the field (Wadatsumi's bounce bounds, the slot's ossans and the charge indicator read it).</summary>
+        /// <summary>
+        /// The main camera: orthographic, 10 units high, looking at the field (Wadatsumi's bounce bounds, the slot's ossans and the
+        /// charge indicator read it); then the stage cameras the camera profile switches (StageCameraQualityController): the VFX
+        /// camera with post-processing, the pause camera (off until a pause) and the convert-gauge camera.
+        /// </summary>
         private static void StageCamera()
         {
             GameObject camera = Object("Main Camera");
             camera.tag = "MainCamera";
             camera.transform.position = new Vector3(0f, 0f, -10f);
             camera.AddComponent<Camera>().orthographicSize = 5f;
+            foreach (string name in new[] { "VFXCamera", "PauseCamera", "ConvertGaugeCamera" })
+                Object(name).AddComponent<Camera>().enabled = name != "PauseCamera";
         }
 
         /// <summary>The scene-root objects that PlayerSceneBindings' bomb section and the bomb manager point at.</summary>

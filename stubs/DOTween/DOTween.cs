@@ -489,6 +489,9 @@ namespace DG.Tweening
         public static Tweener DOMove(this Transform target, Vector3 endValue, float duration) =>
             TweenManager.For(TweenManager.Make(() => target.position, v => target.position = v, endValue, duration, Vector3.LerpUnclamped), target);
 
+        public static Tweener DOOrthoSize(this Camera target, float endValue, float duration) =>
+            TweenManager.For(TweenManager.Make(() => target.orthographicSize, v => target.orthographicSize = v, endValue, duration, Mathf.LerpUnclamped), target);
+
         public static Tweener DOLocalMove(this Transform target, Vector3 endValue, float duration, bool snapping = false) =>
             TweenManager.For(TweenManager.Make(() => target.localPosition, v => target.localPosition = snapping ? Snap(v) : v, endValue, duration, Vector3.LerpUnclamped), target);
 

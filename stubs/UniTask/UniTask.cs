@@ -242,6 +242,13 @@ namespace Cysharp.Threading.Tasks
         public bool TrySetException(Exception exception) => promise.TrySetException(exception);
     }
 
+    public static class UnityAsyncExtensions
+    {
+        /// <summary>Done once the operation is (checked once per frame).</summary>
+        public static UniTask ToUniTask(this AsyncOperation asyncOperation, IProgress<float> progress = null, PlayerLoopTiming timing = PlayerLoopTiming.Update, CancellationToken cancellationToken = default)
+            => asyncOperation.isDone ? UniTask.CompletedTask : Scheduler.Add(() => asyncOperation.isDone, cancellationToken);
+    }
+
     public static class UniTaskExtensions
     {
         public static void Forget(this UniTask task) => Promise.Then(task.promise, null, Promise.LogUnlessCanceled);

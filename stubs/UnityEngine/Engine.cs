@@ -23,7 +23,10 @@ namespace UnityEngine.StandIn
         /// <summary>Every log line written so far, as printed.</summary>
         public static readonly List<string> LogLines = new List<string>();
         public static TextWriter Output = Console.Out;
-        public static string PersistentDataPath = Path.Combine(Path.GetTempPath(), "game-persistent");
+        /// <summary>Application.persistentDataPath: the folder the environment variable GAME_PERSISTENT_DATA_PATH names, else
+        /// game-persistent in the temp folder.</summary>
+        public static string PersistentDataPath = Environment.GetEnvironmentVariable("GAME_PERSISTENT_DATA_PATH") is string path && path.Length > 0
+            ? path : Path.Combine(Path.GetTempPath(), "game-persistent");
 
         /// <summary>Run once per frame before Start/Update (input, async loads, scene activation).</summary>
         public static event Action EarlyUpdate;

@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's 2D physics: box and circle colliders, Rigidbody2D motion, layer masks, overlap queries and
-// the trigger/collision messages, all computed from shape overlaps each fixed step (no real physics engine, no blocking), the layer
-// collision matrix and raycasts.
+// the trigger/collision messages, all computed from shape overlaps each fixed step (no real physics engine: dynamic bodies are only
+// pushed out of solid colliders, as boxes), the layer collision matrix and raycasts.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -269,6 +269,7 @@ namespace UnityEngine
         private static void Simulate()
         {
             foreach (Rigidbody2D rb in Engine.allObjects.OfType<Rigidbody2D>().ToList()) rb.Step(Time.fixedDeltaTime);
+            Block();
 
             List<Collider2D> cols = LiveColliders();
             var rbs = cols.Select(c => c.attachedRigidbody).ToList();
@@ -293,6 +294,33 @@ namespace UnityEngine
             foreach (KeyValuePair<(Collider2D a, Collider2D b), bool> p in before.ToList())
                 if (!now.ContainsKey(p.Key)) SendPair(p.Key.a, p.Key.b, p.Value, "Exit");
         }
+
+        /// <summary>Each solid collider of a dynamic body is pushed out of the other solid colliders it may meet, along the axis of
+        /// least overlap (both taken as boxes), to just touching; its body's speed into them is stopped.</summary>
+        private static void Block()
+        {
+            List<Collider2D> solids = LiveColliders().Where(c => !c.isTrigger).ToList();
+            foreach (Collider2D a in solids)
+            {
+                Rigidbody2D body = a.attachedRigidbody;
+                if (!IsDynamic(body)) continue;
+                foreach (Collider2D b in solids)
+                {
+                    if (b.attachedRigidbody == body || GetIgnoreLayerCollision(a.gameObject.layer, b.gameObject.layer)) continue;
+                    Shape2D sa = a.shape, sb = b.shape;
+                    float dx = sa.c.x - sb.c.x, dy = sa.c.y - sb.c.y;
+                    float ox = sa.h.x + sb.h.x - Mathf.Abs(dx) - ContactSkin, oy = sa.h.y + sb.h.y - Mathf.Abs(dy) - ContactSkin;
+                    if (ox <= 0f || oy <= 0f) continue;
+                    Vector2 v = body.velocity;
+                    if (ox < oy) { body.position += new Vector2(dx >= 0f ? ox : -ox, 0f); if (v.x * dx < 0f) v.x = 0f; }
+                    else { body.position += new Vector2(0f, dy >= 0f ? oy : -oy); if (v.y * dy < 0f) v.y = 0f; }
+                    body.velocity = v;
+                }
+            }
+        }
+
+        /// <summary>How far a pushed-out collider is left inside the other one, so that the two still touch.</summary>
+        private const float ContactSkin = 0.001f;
 
         private static bool Moves(Rigidbody2D rb) => rb != null && rb.bodyType != RigidbodyType2D.Static;
         private static bool IsDynamic(Rigidbody2D rb) => rb != null && rb.bodyType == RigidbodyType2D.Dynamic;
