@@ -162,7 +162,7 @@ namespace GameTests
             Assert.Equal("Determination", Find<RectTransform>("Track17").GetComponentInChildren<TextMeshProUGUI>().text);
         }
 
-        [Fact(Skip = "needs the difficulty badge on the Stage01 HUD (host/Scenes/Stage01Scene.cs, see the issue 11 report)")]
+        [Fact]
         public void G5_TheDifficultyBadgeFollowsTheGameMode()
         {
             GameHost host = Stage();

@@ -12,7 +12,7 @@ namespace GameHostProgram
 {
     /// <summary>
     /// Stage01.unity: the playfield walls, dead walls and bubble walls, the player prefab with its components and scene bindings,
-    /// the game manager, the bullet pool, the money counter, the HUD (hearts, speed/shot icons, bombs, konburst gauge),
+    /// the game manager, the bullet pool, the money counter, the HUD (hearts, speed/shot icons, bombs, konburst gauge, difficulty badge),
     /// the continue prompt, the enemy manager with its control points, spawners and Stage01's waves, the mid-boss TO天狗くん,
     /// two small enemies carrying power-ups, the enemy prefabs the waves spawn, a heal pickup and soul pickups; the main camera,
     /// the stage cameras of the camera profile (VFX, pause, convert gauge) and the light; the bomb and Konburst stage objects
@@ -57,8 +57,12 @@ namespace GameHostProgram
             // Phase 2's aimed 3-way bars (reached once a bomb or Konburst has taken half its HP).
             GameObject snipeBar = EnemyBullet("SnipeBar", prefabs);
             Tengu(null, penLights, snipeBar).transform.position = new Vector3(0f, -4f, 0f);
-            Set(Zako("Kooni1", null, EnemyBase.ENEMY_TYPE.小鬼_ドロップ).GetComponent<EnemyBase>(), "powerupItems", ePowerupItems.ショット強化).transform.position = new Vector2(0f, 1f);
-            Set(Zako("Kooni2", null, EnemyBase.ENEMY_TYPE.小鬼_ドロップ).GetComponent<EnemyBase>(), "powerupItems", ePowerupItems.スピード強化).transform.position = new Vector2(0f, 0f);
+            // Two small enemies carrying power-ups.
+            GameObject kooni1 = Zako("Kooni1", null, EnemyBase.ENEMY_TYPE.小鬼_ドロップ);
+            kooni1.transform.position = new Vector2(0f, 1f);
+            Set(kooni1.GetComponent<EnemyBase>(), "powerupItems", ePowerupItems.ショット強化);
+            GameObject kooni2 = Zako("Kooni2", null, EnemyBase.ENEMY_TYPE.小鬼_ドロップ);
+            Set(kooni2.GetComponent<EnemyBase>(), "powerupItems", ePowerupItems.スピード強化);
             // The ossan that a losing Wadatsumi slot sends in: a plain enemy.
             SetPrefab(enemySetting, EnemyBase.ENEMY_TYPE.おっさん, Zako("Ossan", Object("SlotEnemyPrefabs", null, active: false).transform, EnemyBase.ENEMY_TYPE.おっさん, "ossan"));
             // The enemies of the waves: the small ones and, last, TO天狗くん.
@@ -79,8 +83,8 @@ namespace GameHostProgram
         public static void Pooler() => Object("ObjectPooler").AddComponent<ObjectPooler>().transform.position = new Vector3(0f, 50f, 0f);
 
         /// <summary>
-        /// What a stage and the test mode share: the cameras, the walls, the HUD and money counter, (what the scene puts on the
-        /// canvas before the bomb objects), the bomb and Konburst stage objects and the player.
+        /// What a stage and the test mode share: the cameras, the walls, the HUD and money counter, what the scene adds to the
+        /// canvas (onCanvas: Stage01's continue prompt), the bomb and Konburst stage objects and the player.
         /// </summary>
         public static Field Playfield(System.Action<Transform> onCanvas)
         {
@@ -114,6 +118,13 @@ namespace GameHostProgram
             TextMeshProUGUI moneyText = Text("Money", canvas, "0", new Vector2(800f, 450f));
             GameObject gameOver = UiObject("GameOver", canvas, active: false);
             Text("Label", gameOver.transform, "GAME OVER");
+            GameObject badge = UiObject("DifficultyBadge", canvas, new Vector2(800f, 350f), new Vector2(240f, 80f));
+            badge.AddComponent<Image>();
+            DifficultyDisplay difficulty = badge.AddComponent<DifficultyDisplay>();
+            Set(difficulty, "sweetSprite", Sprite("difficulty_sweet"));
+            Set(difficulty, "mildSprite", Sprite("difficulty_mild"));
+            Set(difficulty, "gekikaraSprite", Sprite("difficulty_gekikara"));
+            Set(difficulty, "gekikaraOffset", new Vector2(0f, -20f));
             var money = Object("MoneyManager").AddComponent<MoneyManager>();
             Set(money, "moneyText", moneyText);
 
