@@ -147,18 +147,7 @@ public class EnemyBullet : MonoBehaviour
     /// </summary>
     public void ReturnToPoolOrDestroy()
     {
-        if (!gameObject.activeSelf)
-        {
-            return;
-        }
-
-        if (poolPrefab != null && ObjectPooler.Instance != null)
-        {
-            ObjectPooler.Instance.ReturnToPool(poolPrefab, gameObject);
-            return;
-        }
-
-        Destroy(gameObject);
+        ObjectPooler.ReturnOrDestroy(poolPrefab, gameObject);
     }
 
     // 速さを start から end へ duration 秒かけて変える

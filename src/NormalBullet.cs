@@ -49,17 +49,6 @@ public class NormalBullet : MonoBehaviour
     /// </summary>
     public void ReturnToPoolOrDestroy()
     {
-        if (!gameObject.activeSelf)
-        {
-            return;
-        }
-
-        if (poolPrefab != null && ObjectPooler.Instance != null)
-        {
-            ObjectPooler.Instance.ReturnToPool(poolPrefab, gameObject);
-            return;
-        }
-
-        Destroy(gameObject);
+        ObjectPooler.ReturnOrDestroy(poolPrefab, gameObject);
     }
 }

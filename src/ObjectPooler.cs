@@ -79,6 +79,25 @@ public class ObjectPooler : MonoBehaviour
     }
 
     /// <summary>
+    /// 出ている弾をプールへ戻す。プールから出ていない（プレハブ不明・プールなし）ものは破棄する。戻し済みなら何もしない
+    /// </summary>
+    public static void ReturnOrDestroy(GameObject prefab, GameObject obj)
+    {
+        if (!obj.activeSelf)
+        {
+            return;
+        }
+
+        if (prefab != null && Instance != null)
+        {
+            Instance.ReturnToPool(prefab, obj);
+            return;
+        }
+
+        Destroy(obj);
+    }
+
+    /// <summary>
     /// あらかじめ指定数まで生成しておく
     /// </summary>
     public void PrewarmPool(GameObject prefab, int count)

@@ -90,18 +90,7 @@ public class TurnBullet : MonoBehaviour
     /// </summary>
     public void ReturnToPoolOrDestroy()
     {
-        if (!gameObject.activeSelf)
-        {
-            return;
-        }
-
-        if (poolPrefab != null && ObjectPooler.Instance != null)
-        {
-            ObjectPooler.Instance.ReturnToPool(poolPrefab, gameObject);
-            return;
-        }
-
-        Destroy(gameObject);
+        ObjectPooler.ReturnOrDestroy(poolPrefab, gameObject);
     }
 
     /*getter,setter部分*/
