@@ -16,6 +16,8 @@ public class GameManager : MonoBehaviour
     public enum GameState
     {
         GameMain,
+        /// <summary>ザコ戦（GameMain と同じ状態）</summary>
+        Zako = GameMain,
         BeforeBossStaging,
         Event
     }
@@ -58,6 +60,7 @@ public class GameManager : MonoBehaviour
 
     private InputAction pauseAction;
     private bool pauseSwitch;
+    private float timeScaleBeforePause = 1f;
 
     void Awake()
     {
@@ -126,7 +129,7 @@ public class GameManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Pauser の付いたオブジェクトを止める・再開する
+    /// Pauser の付いたオブジェクトを止める・再開する（ポーズ中はゲーム時間も止め、解除で元の速さに戻す）
     /// </summary>
     public void SetPause(bool isPause)
     {
@@ -134,12 +137,15 @@ public class GameManager : MonoBehaviour
         StageCameraQualityController.NotifyPauseStateChanged(isPause);
         if (isPause)
         {
+            timeScaleBeforePause = Time.timeScale;
             Pauser.Pause();
+            Time.timeScale = 0f;
             Debug.Log("ポーズ");
             return;
         }
 
         Pauser.Resume();
+        Time.timeScale = timeScaleBeforePause;
         // Pauser が無効化した入力ハンドラは購読が外れるので、再開時に購読し直す
         PlayerAccess.GetRoot()?.InputHandler?.StartListening();
         Debug.Log("ポーズ解除");

@@ -421,9 +421,9 @@ public class KuchinawaSnakeBit : MonoBehaviour
             return KuchinawaTargetFinder.GetPlayerNormalShotDirection(PlayerAccess.GetShotManager());
         }
 
-        // With no shot manager, the snake faces down in the zako state (GameMain, where the player
-        // shoots down) or when no GameManager exists, and up otherwise.
-        if (GameManager.Instance != null && GameManager.Instance.GetGameState() != (int)GameManager.GameState.GameMain)
+        // With no shot manager, the snake faces up during play and down on the title screen or
+        // when no GameManager exists.
+        if (GameManager.Instance != null && GameManager.Instance.GetGameState() != GameState.TitleScreen)
         {
             return Vector3.up;
         }

@@ -114,7 +114,8 @@ public class PlayerHealth : MonoBehaviour, PlayerHealthLogic.IPlayerHealthCombat
 
     public bool GetSuperMode()
     {
-        return isSuperMode;
+        // デバッグ機能の「プレイヤー無敵」中は被弾しない
+        return isSuperMode || (DebugSettings.IsDebugActive && DebugSettings.IsPlayerImmortal);
     }
 
     /// <summary>

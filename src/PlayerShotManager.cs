@@ -154,6 +154,8 @@ public class PlayerShotManager : MonoBehaviour, ConvertShotStateMachine.IConvert
         convertShotStateMachine.ProcessConvertShot(GameStatus == 0);
 
         shotTimer -= Time.deltaTime;
+        // 入力が無効な間の離しは届かないので、無効になったら押しっぱなしを解く
+        isShotHeld &= inputHandler.IsShotInputEnabled;
         if (isShotHeld && inputHandler.IsShotInputEnabled && shotTimer <= 0f)
         {
             FireNormalShot();

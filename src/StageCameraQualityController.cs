@@ -86,8 +86,8 @@ public static class StageCameraQualityController
 
     private static void OnGameStateChanged(int newState)
     {
-        // Every state other than the zako state (GameMain) uses the full profile.
-        isZakoLightweightProfile = newState == (int)GameManager.GameState.GameMain;
+        // Every state other than Zako uses the full profile.
+        isZakoLightweightProfile = newState == (int)GameManager.GameState.Zako;
         ApplyCurrentProfile();
     }
 
@@ -107,7 +107,7 @@ public static class StageCameraQualityController
             return;
         }
 
-        isZakoLightweightProfile = GameManager.Instance.GetGameState() == (int)GameManager.GameState.GameMain;
+        isZakoLightweightProfile = GameManager.Instance.GetGameState() == (int)GameManager.GameState.Zako;
         isPaused = GameManager.Instance.GetPauseSwitch();
     }
 

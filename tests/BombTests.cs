@@ -285,5 +285,17 @@ namespace GameTests
             Assert.True(bullets.Length >= 2);
             Assert.Contains(bullets, b => b.GetFullPower(true) && b.transform.parent == null);
         }
+
+        [Fact]
+        public void SnakeBitWithNoPlayerFacesUpWhileAGameManagerRuns()
+        {
+            GameHost host = Stage();
+            Object.Destroy(PlayerAccess.GetGameObject());
+            host.Step();
+            var bit = Object.Instantiate(Find<KuchinawaSnakeBit>("KuchinawaSnakeBit"));
+            bit.InitializeOrbital(null, 0f);
+            host.Step(90);
+            Assert.Equal(0f, bit.transform.eulerAngles.z, 1);
+        }
     }
 }

@@ -207,11 +207,15 @@ namespace GameTests
         public void C9_PauseStopsThePlayerAndResumesIt_AndTheEraserClearsBulletsButNotBombResistantOnes()
         {
             GameHost host = Stage();
+            Time.timeScale = 0.5f; // as a grace window's slow motion sets it
             host.Hold(Key.Escape, 1);
             Assert.True(GameManager.Instance.GetPauseSwitch());
+            Assert.Equal(0f, Time.timeScale);
             host.Hold(Key.LeftArrow, 20);
             Assert.Equal(0f, PlayerTransform.position.x);
             host.Hold(Key.Escape, 1);
+            Assert.Equal(0.5f, Time.timeScale);
+            Time.timeScale = 1f;
             host.Hold(Key.LeftArrow, 20);
             Assert.True(PlayerTransform.position.x < -1f);
 
@@ -233,13 +237,18 @@ namespace GameTests
         public void C10_DeathShowsTheContinuePrompt_ContinueRevives_AndGiveUpReturnsToTitle()
         {
             GameHost host = Stage(beforeStart: () => PlayerInfoManager.SetInfo(6, 1, 700, 2, 1, 0, false));
+            Keyboard.current.SetKey(Key.Z, true);
             Bullet(PlayerTransform.position, 1);
             host.Step(130);
+            Keyboard.current.SetKey(Key.Z, false);
+            host.Step();
             Assert.True(GameObject.Find("ContinueUI") != null);
             Assert.Equal(0f, Time.timeScale);
             Assert.Equal(3, GameObject.Find("Panel").GetComponentsInChildren<Image>().Count(i => i.name.StartsWith("Stock")));
-            GameHost.Click("Continue");
+            host.Hold(Key.Enter, 1);
             host.Step(40);
+            // The shot let go of while the prompt showed does not go on firing.
+            Assert.Empty(Object.FindObjectsOfType<NormalBullet>());
             Assert.Null(GameObject.Find("ContinueUI"));
             Assert.Equal(6, PlayerAccess.GetHealth().GetCurrentHealth());
             Assert.False(PlayerAccess.GetHealth().IsDeath);
@@ -251,7 +260,8 @@ namespace GameTests
             host = Stage(beforeStart: () => PlayerInfoManager.SetInfo(6, 1, 0, 2, 1, 0, false));
             Bullet(PlayerTransform.position, 1);
             host.Step(130);
-            GameHost.Click("GiveUp");
+            host.Hold(Key.DownArrow, 1);
+            host.Hold(Key.Enter, 1);
             host.Step(30);
             Assert.True(GameObject.Find("GameOver") != null);
             host.Step(200);

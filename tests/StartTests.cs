@@ -138,6 +138,9 @@ namespace GameTests
             Assert.False(DebugSettings.IsAdminDebugUnlocked);
             host.Execute("type TOP1-GA PGG");
             Assert.True(DebugSettings.IsAdminDebugUnlocked);
+            // Where nobody listens for text, the typed characters are dropped and the run goes on.
+            host.Execute("scene Title");
+            host.Execute("type ab");
         }
 
         [Fact]

@@ -199,6 +199,9 @@ namespace GameTests
             Assert.Equal(99999999, MoneyManager.Instance.GetMoney());
             Assert.True(DebugSettings.IsPlayerImmortal);
             Assert.Equal(1f, Time.timeScale);
+            Bullet(PlayerTransform.position, 1);
+            host.Step(60);
+            Assert.Equal(6, PlayerAccess.GetHealth().GetCurrentHealth());
         }
 
         [Fact]

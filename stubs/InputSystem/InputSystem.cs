@@ -53,7 +53,7 @@ namespace UnityEngine.InputSystem
         internal void Sample()
         {
             foreach (KeyValuePair<Key, KeyControl> k in keys) { k.Value.wasDown = k.Value.down; k.Value.down = held.Contains(k.Key); }
-            while (text.Count > 0) onTextInput?.Invoke(text.Dequeue());
+            while (text.Count > 0) { char c = text.Dequeue(); onTextInput?.Invoke(c); }
         }
 
         internal static Key ParseKey(string path)

@@ -111,10 +111,23 @@ namespace UnityEngine.InputSystem.UI
     using UnityEngine.EventSystems;
     using UnityEngine.UI;
 
-    /// <summary>Moves the EventSystem selection along each Selectable's navigation on Navigate, and clicks the selected button on Submit.</summary>
+    /// <summary>
+    /// Moves the EventSystem selection along each Selectable's navigation on Navigate, and clicks the selected button on Submit.
+    /// As the real module does, it enables the actions it is given (when it is enabled or given an asset).
+    /// </summary>
     public sealed class InputSystemUIInputModule : Behaviour
     {
-        public InputActionAsset actionsAsset;
+        private InputActionAsset asset;
+
+        public InputActionAsset actionsAsset { get => asset; set { asset = value; if (enabled) EnableActions(); } }
+
+        private void OnEnable() => EnableActions();
+
+        private void EnableActions()
+        {
+            asset?.FindAction("Navigate")?.Enable();
+            asset?.FindAction("Submit")?.Enable();
+        }
 
         private void Update()
         {
