@@ -198,6 +198,9 @@ public abstract class BossBase : EnemyBase
         phaseCts = CancellationTokenSource.CreateLinkedTokenSource(lifeTimeCts.Token);
         _phaseChangeInitiatedForCurrentPhase = false;
         ApplyWeakenedHp(phase);
+        // フェーズの行動を始めるのと同じフレームで移行中の無敵を解く（フェーズ開始時の無敵設定との間に隙を作らない）
+        bSuperModeInterval = false;
+        UpdateInvincibilityVisuals();
 
         isPhaseRunning = true;
         try
@@ -306,7 +309,7 @@ public abstract class BossBase : EnemyBase
     }
 
     /// <summary>
-    /// フェーズ移行演出。現在のフェーズの行動を止めて弾を消し、一定時間無敵になってから次のフェーズ番号にする。
+    /// フェーズ移行演出。現在のフェーズの行動を止めて弾を消し、無敵のまま一定時間待ってから次のフェーズ番号にする。
     /// 次のフェーズの行動は StartAction の流れが開始する。
     /// </summary>
     protected virtual async UniTask PhaseChange(int nextPhaseNumber)
@@ -332,9 +335,8 @@ public abstract class BossBase : EnemyBase
 
         await UniTask.Delay(TimeSpan.FromSeconds(phaseTransitionDuration), cancellationToken: lifeTimeCts.Token);
 
+        // 移行中の無敵は次のフェーズの開始（RunPhase）で解く
         currentPhase = nextPhaseNumber;
-        bSuperModeInterval = false;
-        UpdateInvincibilityVisuals();
         UpdateHpSlider();
         _phaseChangeInitiatedForCurrentPhase = false;
     }

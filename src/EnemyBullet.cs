@@ -70,8 +70,8 @@ public class EnemyBullet : MonoBehaviour
 
     void OnDisable()
     {
-        // オブジェクトごと非アクティブになった（プールへ戻った）ときだけ片付ける
-        if (!gameObject.activeInHierarchy)
+        // プールへ戻った（プールの子になって止まった）ときだけ片付ける。シーンごと隠れたときは状態を保つ
+        if (ObjectPooler.Instance != null && transform.parent == ObjectPooler.Instance.transform)
         {
             isReturned = true;
             KillSpeedTween();

@@ -197,7 +197,7 @@ public class EnemyManager : MonoBehaviour
     /// </summary>
     private IEnumerator SpawnEventRoutine(SpawnEvent spawnEvent, bool useFixedPosition, Vector3 fixedPosition, List<GameObject> spawnedEnemies)
     {
-        // パワーアップ効果はイベントごとに1つだけ（ドロップする種類の敵、またはドロップ編隊の最後の1体が持つ）
+        // パワーアップ効果はドロップするイベント（SpawnEvent.IsDropTypeEnemy）ごとに1つだけ（最初の1体、編隊は最後の1体が持つ）
         bool isItemGiven = false;
 
         switch (spawnEvent.spawnType)
@@ -206,7 +206,7 @@ public class EnemyManager : MonoBehaviour
                 {
                     ENEMY_TYPE type = ChooseEnemyType(spawnEvent);
                     Vector3 position = GetSpawnPosition(spawnEvent.spawnPosition, false, useFixedPosition, fixedPosition);
-                    ePowerupItems item = TakeItem(spawnEvent, type, false, ref isItemGiven);
+                    ePowerupItems item = TakeItem(spawnEvent, true, ref isItemGiven);
                     AddIfSpawned(spawnedEnemies, SpawnEnemy(spawnEvent, type, position, item));
                 }
                 break;
@@ -220,7 +220,7 @@ public class EnemyManager : MonoBehaviour
                         ENEMY_TYPE type = ChooseEnemyType(spawnEvent);
                         Vector3 position = basePosition + GetFormationOffset(spawnEvent.formationShape, i, basePosition);
                         bool isLast = i == count - 1;
-                        ePowerupItems item = TakeItem(spawnEvent, type, isLast && spawnEvent.isDropFormation, ref isItemGiven);
+                        ePowerupItems item = TakeItem(spawnEvent, isLast, ref isItemGiven);
                         AddIfSpawned(spawnedEnemies, SpawnEnemy(spawnEvent, type, position, item));
                     }
                 }
@@ -239,7 +239,7 @@ public class EnemyManager : MonoBehaviour
                     {
                         ENEMY_TYPE type = ChooseEnemyType(spawnEvent);
                         Vector3 position = center + Quaternion.Euler(0f, 0f, 360f / count * i) * Vector3.up * encircleRadius;
-                        ePowerupItems item = TakeItem(spawnEvent, type, false, ref isItemGiven);
+                        ePowerupItems item = TakeItem(spawnEvent, true, ref isItemGiven);
                         AddIfSpawned(spawnedEnemies, SpawnEnemy(spawnEvent, type, position, item));
                     }
                 }
@@ -275,7 +275,7 @@ public class EnemyManager : MonoBehaviour
                 // ランダムな敵リストがあるバーストだけリストから選ぶ
                 ENEMY_TYPE type = spawnEvent.IsBurstAndHasRandomList ? ChooseFromRandomList(spawnEvent) : spawnEvent.enemyType;
                 Vector3 position = GetSpawnPosition(spawnEvent.spawnPosition, true, useFixedPosition, fixedPosition);
-                ePowerupItems item = spawnEvent.IsBurstAndHasRandomList ? TakeItem(spawnEvent, type, false, ref isItemGiven) : ePowerupItems.なし;
+                ePowerupItems item = TakeItem(spawnEvent, true, ref isItemGiven);
                 AddIfSpawned(spawnedEnemies, SpawnEnemy(spawnEvent, type, position, item));
                 spawned++;
             }
@@ -351,17 +351,17 @@ public class EnemyManager : MonoBehaviour
     }
 
     /// <summary>
-    /// パワーアップ効果を持たせるか決める。ドロップする種類の敵（「_ドロップ」）か、
-    /// ドロップ編隊の指定された1体だけが、イベントで1回だけ持つ
+    /// パワーアップ効果を持たせるか決める。ドロップするイベント（SpawnEvent.IsDropTypeEnemy）の
+    /// 持ち手に指定された1体だけが、イベントで1回だけ持つ
     /// </summary>
-    private ePowerupItems TakeItem(SpawnEvent spawnEvent, ENEMY_TYPE type, bool isFormationCarrier, ref bool isItemGiven)
+    private ePowerupItems TakeItem(SpawnEvent spawnEvent, bool isCarrier, ref bool isItemGiven)
     {
-        if (isItemGiven || spawnEvent.powerupItemToDrop == ePowerupItems.なし)
+        if (isItemGiven || spawnEvent.powerupItemToDrop == ePowerupItems.なし || !spawnEvent.IsDropTypeEnemy)
         {
             return ePowerupItems.なし;
         }
 
-        if (isFormationCarrier || type.ToString().EndsWith("_ドロップ"))
+        if (isCarrier)
         {
             isItemGiven = true;
             return spawnEvent.powerupItemToDrop;

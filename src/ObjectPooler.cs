@@ -69,8 +69,9 @@ public class ObjectPooler : MonoBehaviour
             return;
         }
 
-        obj.SetActive(false);
+        // 先にプールの子にしてから止める（弾は OnDisable でプールへ戻ったかを親で見分ける）
         obj.transform.SetParent(transform);
+        obj.SetActive(false);
         Queue<GameObject> pool = GetPool(prefab);
         if (!pool.Contains(obj))
         {

@@ -95,6 +95,15 @@ public class ReelManager : MonoBehaviour, IResettableEffect
         spinning = false;
     }
 
+    void OnDisable()
+    {
+        // スロットが隠されたら回転中のリールは止まるので、回転SEのループも止める
+        if (spinning)
+        {
+            SoundManager.Instance.Stop(symbolBufferSize);
+        }
+    }
+
     void CheckSymbolListForDuplicates()
     {
         if (symbolList == null || symbolList.Count == 0) return;

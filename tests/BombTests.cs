@@ -77,8 +77,12 @@ namespace GameTests
             PlayerTransform.position = box.transform.position;
             host.Step(5);
             Assert.NotNull(GameObject.Find("WadatsumiSlot"));
-            host.Step(400);
+            host.Step(200);
             Assert.True(Logged("スロット結果: "));
+            // A second spin while the result shows is cut off when the slot closes, and so is its loop SE.
+            host.Hold(Key.Space, 1);
+            host.Step(200);
+            Assert.False(SoundManager.Instance.GetAudioSource(10).isPlaying);
             Assert.True(Logged("ワダツミのスロットが終了しました。"));
             Assert.Null(GameObject.Find("WadatsumiSlot"));
             string result = UnityEngine.StandIn.Engine.LogLines.First(l => l.Contains("スロット結果: "));

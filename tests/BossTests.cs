@@ -233,6 +233,24 @@ namespace GameTests
         }
 
         [Fact]
+        public void HakumenTakesNoHitFromTheEndOfPhase2UntilPhase3Runs()
+        {
+            GameHost host = BossStage("Stage06", 2);
+            StepUntil(host, () => Logged("全体シャッフルが完了しました。"));
+            Hakumen.Damage(9999f);
+            Assert.True(Logged("フェーズ2からフェーズ3へ移行します。"));
+            float hp = Hakumen.GetHp();
+            TMPro.TextMeshProUGUI count = Find<TMPro.TextMeshProUGUI>("CountText");
+            for (int i = 0; i < 300 && !count.gameObject.activeSelf; i++)
+            {
+                Shoot(Hakumen);
+                host.Step();
+            }
+            Assert.True(count.gameObject.activeSelf);
+            Assert.Equal(hp, Hakumen.GetHp());
+        }
+
+        [Fact]
         public void F3_Phase3_SixtySecondsOfFireConveyorVortexAndFans_CountedDown_ThenHakumenFalls()
         {
             GameHost host = BossStage("Stage06", 3);

@@ -204,6 +204,14 @@ namespace GameTests
             host.Step();
             foreach (GameObject enemy in new List<GameObject>(Enemies)) enemy.GetComponent<EnemyBase>().Damage(5f);
             Assert.Equal(2, LogCount("パワーアップ効果: スピード強化"));
+
+            // A formation drops only as a drop formation (SpawnEvent.IsDropTypeEnemy), whatever its enemies' type.
+            host.Step();
+            RunWave(new SpawnEvent { spawnType = SpawnEvent.SpawnType.編隊, formationCount = 3, enemyType = EnemyBase.ENEMY_TYPE.小鬼_ドロップ,
+                powerupItemToDrop = ePowerupItems.ボム, spawnPosition = At(new Vector2(0f, -6f)) });
+            host.Step();
+            foreach (GameObject enemy in new List<GameObject>(Enemies)) enemy.GetComponent<EnemyBase>().Damage(5f);
+            Assert.False(Logged("パワーアップ効果: ボム"));
         }
 
         [Fact]
@@ -226,6 +234,18 @@ namespace GameTests
             Assert.True(Logged("ワダツミに間接ダメージ 200（残り体力 800）"));
             StepUntil(host, () => LogCount("龍開始") == 2);
             Assert.All(dragon, d => Assert.False(d.IsDead()));
+
+            // Wadatsumi takes shots as any enemy does, and a chain that brings it to 0 kills it: the test waves go on.
+            BossWadatsumi boss = Object.FindObjectOfType<BossWadatsumi>();
+            Shoot(boss.transform);
+            host.Step(2);
+            Assert.True(boss.GetHp() < 800f);
+            boss.Damage(boss.GetHp() - 200f);
+            dragon[0].SetHp(1f);
+            Shoot(dragon[0].transform);
+            StepUntil(host, () => Logged("を撃破しました。") && Enemies.Count == 0);
+            Assert.True(dragon[0] == null);
+            StepUntil(host, () => LogCount("【TestMode】Wave 1/6 開始") == 2);
         }
 
         [Fact]
@@ -469,6 +489,16 @@ namespace GameTests
             Assert.Null(GameObject.Find("Player"));
             Assert.Equal((6, 3, 40, 1, 2, 1, true), (PlayerInfoManager.g_MAXHP, PlayerInfoManager.g_CURRENTHP, PlayerInfoManager.g_KONNUM,
                 PlayerInfoManager.g_BOMBNUM, PlayerInfoManager.g_SHOT_LV, PlayerInfoManager.g_SPEED_LV, PlayerInfoManager.g_IS_SHIELD));
+
+            // Kame's fire, hidden with the TestMode scene, flies on when test mode is entered again.
+            host.Hold(Key.Escape, 1);
+            StepUntil(host, () => Object.FindObjectsOfType<EnemyBullet>().Length > 0);
+            host.Hold(Key.Escape, 1);
+            host.Hold(Key.Escape, 1);
+            EnemyBullet fire = Object.FindObjectsOfType<EnemyBullet>().First();
+            Vector3 at = fire.transform.position;
+            host.Step(10);
+            Assert.NotEqual(at, fire.transform.position);
         }
     }
 }

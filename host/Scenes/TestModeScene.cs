@@ -87,15 +87,19 @@ namespace GameHostProgram
         }
 
         /// <summary>
-        /// Wadatsumi (tag Boss, which the dragon's head-kill chain finds) and its water-dragon spawner; the dragon's head, body and
-        /// tail segments (tag WadatsumiDragonBullet, a trigger circle) shoot a 4-way counter shot of the given bullet when they die.
+        /// Wadatsumi (tag Boss, which the dragon's head-kill chain finds; a trigger box on the Enemy layer that the player's shots hit)
+        /// and its water-dragon spawner; the dragon's head, body and tail segments (tag WadatsumiDragonBullet, a trigger circle) shoot a 4-way counter shot of the given bullet when they die.
         /// </summary>
         private static GameObject Wadatsumi(Transform prefabs, GameObject counterShot)
         {
             GameObject wadatsumi = Object("Wadatsumi", prefabs);
             wadatsumi.tag = "Boss";
             wadatsumi.AddComponent<SpriteRenderer>().sprite = Sprite("wadatsumi");
+            wadatsumi.layer = LayerMask.NameToLayer("Enemy");
+            wadatsumi.AddComponent<BoxCollider2D>().isTrigger = true;
+            wadatsumi.AddComponent<Rigidbody2D>().bodyType = RigidbodyType2D.Kinematic;
             var boss = wadatsumi.AddComponent<BossWadatsumi>();
+            boss.enemyType = EnemyBase.ENEMY_TYPE.ボス_ワダツミ;
             GameObject spawner = Object("DragonSpawner", wadatsumi.transform);
             var train = spawner.AddComponent<DragonBulletTrain>();
             foreach (string part in new[] { "head", "body", "tail" })
