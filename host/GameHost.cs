@@ -22,24 +22,20 @@ namespace GameHostProgram
     {
         public const float BgmClipLength = 180f;
         public const float SfxClipLength = 1f;
-        private static bool scenesRegistered;
 
         /// <summary>
-        /// Resets the engine, then: the build's preloaded assets, the [RuntimeInitializeOnLoadMethod] methods in Unity's order
-        /// around the load of the first scene. beforeStart runs after the preloaded assets exist and before the first method.
+        /// Resets the engine, then: the build's preloaded assets, the scenes of the active build variant, the
+        /// [RuntimeInitializeOnLoadMethod] methods in Unity's order around the load of the first scene. beforeStart runs after the
+        /// preloaded assets exist and before the scenes and the first method.
         /// </summary>
         public static GameHost Boot(string scene = "Splash", Action beforeStart = null, TextWriter output = null)
         {
             Engine.Output = output ?? Console.Out;
             Engine.Reset();
-            if (!scenesRegistered)
-            {
-                Scenes.Register();
-                scenesRegistered = true;
-            }
             RegisterAudioAddresses();
             AssetData.Load<BuildVariantActiveConfig>("BuildVariant/BuildVariantActiveConfig");
             beforeStart?.Invoke();
+            Scenes.Register(BuildVariantConfigLoader.Load().VariantType);
             RunInitializers(RuntimeInitializeLoadType.SubsystemRegistration, RuntimeInitializeLoadType.AfterAssembliesLoaded,
                 RuntimeInitializeLoadType.BeforeSplashScreen, RuntimeInitializeLoadType.BeforeSceneLoad);
             SceneManager.LoadSceneImmediately(scene);
@@ -172,7 +168,7 @@ namespace GameHostProgram
                 switch (c)
                 {
                     case TMP_Text text: parts.Add(F($"text \"{text.text}\"{Alpha(text.color.a)}")); break;
-                    case Image img: parts.Add(F($"image {(img.sprite != null ? img.sprite.name : "none")}{(img.fillAmount < 1f ? F($" fill {img.fillAmount:F2}") : "")}{Alpha(img.color.a)}")); break;
+                    case Image img when img.enabled: parts.Add(F($"image {(img.sprite != null ? img.sprite.name : "none")}{(img.fillAmount < 1f ? F($" fill {img.fillAmount:F2}") : "")}{Alpha(img.color.a)}")); break;
                     case RawImage raw: parts.Add($"raw {(raw.texture != null ? raw.texture.name : "none")}"); break;
                     case Slider slider: parts.Add(F($"slider {slider.value:F2}/{slider.maxValue:F2}")); break;
                     case CanvasGroup group: if (group.alpha < 1f) parts.Add(F($"group alpha {group.alpha:F2}")); break;

@@ -482,6 +482,26 @@ public abstract class BossBase : EnemyBase
         HideAssociatedUI();
         Debug.Log($"ボス撃破: {name} ({bossEnemyType})");
 
+        // ビルドの最終ステージのボス（パートナー以外）を倒したらクリアを記録し、クリアイベントへ進む（保存はクリアイベントの終わり）
+        if ((partnerBoss == null || !partnerBoss.isInvincibleByPartner) && GameFeatureGate.IsLastPlayableStage(PlayerInfoManager.stageInfo))
+        {
+            GameClearStatusManager status = GameClearStatusManager.Instance;
+            if (PlayerInfoManager.g_gameMode == PlayerInfoManager.GameMode.Hard)
+            {
+                status.UnlockHardModeCleared();
+            }
+            else if (PlayerInfoManager.g_gameMode == PlayerInfoManager.GameMode.Normal && !status.IsGameCleared())
+            {
+                // ノーマルの初回クリア：解放したものは Conclusion で知らせる
+                status.UnlockGameClear();
+                status.UnlockHardMode();
+                status.UnlockGallery();
+                status.UnlockMusic();
+                status.JustUnlockedFeatures = true;
+            }
+            LoadingScene.Instance.LoadNextScene("ClearEventScene");
+        }
+
         // パートナーへ死亡を通知する
         BossBase partner = partnerBoss;
         partnerBoss = null;

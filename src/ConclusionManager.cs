@@ -267,11 +267,11 @@ public class ConclusionManager : MonoBehaviour
 
         textBox.SetActive(true);
 
-         // Continues on Submit or after finalWaitDuration, whichever comes first; neither wait
-         // takes _sceneCts.
+         // Continues on Submit or after finalWaitDuration, whichever comes first; both waits take
+         // _sceneCts, so a skip ends them.
          await UniTask.WhenAny(
-            UniTask.WaitUntil(() => submit.WasPressedThisFrame()),
-            UniTask.Delay(System.TimeSpan.FromSeconds(finalWaitDuration))
+            UniTask.WaitUntil(() => submit.WasPressedThisFrame(), cancellationToken: _sceneCts.Token),
+            UniTask.Delay(System.TimeSpan.FromSeconds(finalWaitDuration), cancellationToken: _sceneCts.Token)
         );
         textBox.SetActive(false);
 

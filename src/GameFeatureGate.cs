@@ -39,6 +39,12 @@ public static class GameFeatureGate
         return currentConfig == null || currentConfig.IsConvertShotAllowed(shotType);
     }
 
+    /// <summary>ビルドで遊べる最後のステージか（初期化前は false）</summary>
+    public static bool IsLastPlayableStage(PlayerInfoManager.StageInfo stage)
+    {
+        return currentConfig != null && currentConfig.MaxPlayableStage == stage;
+    }
+
     /// <summary>魂バースト弾選択シーン名（体験版は専用シーン）</summary>
     public static string GetSelectConvertSceneName()
     {

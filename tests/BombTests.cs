@@ -215,7 +215,11 @@ namespace GameTests
         [Fact]
         public void D6_TheTrialSelectStoresTheChoice_RefusesBossShots_AndLoadsTheNextScene()
         {
-            GameHost host = Boot("SelectConvertTrial", () => PlayerInfoManager.ResetInfo());
+            GameHost host = Boot("SelectConvertTrial", () =>
+            {
+                PlayerInfoManager.ResetInfo();
+                TrialBuild();
+            });
             host.Step(110);
             Find<Button>("KuchinawaButton").onClick.Invoke();
             host.Step(2);

@@ -199,12 +199,14 @@ namespace GameTests
             StepUntil(host, () => Active("Wildly_Normal(Clone)") > 0);
             Assert.Equal(1f, Find<Slider>("PartnerHP").value);
 
+            PlayerInfoManager.stageInfo = PlayerInfoManager.StageInfo.Stage06; // the last stage: the partner's fall is no clear
             partner.Damage(999f);
             Assert.True(Logged("パートナー(朽縄)が死亡!白面に即座にダメージを与え、フェーズ2に移行します。"));
             Assert.Equal(2f / 3f, HpBar.value, 3);
             Assert.False(Find<Slider>("PartnerHP").gameObject.activeSelf);
             Assert.False(Hakumen.IsDead());
             StepUntil(host, () => Logged("ハクメン フェーズ2 本編開始"), 200);
+            Assert.Equal("Stage06", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
         }
 
         [Fact]

@@ -467,7 +467,7 @@ namespace GameTests
             GameHost host = Boot("SelectConvertTrial", () =>
             {
                 PlayerInfoManager.ResetInfo();
-                AssetData.Load<BuildVariantActiveConfig>("BuildVariant/BuildVariantActiveConfig").SetActiveConfig(AssetData.Load<BuildVariantConfig>("BuildVariant/BuildVariantConfig_Trial"));
+                TrialBuild();
             });
             PlayerInfoManager.SetInfo(6, 3, 40, 1, 2, 1, true);
             host.Step(110);

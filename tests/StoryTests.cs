@@ -29,6 +29,29 @@ namespace GameTests
             for (int i = 0; i < maxFrames && !done(); i++) host.Step();
         }
 
+        /// <summary>
+        /// Stage06 as the run's stage (as the stage jump leaves it), in the mode given, Hakumen from phase 3 and the player out of
+        /// reach; Hakumen falls, and the game goes on to the clear event.
+        /// </summary>
+        private static GameHost ClearLastStage(PlayerInfoManager.GameMode mode)
+        {
+            GameHost host = Boot("Stage06", () =>
+            {
+                PlayerInfoManager.ResetInfo();
+                PlayerInfoManager.g_gameMode = mode;
+                PlayerInfoManager.stageInfo = PlayerInfoManager.StageInfo.Stage06;
+            });
+            DebugSettings.IsAdminDebugUnlocked = true;
+            DebugSettings.BossStartPhase = 3;
+            PlayerTransform.GetComponent<Collider2D>().enabled = false;
+            host.Step(200);
+            BossHakumen hakumen = Find<BossHakumen>("Hakumen");
+            hakumen.Damage(hakumen.GetHp());
+            StepUntil(host, () => Scene == "ClearEventScene", 60);
+            Assert.Equal("ClearEventScene", Scene);
+            return host;
+        }
+
         [Fact]
         public void G1_ClearEventScriptShowsEachLineUntilTextNext_RunsItsCommands_AndPauseSkipsToTheEnding()
         {
@@ -110,8 +133,9 @@ namespace GameTests
         [Fact]
         public void G3_ConclusionShowsTheCaptions_ThenTheUnlockPopup_WhichPauseClosesAndClears_ThenTitle()
         {
-            GameHost host = Boot("Conclusion");
-            GameClearStatusManager.Instance.JustUnlockedFeatures = true;
+            GameHost host = ClearLastStage(PlayerInfoManager.GameMode.Normal);
+            host.Execute("press escape");
+            StepUntil(host, () => Scene == "Conclusion", 6000);
             TextMeshProUGUI caption = Find<TextMeshProUGUI>("SceneText");
             GameObject window = Find<RectTransform>("UnlockMessageWindow").gameObject;
             var captions = new HashSet<string>();
@@ -129,12 +153,26 @@ namespace GameTests
         }
 
         [Fact]
+        public void SkippingTheConclusionWhileChihimesTextBoxWaits_ReturnsToTitleWithNoError()
+        {
+            GameHost host = Boot("Conclusion");
+            GameObject textBox = Find<RectTransform>("TextBox").gameObject;
+            StepUntil(host, () => textBox.activeSelf, 4000);
+            host.Execute("press escape");
+            StepUntil(host, () => Scene == "Title", 400);
+            host.Step(400);
+            Assert.Equal("Title", Scene);
+            Assert.False(Logged("ERROR"));
+        }
+
+        [Fact]
         public void G4_TrialEndingReturnsToTitleOnSubmit_WithTheRunStateReset()
         {
             GameHost host = Boot("TrialEnding", () =>
             {
                 PlayerInfoManager.SetInfo(10, 1, 5, 0, 3, 3, true);
                 PlayerInfoManager.g_continueCount = 0;
+                TrialBuild();
             });
             host.Step(100);
             host.Execute("press enter");
@@ -147,16 +185,14 @@ namespace GameTests
         [Fact]
         public void G5_TheClearEventSavesTheClearStatus_AndANewStartLoadsIt()
         {
-            GameHost host = Boot("ClearEventScene");
-            GameClearStatusManager.Instance.UnlockGameClear();
-            GameClearStatusManager.Instance.UnlockHardModeCleared();
+            GameHost host = ClearLastStage(PlayerInfoManager.GameMode.Hard);
             host.Step(60);
             host.Execute("press escape");
             host.Step(40);
             Assert.True(File.Exists(SaveFile));
 
             host = Restart("Title");
-            Assert.True(GameClearStatusManager.Instance.IsGameCleared());
+            Assert.True(GameClearStatusManager.Instance.IsHardModeCleared());
             host.Execute("click Music");
             host.Execute("press leftArrow");
             Assert.Equal("Determination", Find<RectTransform>("Track17").GetComponentInChildren<TextMeshProUGUI>().text);
@@ -202,6 +238,19 @@ namespace GameTests
             Bullet(PlayerTransform.position, 1);
             host.Step(60);
             Assert.Equal(6, PlayerAccess.GetHealth().GetCurrentHealth());
+        }
+
+        [Fact]
+        public void TheTrialBuildHoldsOnlyItsScenes_SoTheStageJumpCannotReachStage06()
+        {
+            GameHost host = Boot("Title", TrialBuild);
+            DebugSettings.IsAdminDebugUnlocked = true;
+            host.Execute("scene Title");
+            host.Execute("press f12");
+            host.Execute("click Stage06");
+            host.Step(5);
+            Assert.Equal("Title", Scene);
+            Assert.True(Logged("Scene 'Stage06' couldn't be loaded because it has not been added to the build settings"));
         }
 
         [Fact]

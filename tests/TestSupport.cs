@@ -40,6 +40,10 @@ namespace GameTests
             return host;
         }
 
+        /// <summary>The trial build: its build-variant config in place of the shipped one, as the host's --trial sets it.</summary>
+        public static void TrialBuild() => AssetData.Load<BuildVariantActiveConfig>("BuildVariant/BuildVariantActiveConfig")
+            .SetActiveConfig(AssetData.Load<BuildVariantConfig>("BuildVariant/BuildVariantConfig_Trial"));
+
         public static Transform PlayerTransform => PlayerAccess.GetGameObject().transform;
 
         /// <summary>An enemy bullet from the pool, laid on the given point.</summary>

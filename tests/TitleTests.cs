@@ -102,23 +102,22 @@ namespace GameTests
             Assert.Equal(15f, cursor.localScale.x);
             var logo = Find<LogoEasing>("TitleLogo");
             var visual = Find<VisualEasing>("TitleVisual");
-            Coroutine logoDone = logo.StartCoroutine(logo.EasingTitlelogo());
-            Coroutine visualDone = visual.StartCoroutine(visual.EasingTitleVisual());
-            visual.StartCoroutine(visual.GetComponent<VisualFadeIn>().FadeInTitleVisual());
+            // The intro: the logo's moves, then the visual slides in as it fades in.
             host.Step(3);
             Assert.Contains(OneShots(2), o => o.clip.name == "se/001");
-            Assert.Contains(OneShots(2), o => o.clip.name == "se/002");
             Assert.Contains(OneShots(2), o => o.clip.name == "se/000");
             host.Step(40);
             Assert.Equal(1f, cursor.localScale.x);
-            Assert.Equal(new Vector2(40f, 0f), ((RectTransform)visual.transform).anchoredPosition);
-            Assert.Equal(1f, visual.GetComponent<Image>().color.a);
             Assert.InRange(logo.transform.localEulerAngles.z, 1f, 45f);
             Assert.Contains(OneShots(2), o => o.clip.name == "se/003");
             host.Step(90);
             Assert.Equal(new Vector2(-246f, 105f), ((RectTransform)logo.transform).anchoredPosition);
             Assert.Equal(0f, logo.transform.localEulerAngles.z);
             Assert.InRange(logo.transform.localScale.x, 0.89f, 1f);
+            Assert.Contains(OneShots(2), o => o.clip.name == "se/002");
+            host.Step(30);
+            Assert.Equal(new Vector2(40f, 0f), ((RectTransform)visual.transform).anchoredPosition);
+            Assert.Equal(1f, visual.GetComponent<Image>().color.a);
 
             Transform button = Find<RectTransform>("GalleryButton");
             button.GetComponent<EventTrigger>().Fire(EventTriggerType.PointerEnter);

@@ -9,7 +9,7 @@ using static GameHostProgram.SceneBuilder;
 
 namespace GameHostProgram
 {
-    /// <summary>Title.unity: the title visual and logo, the menu buttons, the cursor, the gallery and music room panels, a system message, a persistent object, the F12 debug menu.</summary>
+    /// <summary>Title.unity: the title visual and logo with the intro that moves them, the menu buttons, the cursor, the gallery and music room panels, a system message, a persistent object, the F12 debug menu.</summary>
     public static class TitleScene
     {
         public static void Setup()
@@ -25,11 +25,13 @@ namespace GameHostProgram
             Transform canvas = UiObject("Canvas", null, size: new Vector2(1920f, 1080f)).transform;
             GameObject visual = UiObject("TitleVisual", canvas, new Vector2(-400f, 0f));
             visual.AddComponent<Image>().sprite = Sprite("title_visual");
-            visual.AddComponent<VisualEasing>();
-            visual.AddComponent<VisualFadeIn>();
+            visual.GetComponent<Image>().enabled = false; // shown by its fade-in
+            var intro = Object("TitleIntro").AddComponent<TitleIntro>();
+            Set(intro, "visualEasing", visual.AddComponent<VisualEasing>());
+            Set(intro, "visualFadeIn", visual.AddComponent<VisualFadeIn>());
             GameObject logo = UiObject("TitleLogo", canvas, new Vector2(0f, 300f));
             logo.AddComponent<Image>().sprite = Sprite("title_logo");
-            logo.AddComponent<LogoEasing>();
+            Set(intro, "logoEasing", logo.AddComponent<LogoEasing>());
             logo.AddComponent<LogoScaling>();
 
             Transform menu = UiObject("Menu", canvas, new Vector2(600f, -200f)).transform;

@@ -53,10 +53,10 @@ namespace UnityEngine.SceneManagement
         static SceneManager()
         {
             Engine.EarlyUpdate += UpdateAsyncLoads;
-            Engine.Resetting += () => { scenes.Clear(); pending.Clear(); activeHandle = 0; loadingHandle = 0; sceneLoaded = null; };
+            Engine.Resetting += () => { setups.Clear(); buildOrder.Clear(); scenes.Clear(); pending.Clear(); activeHandle = 0; loadingHandle = 0; sceneLoaded = null; };
         }
 
-        /// <summary>Stand-in: what a scene file would hold. The host registers one setup per scene name, in build order.</summary>
+        /// <summary>Stand-in: what a scene file would hold. The host registers one setup per scene of the build, in build order, at each start.</summary>
         public static void RegisterSceneSetup(string sceneName, Action setup)
         {
             if (!setups.ContainsKey(sceneName)) buildOrder.Add(sceneName);
