@@ -39,7 +39,9 @@ public class BombResistant : MonoBehaviour
         if (_isHiding)
         {
             _isHiding = false;
-            SetPartsEnabled(true);
+            _renderers.ForEach(r => { if (r != null) r.enabled = true; });
+            _colliders.ForEach(c => { if (c != null) c.enabled = true; });
+            _visualEffects.ForEach(vfx => { if (vfx != null) vfx.enabled = true; });
         }
     }
 
@@ -52,7 +54,9 @@ public class BombResistant : MonoBehaviour
         // the event, so an object that is inactive when the bomb starts is never hidden.
         if (_isHiding || !gameObject.activeInHierarchy) return;
         _isHiding = true;
-        SetPartsEnabled(false);
+        _renderers.ForEach(r => { if (r != null) r.enabled = false; });
+        _colliders.ForEach(c => { if (c != null) c.enabled = false; });
+        _visualEffects.ForEach(vfx => { if (vfx != null) vfx.enabled = false; });
     }
 
     /// <summary>
@@ -64,13 +68,8 @@ public class BombResistant : MonoBehaviour
         // again itself.
         if (!_isHiding || !gameObject.activeInHierarchy) return;
         _isHiding = false;
-        SetPartsEnabled(true);
-    }
-
-    private void SetPartsEnabled(bool enabled)
-    {
-        _renderers.ForEach(r => { if (r != null) r.enabled = enabled; });
-        _colliders.ForEach(c => { if (c != null) c.enabled = enabled; });
-        _visualEffects.ForEach(vfx => { if (vfx != null) vfx.enabled = enabled; });
+        _renderers.ForEach(r => { if (r != null) r.enabled = true; });
+        _colliders.ForEach(c => { if (c != null) c.enabled = true; });
+        _visualEffects.ForEach(vfx => { if (vfx != null) vfx.enabled = true; });
     }
 }

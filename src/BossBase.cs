@@ -323,15 +323,7 @@ public abstract class BossBase : EnemyBase
 
         // 前のフェーズの行動が止まってから片付ける
         await UniTask.WaitUntil(() => !isPhaseRunning, cancellationToken: lifeTimeCts.Token);
-        try
-        {
-            CleanupForNextPhase();
-        }
-        catch (Exception e)
-        {
-            // 片付けに失敗しても、次のフェーズへは進める
-            Debug.LogException(e);
-        }
+        CleanupForNextPhase();
 
         await UniTask.Delay(TimeSpan.FromSeconds(phaseTransitionDuration), cancellationToken: lifeTimeCts.Token);
 

@@ -193,12 +193,12 @@ public class ClearEventManager : MonoBehaviour
             {
                 // Voices and system sounds of the current line are cut so they do not overlap the
                 // next one.
-                SoundManager.Instance.Stop(SFXCategory.BossVoice);
-                SoundManager.Instance.Stop(SFXCategory.BossVoice2);
-                SoundManager.Instance.Stop(SFXCategory.BossVoice3);
-                SoundManager.Instance.Stop(SFXCategory.System);
+                SoundManager.Instance.Stop(SfxCategory.BossVoice);
+                SoundManager.Instance.Stop(SfxCategory.BossVoice2);
+                SoundManager.Instance.Stop(SfxCategory.BossVoice3);
+                SoundManager.Instance.Stop(SfxCategory.System);
 
-                SoundManager.Instance.PlaySFX(SFXCategory.System, (int)SFXList.Comfirm_01);
+                SoundManager.Instance.PlaySFX(SfxCategory.System, (int)SFXList.Comfirm_01);
                 // Clamped so the index stops at Count; ProcessLine then sees the end and flags the
                 // event finished.
                 if (currentTextIndex < textData.Count)
@@ -481,8 +481,8 @@ public class ClearEventManager : MonoBehaviour
                             {
                                 // Any previous system sound is stopped so this cue does not
                                 // overlap it.
-                                SoundManager.Instance.Stop(SFXCategory.System);
-                                SoundManager.Instance.PlaySFX(SFXCategory.System, (int)seToPlay);
+                                SoundManager.Instance.Stop(SfxCategory.System);
+                                SoundManager.Instance.PlaySFX(SfxCategory.System, (int)seToPlay);
                             }
                             else
                             {

@@ -203,8 +203,7 @@ public class EnemyBase : MonoBehaviour
 
         if (enemyData == null)
         {
-            Debug.LogError($"{name}: 敵の種類 {enemyType} の EnemyData が見つかりません。仮の値(HP1/攻撃力1)で動作します。", this);
-            SetEnemyData(new EnemyData { enemyType = enemyType, Hp = 1f, Attack = 1, Money = 0 });
+            Debug.LogError($"{name}: 敵の種類 {enemyType} の EnemyData が見つかりません。", this);
         }
 
         EnemyManager.Instance?.RegisterEnemy(gameObject);

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using UnityEngine;
 
@@ -8,9 +7,6 @@ using UnityEngine;
 /// </summary>
 public class GameClearStatusManager
 {
-    /// <summary>セーブファイルの形式番号（先頭に書く）</summary>
-    private const int SaveFormatVersion = 1;
-
     private static GameClearStatusManager instance;
 
     public static GameClearStatusManager Instance
@@ -126,35 +122,24 @@ public class GameClearStatusManager
 
     /// <summary>
     /// 現在のクリア・解放状況をセーブファイルに書き込む。
-    /// 書きかけのファイルが残らないよう、一時ファイルに書いてから置き換える。
     /// </summary>
     public void Save()
     {
         string path = SaveFilePath;
-        string tempPath = path + ".tmp";
-        try
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        using (var writer = new BinaryWriter(File.Create(path)))
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(path));
-            using (var writer = new BinaryWriter(File.Create(tempPath)))
-            {
-                writer.Write(SaveFormatVersion);
-                writer.Write(isGameCleared);
-                writer.Write(isGalleryUnlocked);
-                writer.Write(isMusicUnlocked);
-                writer.Write(isHardModeUnlocked);
-                writer.Write(isHardModeCleared);
-            }
-            File.Move(tempPath, path, true);
-            Debug.Log($"[GameClearStatusManager] クリア状況を保存しました。（{path}）");
+            writer.Write(isGameCleared);
+            writer.Write(isGalleryUnlocked);
+            writer.Write(isMusicUnlocked);
+            writer.Write(isHardModeUnlocked);
+            writer.Write(isHardModeCleared);
         }
-        catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
-        {
-            Debug.LogError($"[GameClearStatusManager] クリア状況を保存できませんでした。: {e.Message}");
-        }
+        Debug.Log($"[GameClearStatusManager] クリア状況を保存しました。（{path}）");
     }
 
     /// <summary>
-    /// セーブファイルを読み込む。ファイルが無ければ未達成のまま、読めなければ警告を出して未達成のままにする。
+    /// セーブファイルを読み込む。ファイルが無ければ未達成のままにする。
     /// </summary>
     private void Load()
     {
@@ -164,34 +149,13 @@ public class GameClearStatusManager
             return;
         }
 
-        try
+        using (var reader = new BinaryReader(File.OpenRead(path)))
         {
-            using (var reader = new BinaryReader(File.OpenRead(path)))
-            {
-                int version = reader.ReadInt32();
-                if (version != SaveFormatVersion)
-                {
-                    Debug.LogWarning($"[GameClearStatusManager] 未対応のセーブ形式です（{version}）。クリア状況は未達成として扱います。");
-                    return;
-                }
-
-                bool gameCleared = reader.ReadBoolean();
-                bool galleryUnlocked = reader.ReadBoolean();
-                bool musicUnlocked = reader.ReadBoolean();
-                bool hardModeUnlocked = reader.ReadBoolean();
-                bool hardModeCleared = reader.ReadBoolean();
-
-                // 全項目を読めた時だけ反映する（途中で壊れていたら何も変えない）
-                isGameCleared = gameCleared;
-                isGalleryUnlocked = galleryUnlocked;
-                isMusicUnlocked = musicUnlocked;
-                isHardModeUnlocked = hardModeUnlocked;
-                isHardModeCleared = hardModeCleared;
-            }
-        }
-        catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
-        {
-            Debug.LogWarning($"[GameClearStatusManager] セーブファイルを読み込めませんでした。クリア状況は未達成として扱います。: {e.Message}");
+            isGameCleared = reader.ReadBoolean();
+            isGalleryUnlocked = reader.ReadBoolean();
+            isMusicUnlocked = reader.ReadBoolean();
+            isHardModeUnlocked = reader.ReadBoolean();
+            isHardModeCleared = reader.ReadBoolean();
         }
     }
 }

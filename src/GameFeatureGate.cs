@@ -33,10 +33,10 @@ public static class GameFeatureGate
         return !string.IsNullOrWhiteSpace(GetAdminDebugCode());
     }
 
-    /// <summary>指定した魂バースト弾を選択できるか</summary>
+    /// <summary>指定した魂バースト弾を選択できるか（初期化前は false）</summary>
     public static bool IsConvertShotAllowed(SHOT_TYPE shotType)
     {
-        return currentConfig == null || currentConfig.IsConvertShotAllowed(shotType);
+        return currentConfig != null && currentConfig.IsConvertShotAllowed(shotType);
     }
 
     /// <summary>ビルドで遊べる最後のステージか（初期化前は false）</summary>

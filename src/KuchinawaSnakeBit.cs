@@ -171,7 +171,7 @@ public class KuchinawaSnakeBit : MonoBehaviour
 
         if (SoundManager.Instance != null)
         {
-            SoundManager.Instance.PlaySFX(SFXCategory.Kuchinawa, SFXName.se_kuchinawa_snake_bit_ready);
+            SoundManager.Instance.PlaySFX(SfxCategory.Kuchinawa, SFXName.se_kuchinawa_snake_bit_ready);
         }
 
         Sequence sequence = DOTween.Sequence();

@@ -31,7 +31,7 @@ public enum MusicList : int
     BGM_24,
     BGM_25,
     /// <summary>
-    /// CLIP_MAX is the BGM count (26); keep it last.
+    /// BGM の数（26）。常に最後に置く
     /// </summary>
     CLIP_MAX
 }

@@ -5,6 +5,7 @@ using UnityEngine.UI;
 using UnityEngine.InputSystem;
 using UnityEngine.EventSystems;
 using DG.Tweening;
+using NaughtyAttributes;
 using TMPro;
 
 // 音楽モード管理の実装

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using DG.Tweening;
+using NaughtyAttributes;
 using System.Collections.Generic;
 using UnityEngine.EventSystems; // EventSystemを使用するために追加
 

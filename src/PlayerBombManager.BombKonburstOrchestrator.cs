@@ -753,7 +753,6 @@ public class BombKonburstOrchestrator : MonoBehaviour
     {
         // 結果表示が終わった（またはリールがなく回せなかった）ので、スロットの表示を閉じる
         HideWadatsumiSlot();
-        Debug.Log("ワダツミのスロットが終了しました。");
     }
 
     public void StartWadatsumiSlotSequence()

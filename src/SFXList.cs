@@ -10,7 +10,7 @@ public enum SFXList : int
     SFX_KURAMA_DRUMROLL_END = 66,    // ドラムロールの締め（カーン）
     Comfirm_01 = 5,                  // 決定（会話イベントのテキスト送り。メニューの決定と同じ音）
     /// <summary>
-    /// CLIP_MAX is the SE count (123); keep it last.
+    /// SE の数（123）。常に最後に置く
     /// </summary>
     CLIP_MAX = 123
 }

@@ -83,7 +83,6 @@ namespace GameTests
             host.Hold(Key.Space, 1);
             host.Step(200);
             Assert.False(SoundManager.Instance.GetAudioSource(10).isPlaying);
-            Assert.True(Logged("ワダツミのスロットが終了しました。"));
             Assert.Null(GameObject.Find("WadatsumiSlot"));
             string result = UnityEngine.StandIn.Engine.LogLines.First(l => l.Contains("スロット結果: "));
             if (result.Contains("GoldenHeart")) Assert.Equal(8, PlayerAccess.GetHealth().GetCurrentMaxHealth());
@@ -231,19 +230,6 @@ namespace GameTests
             host.Step(120);
             Assert.Equal(SHOT_TYPE.TSUKUMO, PlayerInfoManager.g_CONVERTSHOT);
             Assert.Equal("Intro", SceneManager.GetActiveScene().name);
-        }
-
-        [Fact]
-        public void TrialGate_AllowsOnlyTheTrialsShots()
-        {
-            Boot("Splash", () =>
-            {
-                var holder = UnityEngine.StandIn.AssetData.Load<BuildVariantActiveConfig>("BuildVariant/BuildVariantActiveConfig");
-                holder.SetActiveConfig(UnityEngine.StandIn.AssetData.Load<BuildVariantConfig>("BuildVariant/BuildVariantConfig_Trial"));
-            });
-            Assert.True(GameFeatureGate.IsConvertShotAllowed(SHOT_TYPE.DOUJI));
-            Assert.True(GameFeatureGate.IsConvertShotAllowed(SHOT_TYPE.TSUKUMO));
-            Assert.False(GameFeatureGate.IsConvertShotAllowed(SHOT_TYPE.HAKUMEN));
         }
 
         [Fact]

@@ -320,7 +320,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void ClearStatus_RoundTripsEachFlagOnItsOwn_LeavesTheJustUnlockedFlagOutOfTheFile_ResetsToNothing_AndSkipsAnUnknownFormat()
+        public void ClearStatus_RoundTripsEachFlagOnItsOwn_LeavesTheJustUnlockedFlagOutOfTheFile_ResetsToNothing()
         {
             Boot("Title");
             GameClearStatusManager status = GameClearStatusManager.Instance;
@@ -337,11 +337,6 @@ namespace GameTests
             status.Reset();
             Restart("Title");
             Assert.False(GameClearStatusManager.Instance.IsGalleryUnlocked() || GameClearStatusManager.Instance.IsHardModeUnlocked());
-
-            File.WriteAllBytes(SaveFile, new byte[] { 2, 0, 0, 0, 1, 1, 1, 1, 1 });
-            Restart("Title");
-            Assert.False(GameClearStatusManager.Instance.IsGameCleared());
-            Assert.True(Logged("未対応のセーブ形式です（2）"));
         }
     }
 }

@@ -33,7 +33,6 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
         public AsyncOperationStatus Status => IsValid() ? op.status : throw new Exception("Attempting to use an invalid operation handle");
         public T Result => IsValid() && op.result is T r ? r : default;
         public bool IsDone => IsValid() && op.status != AsyncOperationStatus.None;
-        public float PercentComplete => IsDone ? 1f : 0f;
         public event Action<AsyncOperationHandle<T>> Completed
         {
             add { AsyncOperationHandle<T> self = this; if (IsDone) value(self); else op.completed += _ => value(self); }

@@ -1,4 +1,5 @@
-// Stand-in for DOTween (DG.Tweening): tweens, sequences, eases, loops and callbacks over game time.
+// Stand-in for DOTween (DG.Tweening): tweens, sequences, eases, loops and callbacks over game time. Also holds the
+// stand-in for UnityEngine.Gradient (colour and alpha keys, evaluated linearly), which DOGradientColor tweens.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -302,15 +303,6 @@ namespace DG.Tweening
 
         public Sequence AppendInterval(float interval) { lastStart = duration; duration += Math.Max(0f, interval); return this; }
 
-        public Sequence Prepend(Tween t)
-        {
-            if (t == null || t.nested || !t.active || t == this) return this;
-            float span = t.Span;
-            foreach (Entry e in entries) e.at += span;
-            duration += span;
-            return Add(0f, t, null);
-        }
-
         internal override void RenderLoop(int index, float fraction)
         {
             bool yoyo = loopType == LoopType.Yoyo;
@@ -415,9 +407,7 @@ namespace DG.Tweening
     public static class TweenExtensions
     {
         public static void Kill(this Tween t, bool complete = false) => t?.Kill(complete);
-        public static void Complete(this Tween t) => t?.Complete();
         public static bool IsActive(this Tween t) => t != null && t.active;
-        public static bool IsPlaying(this Tween t) => t != null && t.active && t.playing;
         public static T Pause<T>(this T t) where T : Tween { if (t != null && t.active) t.playing = false; return t; }
         public static T Play<T>(this T t) where T : Tween { if (t != null && t.active) t.playing = true; return t; }
         public static CustomYieldInstruction WaitForCompletion(this Tween t) => t == null ? null : new Tween.Wait(t);
@@ -470,7 +460,6 @@ namespace DG.Tweening
 
         public static int KillAll(bool complete = false) => Each(t => true, t => t.Kill(complete));
         public static int PlayAll() => Each(t => !t.playing, t => t.playing = true);
-        public static int PauseAll() => Each(t => t.playing, t => t.playing = false);
         public static int Kill(object target, bool complete = false) =>
             target == null ? 0 : Each(t => ReferenceEquals(t.target, target), t => t.Kill(complete));
         public static int Complete(object target) =>
@@ -664,12 +653,6 @@ namespace UnityEngine
     {
         public GradientColorKey[] colorKeys = { new GradientColorKey(Color.white, 0f), new GradientColorKey(Color.white, 1f) };
         public GradientAlphaKey[] alphaKeys = { new GradientAlphaKey(1f, 0f), new GradientAlphaKey(1f, 1f) };
-
-        public void SetKeys(GradientColorKey[] colorKeys, GradientAlphaKey[] alphaKeys)
-        {
-            this.colorKeys = colorKeys;
-            this.alphaKeys = alphaKeys;
-        }
 
         /// <summary>Blends linearly between the keys either side of the time.</summary>
         public Color Evaluate(float time)

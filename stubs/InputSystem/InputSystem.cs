@@ -13,7 +13,6 @@ namespace UnityEngine.InputSystem.Controls
         internal bool down, wasDown;
         public bool isPressed => down;
         public bool wasPressedThisFrame => down && !wasDown;
-        public bool wasReleasedThisFrame => !down && wasDown;
     }
 }
 

@@ -18,8 +18,6 @@ namespace NaughtyAttributes
     public class HideIfAttribute : Attribute
     {
         public HideIfAttribute(string condition) { }
-        public HideIfAttribute(string enumName, object enumValue) { }
-        public HideIfAttribute(EConditionOperator conditionOperator, params string[] conditions) { }
     }
 
     [AttributeUsage(AttributeTargets.Field)] public class AllowNestingAttribute : Attribute { }

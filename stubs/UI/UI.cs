@@ -7,7 +7,6 @@ namespace UnityEngine.UI
     public abstract class Graphic : Behaviour
     {
         public Color color = Color.white;
-        public bool raycastTarget = true;
         public RectTransform rectTransform => transform as RectTransform;
     }
 

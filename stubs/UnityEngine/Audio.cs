@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's AudioSource: no sound is output; play state, position, pitch, volume and one-shots are
-// kept as data and advance with the frames, so what plays can be read.
+// kept as data and advance with the frames, so what plays can be read. Also holds the stand-ins for CanvasGroup, the video
+// player (VideoClip, VideoPlayer: play state only) and UnityEvent.
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.StandIn;
@@ -19,8 +20,6 @@ namespace UnityEngine
         public bool loop;
         public float pitch = 1f;
         public float volume = 1f;
-        public bool mute;
-        public bool playOnAwake;
         public Audio.AudioMixerGroup outputAudioMixerGroup;
         public bool isPlaying { get; private set; }
 
@@ -83,7 +82,6 @@ namespace UnityEngine.Video
     {
         public RenderTexture targetTexture;
         public VideoClip clip;
-        public bool isLooping = true;
         public bool isPlaying { get; private set; }
         public void Play() { isPlaying = true; }
         public void Stop() { isPlaying = false; }
@@ -99,7 +97,6 @@ namespace UnityEngine.Events
     {
         private readonly List<UnityAction> listeners = new List<UnityAction>();
         public void AddListener(UnityAction a) => listeners.Add(a);
-        public void RemoveListener(UnityAction a) => listeners.Remove(a);
         public void RemoveAllListeners() => listeners.Clear();
         public void Invoke() { foreach (UnityAction a in listeners.ToList()) a(); }
     }
@@ -108,7 +105,6 @@ namespace UnityEngine.Events
     {
         private readonly List<UnityAction<T0>> listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> a) => listeners.Add(a);
-        public void RemoveListener(UnityAction<T0> a) => listeners.Remove(a);
         public void RemoveAllListeners() => listeners.Clear();
         public void Invoke(T0 arg) { foreach (UnityAction<T0> a in listeners.ToList()) a(arg); }
     }

@@ -43,11 +43,8 @@ namespace UnityEngine
         internal Vector3 ScreenToWorld(Vector3 position) => ViewportToWorldPoint(new Vector3(position.x / Screen.width, position.y / Screen.height, position.z));
     }
 
-    public enum RenderMode { ScreenSpaceOverlay = 0, ScreenSpaceCamera = 1, WorldSpace = 2 }
-
     public sealed class Canvas : Behaviour
     {
-        public RenderMode renderMode { get; set; } = RenderMode.ScreenSpaceOverlay;
         /// <summary>Null for an overlay canvas, whose world units are screen pixels.</summary>
         public Camera worldCamera { get; set; }
     }

@@ -56,7 +56,7 @@ namespace UnityEngine.StandIn
             foreach (Object o in allObjects.ToList()) DestroyNow(o);
             allObjects.Clear(); coroutines.Clear(); pendingDestroys.Clear(); suspendedAdds.Clear(); LogLines.Clear();
             suspendDepth = 0; fixedAccumulator = 0f;
-            Time.frameCount = 0; Time.time = 0f; Time.unscaledTime = 0f; Time.fixedTime = 0f; Time.timeScale = 1f; Time.deltaTime = 0f; Time.unscaledDeltaTime = 0f;
+            Time.frameCount = 0; Time.time = 0f; Time.unscaledTime = 0f; Time.timeScale = 1f; Time.deltaTime = 0f; Time.unscaledDeltaTime = 0f;
             Random.InitState(12345);
             Resetting?.Invoke();
         }
@@ -222,7 +222,6 @@ namespace UnityEngine.StandIn
             while (fixedAccumulator >= Time.fixedDeltaTime - 1e-6f)
             {
                 fixedAccumulator -= Time.fixedDeltaTime;
-                Time.fixedTime += Time.fixedDeltaTime;
                 RunPass("FixedUpdate");
                 FixedStep?.Invoke();
                 ResumeCoroutines(fixedPhase: true);

@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine's Object, ScriptableObject, Resources, Debug and Application.
+// Stand-in for the Unity engine's Object, ScriptableObject, Resources, Debug, Application, Time, Coroutine and its yield
+// instructions, and AsyncOperation.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -102,9 +103,7 @@ namespace UnityEngine
         public static float unscaledDeltaTime { get; internal set; }
         public static float time { get; internal set; }
         public static float unscaledTime { get; internal set; }
-        public static float realtimeSinceStartup => unscaledTime;
         public static float fixedDeltaTime { get; set; } = 0.02f;
-        public static float fixedTime { get; internal set; }
         public static int frameCount { get; internal set; }
         public static float timeScale { get; set; } = 1f;
     }

@@ -22,7 +22,6 @@ namespace UnityEngine
         public static implicit operator int(LayerMask m) => m.value;
         public static implicit operator LayerMask(int v) => new LayerMask { value = v };
         public static int NameToLayer(string layerName) => string.IsNullOrEmpty(layerName) ? -1 : Array.IndexOf(names, layerName);
-        public static string LayerToName(int layer) => layer >= 0 && layer < names.Length ? names[layer] ?? "" : "";
         public static int GetMask(params string[] layerNames)
         {
             int mask = 0;
@@ -35,7 +34,6 @@ namespace UnityEngine
     {
         public bool useLayerMask, useTriggers;
         public LayerMask layerMask;
-        public void SetLayerMask(LayerMask mask) { layerMask = mask; useLayerMask = true; }
         /// <summary>Sets this filter to accept everything and returns it.</summary>
         public ContactFilter2D NoFilter() { useLayerMask = false; layerMask = -1; useTriggers = true; return this; }
         internal bool Accepts(Collider2D c) => (useTriggers || !c.isTrigger) && (!useLayerMask || (layerMask.value & (1 << c.gameObject.layer)) != 0);
@@ -154,8 +152,6 @@ namespace UnityEngine
 
         public bool simulated { get; set; } = true;
         public Vector2 velocity { get; set; }
-        /// <summary>Degrees per second around z.</summary>
-        public float angularVelocity { get; set; }
         public float gravityScale { get; set; } = 1f;
         public float mass { get; set; } = 1f;
         /// <summary>Linear damping: each step the velocity is multiplied by 1 / (1 + dt * drag).</summary>
@@ -187,7 +183,6 @@ namespace UnityEngine
             if (hasMove) { hasMove = false; position = moveTarget; return; }
             if (bodyType == RigidbodyType2D.Dynamic) velocity = (velocity + Physics2D.gravity * gravityScale * dt) * (1f / (1f + dt * drag));
             position += velocity * dt;
-            if (angularVelocity != 0f) transform.rotation = Quaternion.Euler(0f, 0f, angularVelocity * dt) * transform.rotation;
         }
     }
 

@@ -68,7 +68,6 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
         public int sortingOrder { get; set; }
         public int sortingLayerID { get; set; }
-        public string sortingLayerName { get; set; } = "Default";
         /// <summary>Reading gives this renderer its own copy of the assigned material (once), as Unity does.</summary>
         public Material material
         {
@@ -165,18 +164,8 @@ namespace UnityEngine
 
         public void SetFloat(string name, float value) => values[StringToHash(name)] = value;
         public void SetFloat(int id, float value) => values[id] = value;
-        public float GetFloat(string name) => Get<float>(StringToHash(name));
-        public float GetFloat(int id) => Get<float>(id);
         public void SetBool(string name, bool value) => values[StringToHash(name)] = value;
         public void SetBool(int id, bool value) => values[id] = value;
-        public bool GetBool(string name) => Get<bool>(StringToHash(name));
-        public bool GetBool(int id) => Get<bool>(id);
-        public void SetInteger(string name, int value) => values[StringToHash(name)] = value;
-        public void SetInteger(int id, int value) => values[id] = value;
-        public void SetTrigger(string name) => values[StringToHash(name)] = true;
-        public void SetTrigger(int id) => values[id] = true;
-        public void ResetTrigger(string name) => values[StringToHash(name)] = false;
-        public void ResetTrigger(int id) => values[id] = false;
 
         public void Play(string stateName) => CurrentStateName = stateName;
         public void Play(string stateName, int layer, float normalizedTime) => CurrentStateName = stateName;
@@ -191,7 +180,6 @@ namespace UnityEngine.VFX
         public void Play() { }
         public void Stop() { }
         public void SetFloat(string name, float f) { }
-        public void SetVector3(string name, Vector3 v) { }
         public void SetVector4(string name, Vector4 v) { }
     }
 }

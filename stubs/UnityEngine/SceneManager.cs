@@ -16,7 +16,6 @@ namespace UnityEngine.SceneManagement
         public string name => Data?.name;
         public bool isLoaded => Data != null && Data.loaded;
         public bool IsValid() => Data != null;
-        public int buildIndex => Data != null ? Data.buildIndex : -1;
         public void GetRootGameObjects(System.Collections.Generic.List<GameObject> rootGameObjects)
         {
             rootGameObjects.Clear();
@@ -37,10 +36,9 @@ namespace UnityEngine.SceneManagement
 
     public static class SceneManager
     {
-        internal sealed class SceneData { public string name; public int handle; public bool loaded; public int buildIndex; }
+        internal sealed class SceneData { public string name; public int handle; public bool loaded; }
 
         private static readonly Dictionary<string, Action> setups = new Dictionary<string, Action>();
-        private static readonly List<string> buildOrder = new List<string>();
         private static readonly List<SceneData> scenes = new List<SceneData>();
         private static readonly List<(AsyncOperation op, string name, LoadSceneMode mode)> pending = new List<(AsyncOperation, string, LoadSceneMode)>();
         private static int nextHandle = 1;
@@ -53,19 +51,18 @@ namespace UnityEngine.SceneManagement
         static SceneManager()
         {
             Engine.EarlyUpdate += UpdateAsyncLoads;
-            Engine.Resetting += () => { setups.Clear(); buildOrder.Clear(); scenes.Clear(); pending.Clear(); activeHandle = 0; loadingHandle = 0; sceneLoaded = null; };
+            Engine.Resetting += () => { setups.Clear(); scenes.Clear(); pending.Clear(); activeHandle = 0; loadingHandle = 0; sceneLoaded = null; };
         }
 
         /// <summary>Stand-in: what a scene file would hold. The host registers one setup per scene of the build, in build order, at each start.</summary>
         public static void RegisterSceneSetup(string sceneName, Action setup)
         {
-            if (!setups.ContainsKey(sceneName)) buildOrder.Add(sceneName);
             setups[sceneName] = setup;
         }
 
         internal static SceneData Get(int handle)
         {
-            if (handle == DontDestroyOnLoadHandle) return new SceneData { name = "DontDestroyOnLoad", handle = handle, loaded = true, buildIndex = -1 };
+            if (handle == DontDestroyOnLoadHandle) return new SceneData { name = "DontDestroyOnLoad", handle = handle, loaded = true };
             return scenes.FirstOrDefault(s => s.handle == handle);
         }
 
@@ -127,7 +124,7 @@ namespace UnityEngine.SceneManagement
         {
             if (mode == LoadSceneMode.Single)
                 foreach (SceneData s in scenes.ToList()) Unload(s);
-            var data = new SceneData { name = sceneName, handle = nextHandle++, buildIndex = buildOrder.IndexOf(sceneName) };
+            var data = new SceneData { name = sceneName, handle = nextHandle++ };
             scenes.Add(data);
             if (mode == LoadSceneMode.Single || activeHandle == 0) activeHandle = data.handle;
             int previousLoading = loadingHandle;
