@@ -156,7 +156,7 @@ public class PlayerShotManager : MonoBehaviour, ConvertShotStateMachine.IConvert
         shotTimer -= Time.deltaTime;
         // 入力が無効な間の離しは届かないので、無効になったら押しっぱなしを解く
         isShotHeld &= inputHandler.IsShotInputEnabled;
-        if (isShotHeld && inputHandler.IsShotInputEnabled && shotTimer <= 0f)
+        if (isShotHeld && shotTimer <= 0f)
         {
             FireNormalShot();
             shotTimer = config != null ? config.ShotInterval : 0.05f;

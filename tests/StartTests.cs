@@ -15,11 +15,6 @@ namespace GameTests
     {
         private const int LoadFrames = 12;
 
-        private static BuildVariantConfig ShippedConfig(string variant) => AssetData.Load<BuildVariantConfig>("BuildVariant/BuildVariantConfig_" + variant);
-
-        private static System.Action SetShippedVariant(string variant) =>
-            () => AssetData.Load<BuildVariantActiveConfig>("BuildVariant/BuildVariantActiveConfig").SetActiveConfig(ShippedConfig(variant));
-
         [Fact]
         public void A1_BootResetsDebugSettingsAndAppliesTheShippedProductVariant()
         {
@@ -36,7 +31,7 @@ namespace GameTests
         [Fact]
         public void A1_ReviewVariantUnlocksGalleryMusicAndHardAtBoot()
         {
-            Boot("Splash", SetShippedVariant("Review"));
+            Boot("Splash", () => SetShippedVariant("Review"));
             Assert.True(GameClearStatusManager.Instance.IsGalleryUnlocked());
             Assert.True(GameClearStatusManager.Instance.IsMusicUnlocked());
             Assert.True(GameClearStatusManager.Instance.IsHardModeUnlocked());
@@ -46,7 +41,7 @@ namespace GameTests
         [Fact]
         public void VariantGate_TrialLimitsShotsAndSelectScene_AndAMissingConfigFallsBackToProduct()
         {
-            Boot("Splash", SetShippedVariant("Trial"));
+            Boot("Splash", TrialBuild);
             Assert.Equal("SelectConvertTrial", GameFeatureGate.GetSelectConvertSceneName());
             Assert.True(GameFeatureGate.IsConvertShotAllowed(SHOT_TYPE.TSUKUMO));
             Assert.False(GameFeatureGate.IsConvertShotAllowed(SHOT_TYPE.KURAMA));

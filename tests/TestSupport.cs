@@ -40,9 +40,12 @@ namespace GameTests
             return host;
         }
 
-        /// <summary>The trial build: its build-variant config in place of the shipped one, as the host's --trial sets it.</summary>
-        public static void TrialBuild() => AssetData.Load<BuildVariantActiveConfig>("BuildVariant/BuildVariantActiveConfig")
-            .SetActiveConfig(AssetData.Load<BuildVariantConfig>("BuildVariant/BuildVariantConfig_Trial"));
+        /// <summary>The shipped build-variant config of the variant given (Product, Trial, Review) made the active one.</summary>
+        public static void SetShippedVariant(string variant) => AssetData.Load<BuildVariantActiveConfig>("BuildVariant/BuildVariantActiveConfig")
+            .SetActiveConfig(AssetData.Load<BuildVariantConfig>("BuildVariant/BuildVariantConfig_" + variant));
+
+        /// <summary>The trial build, as the host's --trial sets it.</summary>
+        public static void TrialBuild() => SetShippedVariant("Trial");
 
         public static Transform PlayerTransform => PlayerAccess.GetGameObject().transform;
 

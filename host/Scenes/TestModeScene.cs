@@ -88,7 +88,8 @@ namespace GameHostProgram
 
         /// <summary>
         /// Wadatsumi (tag Boss, which the dragon's head-kill chain finds; a trigger box on the Enemy layer that the player's shots hit)
-        /// and its water-dragon spawner; the dragon's head, body and tail segments (tag WadatsumiDragonBullet, a trigger circle) shoot a 4-way counter shot of the given bullet when they die.
+        /// and its water-dragon spawner; the dragon's head, body and tail segments (tag WadatsumiDragonBullet, a trigger circle)
+        /// shoot a 4-way counter shot of the given bullet when they die.
         /// </summary>
         private static GameObject Wadatsumi(Transform prefabs, GameObject counterShot)
         {
