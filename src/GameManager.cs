@@ -137,8 +137,8 @@ public class GameManager : MonoBehaviour
         StageCameraQualityController.NotifyPauseStateChanged(isPause);
         if (isPause)
         {
-            timeScaleBeforePause = Time.timeScale;
             Pauser.Pause();
+            timeScaleBeforePause = Time.timeScale;
             Time.timeScale = 0f;
             Debug.Log("ポーズ");
             return;

@@ -80,6 +80,15 @@ public class GraceBombController : MonoBehaviour
 
         while (timer < graceBombTimeWindow)
         {
+            // Pauser disables this component, and OnDisable closes the window; the window waits
+            // out the pause and opens again on resume.
+            if (!enabled)
+            {
+                yield return new WaitUntil(() => enabled);
+                IsGraceBombActive = true;
+                Time.timeScale = graceBombTimeScale;
+            }
+
             if (bombAction != null && bombAction.WasPressedThisFrame())
             {
                 PlayerBombManager bombManager = PlayerAccess.GetBombManager();

@@ -207,7 +207,7 @@ namespace GameTests
         public void C9_PauseStopsThePlayerAndResumesIt_AndTheEraserClearsBulletsButNotBombResistantOnes()
         {
             GameHost host = Stage();
-            Time.timeScale = 0.5f; // as a grace window's slow motion sets it
+            Time.timeScale = 0.5f; // a slowdown in effect before the pause
             host.Hold(Key.Escape, 1);
             Assert.True(GameManager.Instance.GetPauseSwitch());
             Assert.Equal(0f, Time.timeScale);
@@ -218,6 +218,17 @@ namespace GameTests
             Time.timeScale = 1f;
             host.Hold(Key.LeftArrow, 20);
             Assert.True(PlayerTransform.position.x < -1f);
+
+            // A pause inside a grace window holds it: the hit lands after the resume, then full speed.
+            Bullet(PlayerTransform.position, 1);
+            host.Step(1);
+            host.Hold(Key.Escape, 1);
+            host.Step(30);
+            Assert.Equal(6, PlayerAccess.GetHealth().GetCurrentHealth());
+            host.Hold(Key.Escape, 1);
+            host.Step(30);
+            Assert.Equal(5, PlayerAccess.GetHealth().GetCurrentHealth());
+            Assert.Equal(1f, Time.timeScale);
 
             EnemyBullet plain = Bullet(new Vector3(0f, -2f, 0f), 1);
             EnemyBullet resistant = Bullet(new Vector3(0.5f, -2f, 0f), 1);
