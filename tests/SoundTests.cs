@@ -52,7 +52,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void B2_CrossFadeRampsToTheOtherSource_AndAPlainPlayAfterItStopsTheOldTrack()
+        public void B2_CrossFadeRampsToTheOtherSource_AndAPlainPlayAfterOrDuringItStopsTheOldTrackAtFullVolume()
         {
             var (host, sm) = Title();
             sm.PlayBGM(1);
@@ -71,6 +71,17 @@ namespace GameTests
             host.Step(2);
             Assert.Equal("bgm/03", Bgm(0).clip.name);
             Assert.True(Bgm(0).isPlaying);
+            Assert.False(Bgm(1).isPlaying);
+
+            // A play in the middle of a fade back to the first source plays it at full volume.
+            sm.CrossFadeBGM(4, 1f);
+            host.Step(62);
+            sm.CrossFadeBGM(5, 1f);
+            host.Step(31);
+            sm.PlayBGM(6);
+            host.Step(2);
+            Assert.Equal("bgm/06", Bgm(0).clip.name);
+            Assert.Equal(1f, Bgm(0).volume);
             Assert.False(Bgm(1).isPlaying);
         }
 
