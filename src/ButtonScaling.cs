@@ -15,6 +15,8 @@ public class ButtonScaling : MonoBehaviour
     // Buttonからカーソルが離れると再生する
     public void OnAway()
     {
+        // 拡大中のTweenを止めてから縮める（止めないと後から終わる拡大が残る）
+        transform.DOKill();
         var seqence = DOTween.Sequence();
         seqence.Append(transform.DOScale(1.0f, 0.2f)).SetEase(Ease.OutElastic);
     }

@@ -208,9 +208,9 @@ public class ClearEventManager : MonoBehaviour
                 StartCoroutine(ProcessLine());
             }
         }
-        // Pause works as skip at any time, including during the opening animation and while a line
-        // is running.
-        if(playerInput != null && playerInput.actions["Pause"].WasPressedThisFrame())
+        // Pause works as skip at any time until the event has finished, including during the
+        // opening animation and while a line is running.
+        if(playerInput != null && !isEventFinished && playerInput.actions["Pause"].WasPressedThisFrame())
         {
             Debug.Log("ポーズボタンが押されました。クリアイベントをスキップします。");
             // Running tweens are killed without completing so camera, fade and iris stop where

@@ -69,6 +69,13 @@ public sealed class SfxAudioCache
             LastUsedTime = Time.unscaledTime,
         };
 
+        // When an earlier request for the same id finished loading first, its handle is released
+        // before its entry is replaced.
+        if (_entries.TryGetValue(clipId, out CacheEntry loadedEntry))
+        {
+            ReleaseHandle(loadedEntry);
+        }
+
         _entries[clipId] = newEntry;
         // Eviction runs after insertion, and the new entry carries the latest use time.
         EvictIfNeeded();

@@ -478,6 +478,9 @@ public class SoundManager : MonoBehaviour
             StopCoroutine(_crossFadeLoadCoroutine);
             _crossFadeLoadCoroutine = null;
         }
+        // A PlayBgmAndWait still loading in its caller's coroutine is made stale, so it does not
+        // start the BGM after this stop.
+        ++_bgmRequestId;
         // Both BGM sources are stopped because after a crossfade either one may be the active
         // channel.
         Stop((int)AudioChannel.MUSIC);
@@ -588,8 +591,8 @@ public class SoundManager : MonoBehaviour
         AudioClip loadedClip = null;
         yield return _bgmLoader.LoadForPlayback(clipId, _catalog, clip => loadedClip = clip);
 
-        // A newer PlayBGM, PlayBgmAndWait or StopBGM-free replacement bumped the ID during the
-        // load, or the load failed; either way this request does nothing.
+        // A newer PlayBGM, PlayBgmAndWait or StopBGM bumped the ID during the load, or the load
+        // failed; either way this request does nothing.
         if (requestId != _bgmRequestId || loadedClip == null)
         {
             yield break;

@@ -441,7 +441,11 @@ public class SplashManager : MonoBehaviour
         for (int i = 0; i < _pages.Length; i++)
         {
             bool isActive = i == _currentPageIndex;
-            _pages[i].SetActive(isActive);
+            // 空のスロットは BuildPageMediaCache と同じく飛ばす
+            if (_pages[i] != null)
+            {
+                _pages[i].SetActive(isActive);
+            }
 
             SplashPageMedia media = _pageMediaCache != null && i < _pageMediaCache.Length
                 ? _pageMediaCache[i]
