@@ -38,8 +38,8 @@ public class TsukumoShotStrategy : IConvertShotStrategy
 
             if (!isFullCharge)
             {
-                // Only partial charge shrinks the bullet; a full charge keeps whatever scale the
-                // pooled instance already has.
+                // Only partial charge shrinks the bullet; a full charge keeps the prefab scale,
+                // which the bullet restores whenever it goes back to the pool.
                 instance.transform.localScale = new Vector3(0.6f, 0.6f, 0.6f);
             }
         });

@@ -199,16 +199,19 @@ namespace GameTests
             Assert.True(Logged("ボム発動！"));
         }
 
-        [Fact]
-        public void PooledFullChargeAfterAHalfCharge_HasItsFullSize()
+        [Theory]
+        [InlineData(SHOT_TYPE.DOUJI, typeof(ConvertDoujiBullet))]
+        [InlineData(SHOT_TYPE.TSUKUMO, typeof(ConvertTsukumoBullet))]
+        public void PooledFullChargeAfterAHalfCharge_HasItsFullSize(SHOT_TYPE type, System.Type bullet)
         {
-            GameHost host = Stage();
+            GameHost host = StageWith(type);
             host.Hold(Key.X, 40);
             host.Step(200);
             host.Hold(Key.X, 75);
             host.Step(2);
-            ConvertDoujiBullet full = Object.FindObjectsOfType<ConvertDoujiBullet>().Single();
-            Assert.Equal(1f, full.transform.localScale.x);
+            MonoBehaviour[] full = Object.FindObjectsOfType<MonoBehaviour>().Where(bullet.IsInstanceOfType).ToArray();
+            Assert.NotEmpty(full);
+            Assert.All(full, b => Assert.Equal(1f, b.transform.localScale.x));
         }
 
         [Fact]
