@@ -340,6 +340,7 @@ public class SelectConvertTrialManager : MonoBehaviour, ISelectConvertSceneContr
 
         SoundManager.Instance.PlaySFX(SfxChannel, SfxSelectId);
         menuIndex = newIndex;
+        SelectButtonByMenuIndex();
         Sync3DMenuRotation();
         UpdateVideoPlayer(newIndex);
         RefreshAllButtonScales();

@@ -229,6 +229,11 @@ namespace GameTests
             host.Hold(Key.DownArrow, 1);
             host.Step(5);
             Assert.True(GameObject.Find("TsukumoText") != null);
+            // A second down while the drum still turns moves only the UI selection: the text follows it.
+            host.Hold(Key.DownArrow, 1);
+            host.Hold(Key.DownArrow, 1);
+            host.Step(5);
+            Assert.True(GameObject.Find("TsukumoText") != null && GameObject.Find("DoujiText") == null);
             host.Hold(Key.Z, 1);
             host.Step(120);
             Assert.Equal(SHOT_TYPE.TSUKUMO, PlayerInfoManager.g_CONVERTSHOT);
