@@ -66,6 +66,7 @@ public class KonburstHakumenBullet : MonoBehaviour, IPlayerPositionHistory
     void Update()
     {
         FollowTarget();
+        UpdateAppearance();
     }
 
     void OnEnable()

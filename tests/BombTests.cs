@@ -65,6 +65,21 @@ namespace GameTests
         }
 
         [Fact]
+        public void HakumensClone_FacesThePlayersWay()
+        {
+            GameHost host = StageWith(SHOT_TYPE.HAKUMEN);
+            PlayerAccess.GetBombManager().SetKonburstGaugeMax();
+            host.Hold(Key.C, 1);
+            host.Step(20);
+            Animator clone = GameObject.Find("HakumenClone(Clone)").GetComponent<Animator>();
+            Assert.Equal("hakumen_clone_Front", clone.runtimeAnimatorController?.name);
+            Keyboard.current.SetKey(Key.LeftArrow, true);
+            host.Step(5);
+            Assert.Equal("hakumen_clone_FrontLeft", clone.runtimeAnimatorController?.name);
+            Keyboard.current.SetKey(Key.LeftArrow, false);
+        }
+
+        [Fact]
         public void D2_D5_WadatsumiKonburstHeals_DropsTheTamatebako_AndItsSlotPaysOut()
         {
             GameHost host = StageWith(SHOT_TYPE.WADATSUMI);
