@@ -36,9 +36,9 @@ public class ChargeIndicator : MonoBehaviour
 
         // 現在の中心角度を維持するための移動後の目標Z回転を算出（現在の中心 - (角度差 / 2)）
         float centerZ = rectTransform.localRotation.eulerAngles.z;
-        // Current span minus target span; growing from 90 to 150 gives -60, so Z rises by 30 and
+        // Target span minus current span; growing from 90 to 150 gives 60, so Z falls by 30 and
         // the centre stays where it was.
-        float diff = (indicatorImage.fillAmount * 360f) - targetAngle;
+        float diff = targetAngle - (indicatorImage.fillAmount * 360f);
         float targetRotationZ = centerZ - (diff / 2f);
 
         // 角度（Fill Amount）の変化をDOTweenで作成・実行

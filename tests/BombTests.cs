@@ -149,6 +149,18 @@ namespace GameTests
         }
 
         [Fact]
+        public void HakumensWedge_KeepsItsCentreWhileItsAngleChanges()
+        {
+            GameHost host = StageWith(SHOT_TYPE.HAKUMEN);
+            ChargeIndicator wedge = Object.Instantiate(Find<ChargeIndicator>("ChargeIndicator"), GameObject.Find("Canvas").transform);
+            wedge.ShowStatic(90f, 30f);
+            wedge.AnimateAngle(150f, 0.1f);
+            host.Step(10);
+            Assert.Equal(150f / 360f, wedge.GetComponent<Image>().fillAmount, 3);
+            Assert.Equal(360f - 45f, wedge.transform.localEulerAngles.z, 1);
+        }
+
+        [Fact]
         public void ConvertCharge_ReleasedBeforeTheFirstGaugeFillsIsCancelled()
         {
             GameHost host = Stage();
