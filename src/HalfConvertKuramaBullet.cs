@@ -78,14 +78,15 @@ public class HalfConvertKuramaBullet : MonoBehaviour, IPoolablePlayerBullet
 
     /// <summary>
     /// The tween writes into speed only; startSpeed is read as its origin each step. A zero
-    /// velocity leaves the bullet still whatever the speed.
+    /// velocity leaves the bullet still whatever the speed. It is targeted at the transform, so the
+    /// return to the pool kills it.
     /// </summary>
     public void SetAnimateSpeed(float startSpeed, float finalSpeed, float dutation)
     {
         DOTween.To(() => startSpeed,
                x => speed = x,
                finalSpeed,
-               dutation);
+               dutation).SetTarget(transform);
     }
 
     public void SetZakoGameState(bool isZako)

@@ -57,7 +57,7 @@ public class KonburstKuramaBullet : MonoBehaviour
     {
         DOTween.To(() => startSpeed,
                 x => speed = x,
-                finalSpeed, dutation);
+                finalSpeed, dutation).SetTarget(transform);
     }
 
     public void SetPoolPrefab(GameObject? prefab)
@@ -68,8 +68,9 @@ public class KonburstKuramaBullet : MonoBehaviour
     public void ReturnToPool()
     {
         // Stops the lifetime timer so an early return, such as hitting a wall, is not followed by
-        // a second one.
+        // a second one, and the speed tween so it does not go on writing into the reused bullet.
         StopAllCoroutines();
+        transform.DOKill();
 
         if (poolPrefab != null && ObjectPooler.Instance != null)
         {
