@@ -43,7 +43,7 @@ public class ChargeIndicator : MonoBehaviour
 
         // 角度（Fill Amount）の変化をDOTweenで作成・実行
         DOTween.To(() => indicatorImage.fillAmount, x => indicatorImage.fillAmount = x, targetFillAmount, duration)
-            .SetEase(Ease.OutQuad);
+            .SetEase(Ease.OutQuad).SetTarget(transform);
 
         // 回転の変化をDOTweenで作成・実行
         rectTransform.DOLocalRotate(new Vector3(0, 0, targetRotationZ), duration, RotateMode.Fast)
@@ -69,8 +69,9 @@ public class ChargeIndicator : MonoBehaviour
         float endRotationZ = -(endAngle) / 2f + flipOffset;
 
         // 角度(Fill Amount)の変化をDOTweenで作成・実行
+        // Fill の Tween も transform を対象にし、Hide で回転と一緒に止める（止めれば onComplete も呼ばない）
         DOTween.To(() => indicatorImage.fillAmount, x => indicatorImage.fillAmount = x, endFillAmount, duration)
-            .SetEase(Ease.OutQuad)
+            .SetEase(Ease.OutQuad).SetTarget(transform)
             .OnComplete(() => onComplete?.Invoke());
 
         // 回転の変化をDOTweenで作成・実行
