@@ -155,6 +155,7 @@ public class ConvertShotStateMachine
                         // プレイヤーの位置にインジケーターを表示
                         Vector2 playerScreenPos = RectTransformUtility.WorldToScreenPoint(Camera.main, host.PlayerTransform.position);
                         RectTransformUtility.ScreenPointToLocalPointInRectangle(host.ConvertCanvasTransform as RectTransform, playerScreenPos, Camera.main, out Vector2 localPos);
+                        indicatorObj.GetComponent<RectTransform>().anchoredPosition = localPos;
                         // This cast assumes the HAKUMEN entry is a HakumenShotStrategy; otherwise
                         // the GetHalfFanAngle call fails.
                         HakumenShotStrategy hakumenStrategy = host.ConvertStrategies[SHOT_TYPE.HAKUMEN] as HakumenShotStrategy;
@@ -165,9 +166,8 @@ public class ConvertShotStateMachine
                         if (playerMovement != null && playerMovement.IsMoving())
                         {
                             Vector3 moveVector = playerMovement.GetMoveVector();
-                            // Here the direction is the negated move vector, while the later
-                            // stages use the move vector itself.
-                            centerDirection = -moveVector.normalized;
+                            // The move vector itself, as in the later stages.
+                            centerDirection = moveVector.normalized;
                         }
                         else
                         {
@@ -355,14 +355,14 @@ public class ConvertShotStateMachine
                 // プレイヤー入力でインジケーター方向を更新（滑らかに補間）
                 if (activeIndicator != null)
                 {
-                    // Because the input is normalized first, any nonzero input has length 1 and
-                    // passes the dead zone, while zero input stays zero.
-                    Vector2 inputDir = host.MoveAction.ReadValue<Vector2>().normalized;
+                    // The raw input is checked against the dead zone, and only its direction is
+                    // followed.
+                    Vector2 inputDir = host.MoveAction.ReadValue<Vector2>();
                     if (inputDir.sqrMagnitude > MoveInputDeadZoneSqr)
                     {
                         smoothIndicatorDirection = Vector2.Lerp(
                             smoothIndicatorDirection,
-                            inputDir,
+                            inputDir.normalized,
                             Time.deltaTime * IndicatorRotationSpeed
                         );
                     }
