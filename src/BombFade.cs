@@ -42,8 +42,7 @@ public class BombFade : MonoBehaviour, IResettableEffect
             .OnStart(() => { })
             .OnComplete(() => { complete = true; });
 
-        // If the sequence is killed before finishing, OnComplete never fires and this coroutine
-        // waits forever.
+        // ForceReset completes the sequence when it kills it, so OnComplete still ends this wait.
         yield return new WaitUntil(() => complete);
     }
 
@@ -72,7 +71,7 @@ public class BombFade : MonoBehaviour, IResettableEffect
             .OnStart(() => { })
             .OnComplete(() => { complete = true; });
 
-        // Same wait as the fade-in; a kill from ForceReset leaves this coroutine suspended.
+        // Same wait as the fade-in; a kill from ForceReset completes it and ends the wait.
         yield return new WaitUntil(() => complete);
     }
 
@@ -92,9 +91,9 @@ public class BombFade : MonoBehaviour, IResettableEffect
 
     public void ForceReset()
     {
-        // Passing false kills the tweens without jumping them to their end values, so no
-        // OnComplete runs.
-        DOTween.Kill(gameObject, false);
+        // Passing true jumps the tweens to their end values before killing them, so OnComplete
+        // runs and a fade coroutine waiting on it goes on.
+        DOTween.Kill(gameObject, true);
 
         Image fadeImage = GetComponent<Image>();
         if (fadeImage != null)

@@ -306,6 +306,7 @@ public class KuchinawaSnakeBit : MonoBehaviour
         // Stops the spawn scale tween and any other tween on this transform so it cannot fight the
         // orbit movement. The cursor tween is already stopped by the hidden cursor above.
         transform.DOKill(false);
+        spawnScaleTween?.Kill();
 
         // 自機の軌道位置へ移動してからコンバーストを生成する
         while (!IsKonburstOrbitReady)

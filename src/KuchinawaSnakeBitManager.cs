@@ -55,8 +55,7 @@ public class KuchinawaSnakeBitManager : MonoBehaviour, IResettableEffect
         bool hadToRemoveOldest = activeSnakes.Count >= maxOrbitalCount;
         if (hadToRemoveOldest)
         {
-            reusedPhase = activeSnakes[0].PhaseOffsetDegrees;
-            RemoveOldestSnake();
+            reusedPhase = RemoveOldestSnake();
         }
 
         SpawnOrbitalSnake(reusedPhase);
@@ -232,11 +231,14 @@ public class KuchinawaSnakeBitManager : MonoBehaviour, IResettableEffect
         UpdateOrbitPositions();
     }
 
-    private void RemoveOldestSnake()
+    /// <summary>
+    /// Returns the removed snake's phase, so the new snake can take its slot.
+    /// </summary>
+    private float RemoveOldestSnake()
     {
         if (activeSnakes.Count == 0)
         {
-            return;
+            return 0f;
         }
 
         int removeIndex = 0;
@@ -263,6 +265,8 @@ public class KuchinawaSnakeBitManager : MonoBehaviour, IResettableEffect
             oldest.PrepareForForcedDestroy();
             Destroy(oldest.gameObject);
         }
+
+        return oldest != null ? oldest.PhaseOffsetDegrees : 0f;
     }
 
     private void SpawnOrbitalSnake(float phaseOffsetDegrees)
