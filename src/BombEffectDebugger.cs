@@ -76,26 +76,26 @@ public class BombEffectDebugger : MonoBehaviour
     [Button("通常ボム 再生", EButtonEnableMode.Playmode)]
     private void PlayNormalBomb()
     {
-        // GetBombManager is dereferenced here before PlayEffect checks it for null.
-        PlayEffect(PlayerAccess.GetBombManager().BombAnimation(honeGBoomEase, bombBoomEase));
+        // Without a bomb manager nothing is called here, and PlayEffect logs the error.
+        PlayEffect(PlayerAccess.GetBombManager()?.BombAnimation(honeGBoomEase, bombBoomEase));
     }
 
     [Button("ドウジ魂バースト 再生", EButtonEnableMode.Playmode)]
     private void PlayDoujiKonburst()
     {
-        PlayEffect(PlayerAccess.GetBombManager().DoujiKonBurst(false));
+        PlayEffect(PlayerAccess.GetBombManager()?.DoujiKonBurst(false));
     }
 
     [Button("ツクモ魂バースト 再生", EButtonEnableMode.Playmode)]
     private void PlayTsukumoKonburst()
     {
-        PlayEffect(PlayerAccess.GetBombManager().TsukumoKonBurst(false));
+        PlayEffect(PlayerAccess.GetBombManager()?.TsukumoKonBurst(false));
     }
 
     [Button("クチナワ魂バースト 再生", EButtonEnableMode.Playmode)]
     private void PlayKuchinawaKonburst()
     {
-        PlayEffect(PlayerAccess.GetBombManager().KuchinawaKonBurst(false));
+        PlayEffect(PlayerAccess.GetBombManager()?.KuchinawaKonBurst(false));
     }
 
     [Button("クラマ魂バースト 再生", EButtonEnableMode.Playmode)]

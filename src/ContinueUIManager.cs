@@ -178,7 +178,16 @@ public class ContinueUIManager : MonoBehaviour
             soulTransform.position = Vector3.Lerp(startPos, targetPos, progress);
 
             timer += Time.unscaledDeltaTime;
-            await UniTask.Yield(PlayerLoopTiming.Update, ct);
+            try
+            {
+                await UniTask.Yield(PlayerLoopTiming.Update, ct);
+            }
+            catch (OperationCanceledException)
+            {
+                // 待機中にキャンセルされたら、魂を消してからキャンセルを伝える
+                if (soulTransform != null) Destroy(soulTransform.gameObject);
+                throw;
+            }
         }
 
         if (soulTransform != null)

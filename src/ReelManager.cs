@@ -318,7 +318,7 @@ public class ReelManager : MonoBehaviour, IResettableEffect
         // 10回試行しても安全な位置が見つからなかった場合のフォールバック
         Debug.LogWarning("安全なスポーン位置が見つからなかったため、画面上部中央に生成します。");
         var screenCenterTop = Camera.main.ViewportToWorldPoint(new Vector3(0.5f, 0.9f, 0f));
-        return new Vector2(0f, screenCenterTop.y);
+        return new Vector2(screenCenterTop.x, screenCenterTop.y);
     }
 
     void SetSymbol(SpriteRenderer renderer, SymbolType type)

@@ -18,6 +18,9 @@ public class Rotate3DMenu : MonoBehaviour
     // 初期の向き
     private float initialAngle;
 
+    // 初期の回転（親の中での向き。X 軸回りの回転はこれに重ねる）
+    private Quaternion initialRotation;
+
     // 現在の向き
     private float currentAngle;
 
@@ -39,6 +42,7 @@ public class Rotate3DMenu : MonoBehaviour
     private void Start() {
         
         initialAngle = transform.eulerAngles.x;
+        initialRotation = transform.localRotation;
         currentAngle = initialAngle;
         targetAngle = initialAngle;
     
@@ -46,17 +50,17 @@ public class Rotate3DMenu : MonoBehaviour
     // 現在の角度を更新
     private void Update() {
 
-        // MoveTowardsAngle takes the shortest way round, so a target past 360 still turns
-        // smoothly. At 1200 deg/s and 60 fps each frame moves up to 20 degrees, so one 60-degree
-        // slot takes about 3 frames.
-        currentAngle = Mathf.MoveTowardsAngle(
+        // MoveTowards turns the whole way to the target, so several queued slots turn in order
+        // even past 180 degrees. At 1200 deg/s and 60 fps each frame moves up to 20 degrees, so
+        // one 60-degree slot takes about 3 frames.
+        currentAngle = Mathf.MoveTowards(
                currentAngle,
                targetAngle,
                rotationSpeed * Time.deltaTime
         );
 
-        transform.rotation = Quaternion.AngleAxis(
-              currentAngle,
+        transform.localRotation = initialRotation * Quaternion.AngleAxis(
+              currentAngle - initialAngle,
               Vector3.right
         );
     }
@@ -83,7 +87,7 @@ public class Rotate3DMenu : MonoBehaviour
     // 回転中か判定
     public bool IsRotating() {
 
-        // Exact comparison is enough because MoveTowardsAngle lands on the target value once it is
+        // Exact comparison is enough because MoveTowards lands on the target value once it is
         // within one step.
         return currentAngle != targetAngle;
 
