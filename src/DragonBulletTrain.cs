@@ -659,8 +659,8 @@ public class DragonBulletTrain : MonoBehaviour
             // 部位に応じて間隔を調整
             if (i == 0)
             {
-                // peetOffset is reset here and builds up across later bullets. Skipped null or
-                // dead bullets before index 2 do not add their spacing.
+                // peetOffset is reset here and set from the index for later bullets, so skipped
+                // null or dead bullets keep their spacing.
                 peetOffset = 0f; // 頭部です
             }
             else if (i == 1)
@@ -669,7 +669,7 @@ public class DragonBulletTrain : MonoBehaviour
             }
             else
             {
-                peetOffset += bulletSpacing;
+                peetOffset = headBodySpacing + bulletSpacing * (i - 1); // 死亡した弾の分の間隔も含める
             }
             
             float bulletDistanc = distance - peetOffset;
