@@ -190,7 +190,7 @@ public class SceneToggleManager : MonoBehaviour
             RestorePlayerStats();
 
             if (SoundManager.Instance != null) {
-                SoundManager.Instance.PlayBGM(SoundBGM.BGM_STAGE1_BOSS);
+                SoundManager.Instance.PlayBGM(SoundBGM.BGM_SELECT);
             }
 
             StartCoroutine(DelaySwitchActionMap(selectActionMap));

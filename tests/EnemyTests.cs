@@ -498,6 +498,10 @@ namespace GameTests
             Assert.Null(GameObject.Find("Player"));
             Assert.Equal((6, 3, 40, 1, 2, 1, true), (PlayerInfoManager.g_MAXHP, PlayerInfoManager.g_CURRENTHP, PlayerInfoManager.g_KONNUM,
                 PlayerInfoManager.g_BOMBNUM, PlayerInfoManager.g_SHOT_LV, PlayerInfoManager.g_SPEED_LV, PlayerInfoManager.g_IS_SHIELD));
+            // The select screen's music, stopped on entry, plays again.
+            host.Step(5);
+            Assert.Equal("bgm/04", SoundManager.Instance.GetAudioSource(0).clip.name);
+            Assert.True(SoundManager.Instance.GetAudioSource(0).isPlaying);
 
             // Kame's fire, hidden with the TestMode scene, flies on when test mode is entered again.
             host.Hold(Key.Escape, 1);
