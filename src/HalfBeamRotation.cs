@@ -78,9 +78,9 @@ public class HalfBeamRotation : MonoBehaviour
             this.StartCoroutine(this.RotationHalfBeam());
         }
 
-        // Both flags must be true, so the parent flag is cleared only when a clockwise and a
-        // counter-clockwise tween have each finished on this same object.
-        if(this.onCompletedL && this.onCompletedR)
+        // Either flag is enough: this beam turns one way only, so the parent flag is cleared once
+        // its own tween has finished.
+        if(this.onCompletedL || this.onCompletedR)
         {
             this.transform.parent.GetComponent<RotateObject>().SetOnComplete(false);
         }

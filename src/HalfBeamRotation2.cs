@@ -56,9 +56,8 @@ public class HalfBeamRotation2 : MonoBehaviour
 
     private void Update()
     {
-        // Needs both direction flags true on this one object; a single instance sets only one of
-        // them.
-        if (this.onCompletedL && this.onCompletedR)
+        // Either direction flag is enough; a single instance sets only one of them.
+        if (this.onCompletedL || this.onCompletedR)
         {
             this.transform.parent.GetComponent<RotateObject>().SetOnComplete(false);
         }

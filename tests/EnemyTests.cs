@@ -404,10 +404,10 @@ namespace GameTests
         {
             GameHost host = Stage();
             // The half beam waits for its parent's turn to finish; the second kind turns at once.
-            var parent = new GameObject("Beams");
-            SceneBuilder.Set(parent.AddComponent<RotateObject>(), "targetAngle", 90f);
             GameObject Beam<T>() where T : MonoBehaviour
             {
+                var parent = new GameObject("Beams");
+                SceneBuilder.Set(parent.AddComponent<RotateObject>(), "targetAngle", 90f);
                 var beam = new GameObject(typeof(T).Name, typeof(UnityEngine.VFX.VisualEffect));
                 beam.SetActive(false);
                 beam.transform.SetParent(parent.transform, false);
@@ -421,6 +421,9 @@ namespace GameTests
             Assert.True(atOnce.transform.localEulerAngles.z > 10f);
             host.Step(60);
             Assert.True(waiting.transform.localEulerAngles.z > 10f);
+            // Each clears its parent's "turned" flag once its own 5 s turn is done.
+            host.Step(280);
+            Assert.All(new[] { waiting, atOnce }, b => Assert.False(b.transform.parent.GetComponent<RotateObject>().GetOnComplete()));
 
             // The danger line grows from nothing twice in 1 s, its slider with it.
             var line = new GameObject("DangerLine", typeof(RectTransform), typeof(UnityEngine.UI.Slider));
