@@ -305,7 +305,8 @@ public class DragonBulletHealth : MonoBehaviour
 
             yield return new WaitForSeconds(flash_interval);
 
-            if (sp)
+            // 点滅中に死亡した場合は再表示しない
+            if (sp && !bDeath)
             {
                 sp.enabled = true;            }
         }
