@@ -53,7 +53,8 @@ public class LyricTrackMixerBehaviour : PlayableBehaviour
             // アニメーションが重ならないように、前のDOTweenアニメーションがあればそれを停止する
             lyricDisplay.transform.DOKill();
 
-            Sequence seq = DOTween.Sequence();
+            // DOKill で止められるように、シーケンス自体にも Transform をターゲットとして設定する
+            Sequence seq = DOTween.Sequence().SetTarget(lyricDisplay.transform);
 
             if (m_LastActiveBehaviour != null)
             {
@@ -84,7 +85,7 @@ public class LyricTrackMixerBehaviour : PlayableBehaviour
             // Stops a pop still running so the final shrink starts from the current scale.
             lyricDisplay.transform.DOKill();
 
-            Sequence seq = DOTween.Sequence();
+            Sequence seq = DOTween.Sequence().SetTarget(lyricDisplay.transform);
             seq.Append(lyricDisplay.transform.DOScale(Vector3.zero, scaleDownDuration)); // Popゼロ
 
             // 歌詞を消す
