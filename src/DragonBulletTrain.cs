@@ -3,8 +3,8 @@ using System.Collections.Generic;
 using System.Collections; // コルーチン用に追加
 
 /// <summary>
-/// ExecuteInEditMode makes Start and Update run in the editor as well, so a dragon is also
-/// scheduled, built and moved there.
+/// ExecuteInEditMode makes Start and Update run in the editor as well; Update returns there, so a
+/// dragon is built and moved only in play mode and no segment is left in the edited scene.
 /// </summary>
 [ExecuteInEditMode]
 public class DragonBulletTrain : MonoBehaviour
@@ -94,6 +94,9 @@ public class DragonBulletTrain : MonoBehaviour
     /// </summary>
     void Update()
     {
+        // エディタ上（再生外）では龍を生成・移動しない
+        if (!Application.isPlaying) return;
+
         // アクティブでない場合、次の生成時間をチェック
         if (!isActive && Time.time >= nextSpawnTime)
         {
