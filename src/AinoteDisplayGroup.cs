@@ -93,6 +93,8 @@ public class AinoteDisplayGroup : MonoBehaviour
     /// </summary>
     public void KillAllTweens()
     {
+        // 出現・切り替えのシーケンス（ターゲットはこのグループ）も止める
+        DOTween.Kill(this);
         foreach (var bubble in ainoteBubbles)
         {
             if (bubble.bubbleTransform != null)
@@ -108,7 +110,7 @@ public class AinoteDisplayGroup : MonoBehaviour
     public void AnimateIn(string[] newTexts, float duration, Ease ease)
     {
         // Bubbles are zeroed at once so the old text is never seen at full size.
-        Sequence seq = DOTween.Sequence();
+        Sequence seq = DOTween.Sequence().SetTarget(this);
         SetAllBubblesScale(0f);
 
         Tween openTween = DOTween.To(() => 0f, x => SetAllBubblesScale(x), 1f, duration).SetEase(ease);
@@ -123,7 +125,7 @@ public class AinoteDisplayGroup : MonoBehaviour
     /// </summary>
     public void AnimateSwitch(string[] newTexts, float outDuration, float inDuration, Ease ease)
     {
-        Sequence seq = DOTween.Sequence();
+        Sequence seq = DOTween.Sequence().SetTarget(this);
 
         // Shrink starts at 1 regardless of current scale, then text changes while the bubbles are
         // hidden.
