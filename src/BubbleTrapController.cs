@@ -162,6 +162,8 @@ public class BubbleTrapController : MonoBehaviour
         if (bubbleImmunityCoroutine != null)
         {
             StopCoroutine(bubbleImmunityCoroutine);
+            // 半透明のまま次の無敵が元の色として取り込まないように戻す
+            RestoreFullOpacity();
         }
 
         bubbleImmunityCoroutine = StartCoroutine(BubbleTrapImmunityCoroutine(duration));
