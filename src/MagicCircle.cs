@@ -17,7 +17,7 @@ public class MagicCircle : MonoBehaviour
         radius = 0;
         // Radius goes from 0 to 1 over 2 seconds, then restarts endlessly.
         DOTween.To(() => radius, (num) => radius = num, 1, 2)
-            .SetLoops(-1);
+            .SetLoops(-1).SetLink(gameObject); // 破棄時にTweenも止める
       
         
     }
