@@ -3,9 +3,6 @@
 /// </summary>
 public static class SoundBGM
 {
-    /// <summary>ステージ1のボス戦（クラマ戦）</summary>
-    public const int BGM_STAGE1_BOSS = BGM.Kurama_Boss_1;
-
-    /// <summary>魂バート選択画面（SelectConvertTrialManager が流す曲）</summary>
+    /// <summary>コンバート選択画面（SelectConvertTrialManager が流す曲）</summary>
     public const int BGM_SELECT = (int)MusicList.BGM_04;
 }
