@@ -445,12 +445,10 @@ public class Kame : EnemyBase
         var destination = EnemyManager.Instance.GetControlPointPos(4);
 
         // 亀を中央に戻す
-        transform.DOMove(destination, moveDuration)
-            .ToUniTask(TweenCancelBehaviour.Kill, lifeTimeCts.Token)
-            .Forget();
+        await transform.DOMove(destination, moveDuration)
+            .ToUniTask(TweenCancelBehaviour.Kill, lifeTimeCts.Token);
 
-        // Only one frame is awaited, so the next step starts while the boss is still moving toward
-        // the centre.
+        // One more frame is awaited after the arrival, so the next step starts from the centre.
         await UniTask.Yield(lifeTimeCts.Token);
     }
 

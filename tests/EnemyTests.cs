@@ -125,6 +125,19 @@ namespace GameTests
         }
 
         [Fact]
+        public void KameFiresItsPhase2RingFromTheCentre_OnceItIsBackThere()
+        {
+            GameHost host = TestMode(1);
+            EnemyBase kame = Enemies[0].GetComponent<EnemyBase>();
+            StepUntil(host, () => !kame.IsInvincible);
+            kame.Damage(150f);
+            StepUntil(host, () => GameObject.Find("WildlyNormal(Clone)") != null);
+            Assert.Null(GameObject.Find("KameFire(Clone)"));
+            StepUntil(host, () => GameObject.Find("KameFire(Clone)") != null);
+            Assert.Equal(new Vector3(0f, -2f, 0f), kame.transform.position);
+        }
+
+        [Fact]
         public void AnAppearingMidBossTakesABombButNoShots_StaysInPhase1AboveHalfHp_AndADeathThereInPaysOnceWithoutPhase2()
         {
             GameHost host = Stage(quiet: false);
