@@ -844,6 +844,8 @@ public class BossHakumen : BossBase
             // 耐久フェーズ：テレポートと攻撃を繰り返す
             isAttackingPhase3 = false;
             float timer = phase3SurvivalDuration;
+            // 耐久中は被弾しないので、激怒の判定が見るHPを残り時間に合わせて減らす
+            float phase3StartHp = hp;
 
             while (timer > 0f)
             {
@@ -864,6 +866,7 @@ public class BossHakumen : BossBase
                 // The survival timer counts down in scaled frame time, so pauses that use
                 // timeScale 0 also pause it.
                 timer -= Time.deltaTime;
+                hp = phase3StartHp * Mathf.Max(timer, 0f) / phase3SurvivalDuration;
 
                 if (countdownText != null && countdownText.gameObject.activeInHierarchy)
                 {

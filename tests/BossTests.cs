@@ -249,7 +249,8 @@ namespace GameTests
                 host.Step();
             }
             Assert.True(count.gameObject.activeSelf);
-            Assert.Equal(hp, Hakumen.GetHp());
+            // As phase 2 left it, less the first frame of phase 3's run-down with its 60 s.
+            Assert.Equal(hp * (1f - 1f / 3600f), Hakumen.GetHp(), 3);
         }
 
         [Fact]
@@ -284,6 +285,10 @@ namespace GameTests
             Assert.InRange(sorted[35], -45f, 45f);
             Assert.True(sorted.Zip(sorted.Skip(1)).Max(p => p.Second - p.First) >= 15f);
 
+            // The HP runs down with the time left: past half of it Hakumen is enraged (more vortex directions).
+            Assert.False(Logged("白面激怒!"));
+            StepUntil(host, () => Logged("白面激怒!弾幕を増やします。"), 2000);
+            Assert.InRange(int.Parse(count.text), 20, 30);
             StepUntil(host, () => Logged("Phase3の耐久成功！"), 3700);
             Assert.Equal("0", count.text);
             Assert.False(count.gameObject.activeSelf);
