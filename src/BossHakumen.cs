@@ -2280,11 +2280,11 @@ public class BossHakumen : BossBase
 
     private async UniTask AllClonesAttack()
     {
-        // (1) このターン使用する攻撃パターンを定義する
+        // (1) このターン使用する攻撃パターンを定義する（設定値は本体のものを使うため、本体から呼ぶ）
         var attackPatterns = new List<Func<BossHakumen, UniTask>>
         {
-            attacker => attacker.CloneAttack_3WaySnipe(attacker),
-            attacker => attacker.CloneAttack_SpiralBarrage(attacker)
+            attacker => CloneAttack_3WaySnipe(attacker),
+            attacker => CloneAttack_SpiralBarrage(attacker)
         };
 
         // (2) 生存している分身を集める
