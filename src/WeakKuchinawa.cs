@@ -354,7 +354,15 @@ public class WeakKuchinawa : EnemyBase
             SoundManager.Instance.PlaySFX(3, 40);
 
             player = PlayerAccess.GetGameObject();
-            if (player == null) break;
+            if (player == null)
+            {
+                // まだ突撃していないファンネル（当たり判定なし・DeadWallで消えない）をプールへ戻す
+                foreach (GameObject funnel in remainingFunnels)
+                {
+                    if (funnel != null) ObjectPooler.Instance.ReturnToPool(snipeBarBulletPrefab, funnel);
+                }
+                return;
+            }
 
             EnemyBullet enemyBullet = currentFunnel.GetComponent<EnemyBullet>();
             if (enemyBullet != null)
