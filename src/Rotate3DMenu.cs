@@ -50,10 +50,10 @@ public class Rotate3DMenu : MonoBehaviour
     // 現在の角度を更新
     private void Update() {
 
-        // MoveTowards turns the whole way to the target, so several queued slots turn in order
-        // even past 180 degrees. At 1200 deg/s and 60 fps each frame moves up to 20 degrees, so
-        // one 60-degree slot takes about 3 frames.
-        currentAngle = Mathf.MoveTowards(
+        // MoveTowardsAngle takes the shortest way round, so a target past 360 still turns
+        // smoothly. At 1200 deg/s and 60 fps each frame moves up to 20 degrees, so one 60-degree
+        // slot takes about 3 frames.
+        currentAngle = Mathf.MoveTowardsAngle(
                currentAngle,
                targetAngle,
                rotationSpeed * Time.deltaTime
@@ -87,7 +87,7 @@ public class Rotate3DMenu : MonoBehaviour
     // 回転中か判定
     public bool IsRotating() {
 
-        // Exact comparison is enough because MoveTowards lands on the target value once it is
+        // Exact comparison is enough because MoveTowardsAngle lands on the target value once it is
         // within one step.
         return currentAngle != targetAngle;
 

@@ -3,6 +3,6 @@
 /// </summary>
 public static class SoundBGM
 {
-    /// <summary>コンバート選択画面（SelectConvertTrialManager が流す曲）</summary>
+    /// <summary>魂バート弾選択画面（SelectConvertTrialManager が流す曲）</summary>
     public const int BGM_SELECT = (int)MusicList.BGM_04;
 }
