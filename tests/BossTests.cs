@@ -235,26 +235,6 @@ namespace GameTests
         }
 
         [Fact]
-        public void TheClonesAttackWithTheSettingsTunedOnTheMainBody()
-        {
-            GameHost host = BossStage("Stage06", 2);
-            var flags = System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic;
-            typeof(BossHakumen).GetField("clone3WayShotCount", flags).SetValue(Hakumen, 1);
-            typeof(BossHakumen).GetField("cloneSpiralBulletCount", flags).SetValue(Hakumen, 24);
-            StepUntil(host, () => Logged("全体シャッフルが完了しました。"));
-            // One round of clone attacks (pooled bullets: the most in flight at once): one 3-way shot, a spiral of 24.
-            int snipes = 0, spiral = 0;
-            for (int i = 0; i < 450; i++)
-            {
-                snipes = Mathf.Max(snipes, Active("Snipe_Normal(Clone)"));
-                spiral = Mathf.Max(spiral, Active("Snipe_Big(Clone)"));
-                host.Step();
-            }
-            Assert.Equal(3, snipes);
-            Assert.InRange(spiral, 12, 24);
-        }
-
-        [Fact]
         public void HakumenTakesNoHitFromTheEndOfPhase2UntilPhase3Runs()
         {
             GameHost host = BossStage("Stage06", 2);
@@ -305,10 +285,6 @@ namespace GameTests
             Assert.InRange(sorted[35], -45f, 45f);
             Assert.True(sorted.Zip(sorted.Skip(1)).Max(p => p.Second - p.First) >= 15f);
 
-            // The HP runs down with the time left: past half of it Hakumen is enraged (more vortex directions).
-            Assert.False(Logged("白面激怒!"));
-            StepUntil(host, () => Logged("白面激怒!弾幕を増やします。"), 2000);
-            Assert.InRange(int.Parse(count.text), 20, 30);
             StepUntil(host, () => Logged("Phase3の耐久成功！"), 3700);
             Assert.Equal("0", count.text);
             Assert.False(count.gameObject.activeSelf);

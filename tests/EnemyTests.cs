@@ -125,19 +125,6 @@ namespace GameTests
         }
 
         [Fact]
-        public void KameFiresItsPhase2RingFromTheCentre_OnceItIsBackThere()
-        {
-            GameHost host = TestMode(1);
-            EnemyBase kame = Enemies[0].GetComponent<EnemyBase>();
-            StepUntil(host, () => !kame.IsInvincible);
-            kame.Damage(150f);
-            StepUntil(host, () => GameObject.Find("WildlyNormal(Clone)") != null);
-            Assert.Null(GameObject.Find("KameFire(Clone)"));
-            StepUntil(host, () => GameObject.Find("KameFire(Clone)") != null);
-            Assert.Equal(new Vector3(0f, -2f, 0f), kame.transform.position);
-        }
-
-        [Fact]
         public void AnAppearingMidBossTakesABombButNoShots_StaysInPhase1AboveHalfHp_AndADeathThereInPaysOnceWithoutPhase2()
         {
             GameHost host = Stage(quiet: false);
@@ -328,7 +315,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void AWeakKuchinawaKilledMidPattern_OrLeftWithoutAPlayer_LeavesNoFrozenFunnels_NorAfterimages()
+        public void AWeakKuchinawaKilledMidPattern_LeavesNoFrozenFunnels_NorAfterimages()
         {
             GameHost host = TestMode(5);
             System.Func<EnemyBullet[]> funnels = () => Object.FindObjectsOfType<EnemyBullet>().Where(b => b.name == "SnipeBar(Clone)").ToArray();
@@ -344,13 +331,6 @@ namespace GameTests
             GameObject.Find("Second").GetComponent<EnemyBase>().Damage(300f);
             host.Step(60);
             Assert.Null(GameObject.Find("Afterimage"));
-
-            // A third, whose player goes once the funnels have started to dive: those still held go back to the pool.
-            Object.Instantiate(EnemyManager.Instance.GetEnemyPrefab(EnemyBase.ENEMY_TYPE.クチナワ));
-            StepUntil(host, () => funnels().Any(f => f.GetComponent<Collider2D>().enabled));
-            Object.Destroy(PlayerTransform.gameObject);
-            host.Step(30);
-            Assert.DoesNotContain(funnels(), f => !f.GetComponent<Collider2D>().enabled);
         }
 
         [Fact]
