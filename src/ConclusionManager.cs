@@ -476,6 +476,8 @@ public class ConclusionManager : MonoBehaviour
         canContorol = false;
         // StartScene stops at its next await that takes this token.
         _sceneCts?.Cancel(); //処理中断したら停止する
+        // スキップで解放通知も飛ばす（残すと次のエンディングで違うクリアの通知が出る）
+        GameClearStatusManager.Instance.JustUnlockedFeatures = false;
          EndConclusionScene().Forget();
     }
 

@@ -156,6 +156,7 @@ namespace GameTests
         public void SkippingTheConclusionWhileChihimesTextBoxWaits_ReturnsToTitleWithNoError()
         {
             GameHost host = Boot("Conclusion");
+            GameClearStatusManager.Instance.JustUnlockedFeatures = true;
             GameObject textBox = Find<RectTransform>("TextBox").gameObject;
             StepUntil(host, () => textBox.activeSelf, 4000);
             host.Execute("press escape");
@@ -163,6 +164,8 @@ namespace GameTests
             host.Step(400);
             Assert.Equal("Title", Scene);
             Assert.False(Logged("ERROR"));
+            // The skipped unlock notice is not left for the next clear's conclusion.
+            Assert.False(GameClearStatusManager.Instance.JustUnlockedFeatures);
         }
 
         [Fact]
