@@ -94,6 +94,19 @@ public class ConvertShotStateMachine
         HideActiveIndicator();
     }
 
+    /// <summary>
+    /// 離しが届かなくなるとき（死亡・ショット禁止）に、撃たずに溜めを解く。集中チャージの移動ロックも解く
+    /// </summary>
+    public void CancelCharge()
+    {
+        if (convertState == ConvertShotState.FocusCharge && host.PlayerMovement != null)
+        {
+            host.PlayerMovement.SetControllable(true);
+        }
+        host.ShotView.ApplyKonFieldDisabledVisual();
+        ResetChargeState();
+    }
+
     public void HideActiveIndicator()
     {
         if (activeIndicator != null)
@@ -475,9 +488,11 @@ public class ConvertShotStateMachine
                 Vector3 launchDirection = Vector3.zero;
                 if (isFocusCharged && activeIndicator != null)
                 {
-                    launchDirection = activeIndicator.transform.up;
+                    // transform.up is the wedge's edge (it is turned back by half its angle), so
+                    // the direction the wedge is centred on is passed.
+                    launchDirection = smoothIndicatorDirection.normalized;
                 }
-                // This fallback also covers a zero transform.up and any full-power shot without
+                // This fallback also covers a zero direction and any full-power shot without
                 // focus charge.
                 if (launchDirection == Vector3.zero)
                 {

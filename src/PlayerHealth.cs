@@ -177,6 +177,8 @@ public class PlayerHealth : MonoBehaviour, PlayerHealthLogic.IPlayerHealthCombat
         Debug.Log("自機死亡");
         inputHandler?.SetShotInputEnabled(false);
         inputHandler?.SetBombInputEnabled(false);
+        // 死亡中の離しは届かないので、溜め（集中チャージの移動ロック）はここで解く
+        PlayerAccess.GetShotManager()?.CancelConvertCharge();
         PlayerAccess.GetMovement()?.SetControllable(false);
         if (deathEffectPrefab != null)
         {

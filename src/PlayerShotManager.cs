@@ -246,7 +246,15 @@ public class PlayerShotManager : MonoBehaviour, ConvertShotStateMachine.IConvert
     /// <summary>ショット禁止（演出中など）</summary>
     public void SetShotForbidden(bool forbidden)
     {
+        // 禁止中は溜め撃ちが動かず離しも届かないので、溜めを解いておく
+        if (forbidden) convertShotStateMachine.CancelCharge();
         isShotForbidden = forbidden;
+    }
+
+    /// <summary>撃たずに溜めを解く（死亡時など）</summary>
+    public void CancelConvertCharge()
+    {
+        convertShotStateMachine.CancelCharge();
     }
 
     /// <summary>ショットを撃てる状態に戻す（テストモード開始時など）</summary>

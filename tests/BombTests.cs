@@ -149,6 +149,42 @@ namespace GameTests
         }
 
         [Fact]
+        public void HakumensFocusShot_FliesAlongTheWedgesCentre_AndAChargeCutOffByAShotBanOrADeathGivesTheMovementBack()
+        {
+            GameHost host = Stage(beforeStart: () => { PlayerInfoManager.g_CONVERTSHOT = SHOT_TYPE.HAKUMEN; PlayerInfoManager.g_CURRENTHP = 1; });
+            Vector3 p0 = PlayerTransform.position;
+            host.Hold(Key.X, 150);
+            host.Step(20);
+            ConvertHakumenBullet_Full[] shots = Object.FindObjectsOfType<ConvertHakumenBullet_Full>();
+            Assert.NotEmpty(shots);
+            Assert.InRange(shots.Average(b => Vector3.SignedAngle(Vector3.down, b.transform.position - p0, Vector3.forward)), -2f, 2f);
+
+            // Hakumen's phase 3 bans the shots while the focus charge holds the player still.
+            host.Step(120);
+            Keyboard.current.SetKey(Key.X, true);
+            host.Step(150);
+            Assert.False(PlayerAccess.GetMovement().CanMove);
+            PlayerAccess.GetShotManager().SetShotForbidden(true);
+            Keyboard.current.SetKey(Key.X, false);
+            host.Step(2);
+            Assert.True(PlayerAccess.GetMovement().CanMove);
+            PlayerAccess.GetShotManager().SetShotForbidden(false);
+
+            // The last hit lands during the charge, x is let go while the player dies, and Continue revives it.
+            Keyboard.current.SetKey(Key.X, true);
+            host.Step(150);
+            Bullet(PlayerTransform.position, 1);
+            host.Step(20);
+            Keyboard.current.SetKey(Key.X, false);
+            host.Step(120);
+            host.Hold(Key.Enter, 1);
+            host.Step(60);
+            Vector3 before = PlayerTransform.position;
+            host.Hold(Key.LeftArrow, 30);
+            Assert.True(PlayerTransform.position.x < before.x - 1f);
+        }
+
+        [Fact]
         public void HakumensWedge_KeepsItsCentreWhileItsAngleChanges()
         {
             GameHost host = StageWith(SHOT_TYPE.HAKUMEN);

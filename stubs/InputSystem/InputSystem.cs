@@ -106,7 +106,7 @@ namespace UnityEngine.InputSystem
         public InputAction AddCompositeBinding(Key up, Key down, Key left, Key right) { composite = true; this.up = up; this.down = down; this.left = left; this.right = right; return this; }
 
         public void Enable() { if (enabled) return; enabled = true; phase = InputActionPhase.Waiting; value = lastValue = Vector2.zero; enabledActions.Add(this); }
-        public void Disable() { if (!enabled) return; enabled = false; phase = InputActionPhase.Disabled; enabledActions.Remove(this); }
+        public void Disable() { if (!enabled) return; enabled = false; phase = InputActionPhase.Disabled; value = lastValue = Vector2.zero; enabledActions.Remove(this); }
         public void Dispose() => Disable();
 
         public bool WasPressedThisFrame() => pressedFrame == Time.frameCount;
