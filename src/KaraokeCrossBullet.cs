@@ -217,6 +217,15 @@ public class KaraokeCrossBullet : MonoBehaviour
 
         // 途中で消えた弾幕の報告が次の弾幕に残らないようにする
         ResetPositionSaved();
+
+        // 5つ揃う前に消えたら残りは辺をたどれないので、着弾前・停止中の残りの弾も消す
+        if (step == eStep.Move || step == eStep.Stop)
+        {
+            foreach (KaraokeCrossBullet other in bossTransform.GetComponentsInChildren<KaraokeCrossBullet>())
+            {
+                if (other.step == eStep.Move || other.step == eStep.Stop) Destroy(other.gameObject);
+            }
+        }
     }
 
     // 当たり判定

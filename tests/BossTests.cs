@@ -155,6 +155,18 @@ namespace GameTests
         }
     
         [Fact]
+        public void AKaraokeVolleyBrokenBeforeItsEdgeWalk_GoesAwayWhole()
+        {
+            GameHost host = BossStage("Stage04", 2);
+            StepUntil(host, () => Object.FindObjectsOfType<KaraokeCrossBullet>().Length == 5);
+            host.Step(62);
+            // One landed bullet is erased (a shield bubble, say): the other four can never make five, so they go too.
+            Object.Destroy(Object.FindObjectsOfType<KaraokeCrossBullet>()[0].gameObject);
+            host.Step(2);
+            Assert.Empty(Object.FindObjectsOfType<KaraokeCrossBullet>());
+        }
+
+        [Fact]
         public void F2_Phase3_SoundBulletRingsAndBerserkBullets_ThenBerserkAtLowHp()
         {
             GameHost host = BossStage("Stage04", 3);
