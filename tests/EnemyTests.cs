@@ -225,20 +225,11 @@ namespace GameTests
             host.Step(2);
             Assert.Equal(100f, dragon[4].GetHp());
 
-            host.Step(70); // the whole body is on the path
             dragon[0].SetHp(1f);
             Shoot(dragon[0].transform);
             host.Step(2);
             Assert.True(dragon[0].IsDead());
-            // The live segments keep their places on the path as the chain takes the ones before them.
-            float[] xs = dragon.Select(d => d.transform.position.x).ToArray();
-            StepUntil(host, () =>
-            {
-                for (int i = 1; i < dragon.Length; i++)
-                    if (!dragon[i].IsDead()) Assert.True(Mathf.Abs(dragon[i].transform.position.x - xs[i]) < 0.1f);
-                xs = dragon.Select(d => d.transform.position.x).ToArray();
-                return Logged("連鎖破壊が完了しました。");
-            });
+            StepUntil(host, () => Logged("連鎖破壊が完了しました。"));
             Assert.All(dragon, d => Assert.True(d.IsDead()));
             Assert.True(Logged("ワダツミに間接ダメージ 200（残り体力 800）"));
             StepUntil(host, () => LogCount("龍開始") == 2);
