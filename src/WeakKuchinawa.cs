@@ -141,7 +141,7 @@ public class WeakKuchinawa : EnemyBase
 
         // 撃破やフェーズ移行で中断されたら、まだ突撃していないファンネル（当たり判定なし・DeadWallで消えない）をプールへ戻す
         List<GameObject> remainingFunnels = funnels;
-        using CancellationTokenRegistration returnHeldFunnels = token.Register(() =>
+        void ReturnHeldFunnels()
         {
             foreach (GameObject funnel in remainingFunnels)
             {
@@ -150,7 +150,8 @@ public class WeakKuchinawa : EnemyBase
                     ObjectPooler.Instance.ReturnToPool(snipeBarBulletPrefab, funnel);
                 }
             }
-        });
+        }
+        using CancellationTokenRegistration returnHeldFunnels = token.Register(ReturnHeldFunnels);
 
         for (int i = 0; i < funnelCount; i++)
         {
@@ -357,10 +358,7 @@ public class WeakKuchinawa : EnemyBase
             if (player == null)
             {
                 // まだ突撃していないファンネル（当たり判定なし・DeadWallで消えない）をプールへ戻す
-                foreach (GameObject funnel in remainingFunnels)
-                {
-                    if (funnel != null) ObjectPooler.Instance.ReturnToPool(snipeBarBulletPrefab, funnel);
-                }
+                ReturnHeldFunnels();
                 return;
             }
 
