@@ -43,7 +43,7 @@ public class BubbleMovement : MonoBehaviour
             .OnStart(() =>
             {
                 // アニメーション開始時に効果音を再生
-                SoundManager.Instance.PlaySFX(4, 79);
+                SoundManager.Instance.PlaySFX(SFXName.SFXOnePart, 79);
             })
             .OnComplete(() =>
             {
@@ -85,12 +85,12 @@ public class BubbleMovement : MonoBehaviour
             // bounces three times and bursts on the fourth wall contact.
             if (currentBounces >= maxBounces) // 跳ね返り回数が上限を超えたら消滅
             {
-                SoundManager.Instance.PlaySFX(4, 80);
+                SoundManager.Instance.PlaySFX(SFXName.SFXOnePart, 80);
                 Destroy(gameObject);
             }
             else
             {
-                SoundManager.Instance.PlaySFX(4, 79);
+                SoundManager.Instance.PlaySFX(SFXName.SFXOnePart, 79);
                 // 壁に触れたときに跳ね返る方向を計算
                 HandleRandomBounce(other);
                 currentBounces++;

@@ -146,7 +146,7 @@ public class DragonBulletHealth : MonoBehaviour
         // ダメージ音の再生（クールダウン中は再生しない）
         if (Time.time - lastDamageSfxTime > DAMAGE_SFX_COOLDOWN)
         {
-            SoundManager.Instance.PlaySFX(3, 41);
+            SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_ENEMY, 41);
             lastDamageSfxTime = Time.time;
         }
 
@@ -270,7 +270,7 @@ public class DragonBulletHealth : MonoBehaviour
             // ダメージ音の再生（クールダウン中は再生しない）
             if (Time.time - lastDamageSfxTime > DAMAGE_SFX_COOLDOWN)
             {
-                SoundManager.Instance.PlaySFX(3, 41);
+                SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_ENEMY, 41);
                 lastDamageSfxTime = Time.time;
             }
         }
@@ -321,7 +321,7 @@ public class DragonBulletHealth : MonoBehaviour
         }
 
         // 爆発音を再生
-        SoundManager.Instance.PlaySFX(3, 42);
+        SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_ENEMY, 42);
 
         // 見た目とコリジョンを無効化（スコアアイテムは生成しない）
         if (sp != null)
@@ -364,7 +364,7 @@ public class DragonBulletHealth : MonoBehaviour
         Vector3[] shootDirections = new Vector3[n];
 
         // 4way弾発射の音を再生
-        SoundManager.Instance.PlaySFX(4, 40);
+        SoundManager.Instance.PlaySFX((int)AudioChannel.ENEMY_SHOT, 40);
 
         // 射撃方向を360°の全周に等間隔で分割して求める
         for (int i = 0; i < n; i++)
