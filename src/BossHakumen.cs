@@ -954,7 +954,7 @@ public class BossHakumen : BossBase
             if (sr != null) sr.color = new Color(1f, 1f, 1f, 0.5f);
 
             // 画面中央の制御点(4)へ移動させる
-            Vector3 centerPos = EnemyManager.Instance.GetControlPointPos(4);
+            Vector3 centerPos = EnemyManager.Instance.GetControlPointPos(CENTER_CONTROL_POINT_ID);
 
             await phase3CloneInstance.transform.DOMove(centerPos, cloneMoveToCenterDuration).SetEase(Ease.OutQuad).ToUniTask(cancellationToken: phaseCts.Token);
             if (this == null) { return; }

@@ -247,7 +247,7 @@ public class BossKurama : BossBase
         // BGM停止
         if (SoundManager.Instance != null)
         {
-            SoundManager.Instance.Stop(0);
+            SoundManager.Instance.Stop((int)AudioChannel.MUSIC);
         }
 
         // The bubbles are parented under KuramaCanvas, not the boss, so they must be destroyed
@@ -794,7 +794,7 @@ public class BossKurama : BossBase
     {
         float duration = 3.0f;                  //How long does it take to reach a specified location?
 
-        Vector3 target = EnemyManager.Instance.GetControlPointPos(4);
+        Vector3 target = EnemyManager.Instance.GetControlPointPos(CENTER_CONTROL_POINT_ID);
 
         //以前の移動処理が残作していたら削除する
         transform.DOKill();
