@@ -1136,22 +1136,22 @@ public class BossKurama : BossBase
         KaraokePointTextObj.SetActive(true);
         TextMeshProUGUI contentTextUI = KaraokePointTextObj.GetComponent<TextMeshProUGUI>();
         int point = Random.Range(80, 95);
-        int tmppoint = 0;
+        int shownPoint = 0;
         // The counter tweens from 0 to a value drawn from 80 to 94, since the int overload of
         // Random.Range excludes its upper bound; SetLink ties the tween to the text object so it
         // dies with it.
-        DOTween.To(() => 0, x => tmppoint = x, point, duration)
+        DOTween.To(() => 0, x => shownPoint = x, point, duration)
         .SetLink(KaraokePointTextObj)
         .OnUpdate(
         () =>
         {
-            contentTextUI.text = string.Format($"{tmppoint.ToString()}点");
+            contentTextUI.text = string.Format($"{shownPoint.ToString()}点");
         }
         )
         .OnComplete(
         () =>
         {
-            contentTextUI.text = string.Format($"{tmppoint.ToString()}点");
+            contentTextUI.text = string.Format($"{shownPoint.ToString()}点");
             // Four yoyo loops take 1.2 seconds in all (4 x 0.3), and the scale ends back at its
             // start, which is then forced to Vector3.one.
             KaraokePointTextObj.transform
@@ -1226,9 +1226,9 @@ public class BossKurama : BossBase
                 vector[a].z = 0;
 
                 //弾生成
-                int radomNum = UnityEngine.Random.Range(0, 7);
+                int randomIndex = UnityEngine.Random.Range(0, 7);
 
-                GameObject attackbullet = InstantiateAndRegisterBullet(bullet[radomNum], transform.position, transform.rotation);
+                GameObject attackbullet = InstantiateAndRegisterBullet(bullet[randomIndex], transform.position, transform.rotation);
 
                 if (attackbullet == null)
                 {
