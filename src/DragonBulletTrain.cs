@@ -641,7 +641,7 @@ public class DragonBulletTrain : MonoBehaviour
     /// </summary>
     void UpdateBulletPositions()
     {
-        float peetOffset = 0f;
+        float segmentOffset = 0f;
 
         for (int i = 0; i < bullets.Count; i++)
         {
@@ -662,32 +662,32 @@ public class DragonBulletTrain : MonoBehaviour
             // 部位に応じて間隔を調整
             if (i == 0)
             {
-                // peetOffset is reset here and set from the index for later bullets, so skipped
+                // segmentOffset is reset here and set from the index for later bullets, so skipped
                 // null or dead bullets keep their spacing.
-                peetOffset = 0f; // 頭部です
+                segmentOffset = 0f; // 頭部です
             }
             else if (i == 1)
             {
-                peetOffset = headBodySpacing; // 頭部と胴体の間隔
+                segmentOffset = headBodySpacing; // 頭部と胴体の間隔
             }
             else
             {
-                peetOffset = headBodySpacing + bulletSpacing * (i - 1); // 死亡した弾の分の間隔も含める
+                segmentOffset = headBodySpacing + bulletSpacing * (i - 1); // 死亡した弾の分の間隔も含める
             }
             
-            float bulletDistanc = distance - peetOffset;
+            float bulletDistance = distance - segmentOffset;
 
-            if(bulletDistanc < 0f)
+            if(bulletDistance < 0f)
             {
                 continue; // 登場前の弾はスキップ
             }
 
-            Vector3 position = GetPositionAtDistance(bulletDistanc);
+            Vector3 position = GetPositionAtDistance(bulletDistance);
             bullets[i].transform.position = position;
 
             // 移動方向に合わせて回転
             float deltaDist = 0.1f;
-            Vector3 nextPos = GetPositionAtDistance(bulletDistanc + deltaDist);
+            Vector3 nextPos = GetPositionAtDistance(bulletDistance + deltaDist);
             Vector3 direction = (nextPos - position).normalized;
 
             if (direction.magnitude > 0.01f)
