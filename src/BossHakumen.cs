@@ -1199,13 +1199,12 @@ public class BossHakumen : BossBase
         Debug.Log("全ての炎の配置完了。ベルトコンベア速度を適用、移動を開始します。");
 
         // 全ての炎が配置されたら、指定された速度で移動を開始させる
-        float actualStartSpeed = fireEffectConveyorSpeed;
         foreach (var conveyor in activeConveyorEffects)
         {
             if (this == null) { return; }
             if (conveyor != null)
             {
-                conveyor.StartMoving(actualStartSpeed);
+                conveyor.StartMoving(fireEffectConveyorSpeed);
             }
         }
     }
