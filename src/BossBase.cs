@@ -566,7 +566,7 @@ public abstract class BossBase : EnemyBase
     /// <summary>
     /// ボスが撃った弾をリストに登録する。登録した弾はフェーズ移行や撃破の際に消える。
     /// </summary>
-    protected void AddBulletFromList(GameObject bullet)
+    protected void AddBulletToList(GameObject bullet)
     {
         if (bullet == null) return;
         bulletList.Add(bullet);
@@ -606,7 +606,7 @@ public abstract class BossBase : EnemyBase
             obj = Instantiate(prefab, position, rotation);
         }
 
-        AddBulletFromList(obj);
+        AddBulletToList(obj);
         return obj;
     }
 

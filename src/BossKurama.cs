@@ -459,7 +459,7 @@ public class BossKurama : BossBase
                 if (attackbullet == null) continue;
 
                 // リストに弾を登録
-                AddBulletFromList(attackbullet);
+                AddBulletToList(attackbullet);
 
                 //生成された弾の挙動設定
                 {
@@ -503,7 +503,7 @@ public class BossKurama : BossBase
                 if (attackbullet == null) continue;
 
                 // リストに弾を登録
-                AddBulletFromList(attackbullet);
+                AddBulletToList(attackbullet);
 
                 //生成された弾の挙動設定
                 {
@@ -560,7 +560,7 @@ public class BossKurama : BossBase
                 if (attackbullet == null) continue;
 
                 // リストに弾を登録
-                AddBulletFromList(attackbullet);
+                AddBulletToList(attackbullet);
 
                 //生成された弾の挙動設定
                 {
@@ -609,7 +609,7 @@ public class BossKurama : BossBase
                 if (attackbullet == null) continue;
 
                 // リストに弾を登録
-                AddBulletFromList(attackbullet);
+                AddBulletToList(attackbullet);
 
                 //生成された弾の挙動設定
                 {
@@ -658,7 +658,7 @@ public class BossKurama : BossBase
                 if (attackbullet == null) continue;
 
                 // リストに弾を登録
-                AddBulletFromList(attackbullet);
+                AddBulletToList(attackbullet);
 
                 //生成された弾の挙動設定
                 {
@@ -692,7 +692,7 @@ public class BossKurama : BossBase
                 if (attackbullet == null) continue;
 
                 // リストに弾を登録
-                AddBulletFromList(attackbullet);
+                AddBulletToList(attackbullet);
 
                 //生成された弾の挙動設定
                 {
@@ -764,7 +764,7 @@ public class BossKurama : BossBase
                 if (attackbullet == null) continue;
 
                 // リストに弾を登録
-                AddBulletFromList(attackbullet);
+                AddBulletToList(attackbullet);
 
                 //生成された弾の挙動設定
                 {
@@ -882,7 +882,7 @@ public class BossKurama : BossBase
                 TurnBullet data = obj.GetComponent<TurnBullet>();
 
                 // リストに弾を登録
-                AddBulletFromList(obj);
+                AddBulletToList(obj);
 
                 {
                     // The bullet's travel direction is given through its rotation: Atan2 gives the
@@ -983,7 +983,7 @@ public class BossKurama : BossBase
         GameObject obj = Instantiate(bullet, spawnPosition, Quaternion.identity);
 
         // リストに弾を登録
-        AddBulletFromList(obj);
+        AddBulletToList(obj);
 
         {
             ThrowBeamPenLight data = obj.GetComponent<ThrowBeamPenLight>();
@@ -1043,7 +1043,7 @@ public class BossKurama : BossBase
                 obj.transform.SetParent(this.transform);
                 
                 // リストに弾を登録
-                AddBulletFromList(obj);
+                AddBulletToList(obj);
 
                 float minDis = 5.0f;
                 float maxDis = 6.0f;
@@ -1248,7 +1248,7 @@ public class BossKurama : BossBase
                 data.SetIsAdjustedVelocity(false);
 
                 // リストに弾を登録
-                AddBulletFromList(attackbullet);
+                AddBulletToList(attackbullet);
 
                 if (a == 0) SoundManager.Instance.PlaySFX((int)eSoundType.SFX_BULLET_FIRE, 40);
 
@@ -1305,7 +1305,7 @@ public class BossKurama : BossBase
             if (attackbullet == null) continue;
 
             // リストに弾を登録
-            AddBulletFromList(attackbullet);
+            AddBulletToList(attackbullet);
 
             // ベクトルを角度をずらした方向に再度求める
             vector[i] = Quaternion.Euler(0, 0, -angleRange / 2 + angleStep * i) * targetDir;
@@ -1453,7 +1453,7 @@ public class BossKurama : BossBase
                 }
 
                 // リストに弾を登録
-                AddBulletFromList(attackbullet);
+                AddBulletToList(attackbullet);
 
                 //EnemyBulletコンポで処理をするタイプ
                 EnemyBullet data = attackbullet.GetComponent<EnemyBullet>();
