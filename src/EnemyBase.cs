@@ -126,7 +126,7 @@ public class EnemyBase : MonoBehaviour
     /// <summary>生存中ずっと有効なトークン。死亡・破棄で Cancel される</summary>
     protected CancellationTokenSource lifeTimeCts;
     /// <summary>中ボスのフェーズ1用トークン。HP が半分になると Cancel される</summary>
-    protected CancellationTokenSource aar;
+    protected CancellationTokenSource midBossPhase1Cts;
 
     /// <summary>フェーズ切り替えが決まったか（中ボスはHP半分で true）</summary>
     protected bool bSwitchPhase = false;
@@ -167,7 +167,7 @@ public class EnemyBase : MonoBehaviour
 
         // Start を通らないインスタンス（分身など）でもトークンを使えるよう、ここで作っておく
         lifeTimeCts = new CancellationTokenSource();
-        aar = new CancellationTokenSource();
+        midBossPhase1Cts = new CancellationTokenSource();
         homePosition = transform.position;
     }
 
@@ -503,7 +503,7 @@ public class EnemyBase : MonoBehaviour
         if (isMidBoss == IS_MID_BOSS.Yes && !bSwitchPhase && enemyData != null && hp <= enemyData.Hp * 0.5f)
         {
             bSwitchPhase = true;
-            aar?.Cancel();
+            midBossPhase1Cts?.Cancel();
         }
 
         if (hp <= 0f && !bDeath)
@@ -672,9 +672,9 @@ public class EnemyBase : MonoBehaviour
         {
             lifeTimeCts.Cancel();
         }
-        if (aar != null && !aar.IsCancellationRequested)
+        if (midBossPhase1Cts != null && !midBossPhase1Cts.IsCancellationRequested)
         {
-            aar.Cancel();
+            midBossPhase1Cts.Cancel();
         }
     }
     #endregion

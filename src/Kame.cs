@@ -20,7 +20,7 @@ public class Kame : EnemyBase
             // 2. フェーズ1ループ
             // aarがトリガーされた場合にこの内部ループを抜ける。
             // OperationCanceledException は上位のキャッチで処理する。
-            var phase1Cts = CancellationTokenSource.CreateLinkedTokenSource(lifeTimeCts.Token, aar.Token);
+            var phase1Cts = CancellationTokenSource.CreateLinkedTokenSource(lifeTimeCts.Token, midBossPhase1Cts.Token);
             // Cancellation here comes from either the lifetime token or the phase-change token;
             // both land in this catch, and the flags checked below tell them apart.
             try
@@ -29,7 +29,7 @@ public class Kame : EnemyBase
             }
             catch (OperationCanceledException)
             {
-                // aar.Cancel() によって Phase1 がキャンセル → フェーズ2へ移行
+                // midBossPhase1Cts.Cancel() によって Phase1 がキャンセル → フェーズ2へ移行
             }
             finally
             {

@@ -20,9 +20,9 @@ public class Maid : EnemyBase
             // ミッドボス出現演出を開始し、完了を待つ
             await MidBoss_Appearance();
 
-            // Phase 1 stops as soon as either the lifetime token or aar's token is cancelled, so
+            // Phase 1 stops as soon as either the lifetime token or midBossPhase1Cts's token is cancelled, so
             // either one ends the first pattern.
-            var phase1Cts = CancellationTokenSource.CreateLinkedTokenSource(lifeTimeCts.Token, aar.Token);
+            var phase1Cts = CancellationTokenSource.CreateLinkedTokenSource(lifeTimeCts.Token, midBossPhase1Cts.Token);
             try
             {
                 await Phase1(phase1Cts.Token);

@@ -19,8 +19,8 @@ public class Nuigurumi : EnemyBase
             // ミッドボス出現演出を開始し、完了を待つ
             await MidBoss_Appearance();
 
-            // Phase 1 stops as soon as either the lifetime token or aar's token is cancelled.
-            var phase1Cts = CancellationTokenSource.CreateLinkedTokenSource(lifeTimeCts.Token, aar.Token);
+            // Phase 1 stops as soon as either the lifetime token or midBossPhase1Cts's token is cancelled.
+            var phase1Cts = CancellationTokenSource.CreateLinkedTokenSource(lifeTimeCts.Token, midBossPhase1Cts.Token);
             try
             {
                 await Phase1(phase1Cts.Token);

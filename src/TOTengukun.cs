@@ -13,9 +13,9 @@ public class TOTengukun : EnemyBase
             await MidBoss_Appearance();
 
 
-            // Phase 1 ends on either the object's lifetime token or aar's token; a cancellation
+            // Phase 1 ends on either the object's lifetime token or midBossPhase1Cts's token; a cancellation
             // here is swallowed so the method can still decide whether to change phase.
-            using (var phase1Cts = CancellationTokenSource.CreateLinkedTokenSource(lifeTimeCts.Token, aar.Token))
+            using (var phase1Cts = CancellationTokenSource.CreateLinkedTokenSource(lifeTimeCts.Token, midBossPhase1Cts.Token))
             {
                 try
                 {

@@ -18,10 +18,10 @@ public class WeakKuchinawa : EnemyBase
         {
             await MidBoss_Appearance();
 
-            // Phase 1 gets a linked token so that cancelling aar stops every Phase 1 pattern
+            // Phase 1 gets a linked token so that cancelling midBossPhase1Cts stops every Phase 1 pattern
             // started with this token, while lifeTimeCts stays usable for the phase change and
             // Phase 2.
-            using (var phase1Cts = CancellationTokenSource.CreateLinkedTokenSource(lifeTimeCts.Token, aar.Token))
+            using (var phase1Cts = CancellationTokenSource.CreateLinkedTokenSource(lifeTimeCts.Token, midBossPhase1Cts.Token))
             {
                 // A cancellation here only ends Phase 1; the check below decides whether to go on
                 // to Phase 2.
