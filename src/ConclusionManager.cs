@@ -382,7 +382,7 @@ public class ConclusionManager : MonoBehaviour
         }
 
         // 効果音を再生
-        SoundManager.Instance.PlaySFX(2, 5);
+        SoundManager.Instance.PlaySFX((int)AudioChannel.SFX, (int)SFXList.Comfirm_01);
 
         // カーソル点滅は消しておく
         unlockMessageText.text = baseMessage;
@@ -428,7 +428,7 @@ public class ConclusionManager : MonoBehaviour
     /// </summary>
     private async UniTask IrisIn()
     {
-        SoundManager.Instance.PlaySFX(13, 100);
+        SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_SYSTEM2, 100);
         // Grows from zero to irisInScale, easing in so the opening speeds up toward the end.
         await maskImage.DOScale(irisInScale, irisInScaleDuration) // マスクのスケールを広げる
             .SetEase(Ease.InCubic)
@@ -441,7 +441,7 @@ public class ConclusionManager : MonoBehaviour
     /// <param name="clip_id">演出中に流したい音</param>
     private async UniTask IrisOut(int clip_id)
     {
-        SoundManager.Instance.PlaySFX(13, clip_id);
+        SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_SYSTEM2, clip_id);
         // Shrinks to zero with OutCubic, fast at first and slow at the end.
         await maskImage.DOScale(Vector3.zero, irisInScaleDuration) // マスクのスケールを縮める
             .SetEase(Ease.OutCubic)
@@ -492,10 +492,10 @@ public class ConclusionManager : MonoBehaviour
         _logoBounceSequence = DOTween.Sequence();
         _logoBounceSequence
             .Append(titleLogo.DOAnchorPosY(0f, titleLogoAnimeDuration * 0.5f).SetEase(Ease.InQuad))
-            .AppendCallback(() => {SoundManager.Instance.PlaySFX(13, 102);})
+            .AppendCallback(() => {SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_SYSTEM2, 102);})
             .Append(titleLogo.DOAnchorPosY(150f, titleLogoAnimeDuration * 0.15f).SetEase(Ease.OutQuad))
             .Append(titleLogo.DOAnchorPosY(0f, titleLogoAnimeDuration * 0.15f).SetEase(Ease.InQuad))
-             .AppendCallback(() => {SoundManager.Instance.PlaySFX(13, 103);})
+             .AppendCallback(() => {SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_SYSTEM2, 103);})
             .Append(titleLogo.DOAnchorPosY(75f, titleLogoAnimeDuration * 0.1f).SetEase(Ease.OutQuad))
             .Append(titleLogo.DOAnchorPosY(0f, titleLogoAnimeDuration * 0.1f).SetEase(Ease.InQuad));
 
@@ -509,7 +509,7 @@ public class ConclusionManager : MonoBehaviour
     /// </summary>
     private void StopBGM()
     {
-        SoundManager.Instance.Stop(0);
+        SoundManager.Instance.Stop((int)AudioChannel.MUSIC);
     }
 
 }
