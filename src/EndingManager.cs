@@ -152,7 +152,7 @@ public class EndingManager : MonoBehaviour
             yield return new WaitForSeconds(waitIfNoPlayer);
         }
         // Music is stopped here and again in EndScene.
-        SoundManager.Instance.Stop(0);
+        SoundManager.Instance.Stop((int)AudioChannel.MUSIC);
         StartCoroutine(EndScene());
     }
 
@@ -181,7 +181,7 @@ public class EndingManager : MonoBehaviour
 
         yield return new WaitForSeconds(waitAfterScrollClose);
 
-        SoundManager.Instance.Stop(0);
+        SoundManager.Instance.Stop((int)AudioChannel.MUSIC);
 
         // The next scene is loaded by name, so it must stay "Conclusion" in the build settings.
         LoadingScene.Instance.LoadNextScene("Conclusion");
