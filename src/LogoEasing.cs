@@ -26,8 +26,8 @@ public class LogoEasing : MonoBehaviour
         var seqence = DOTween.Sequence();
         var isComplete = false;
         seqence
-            .Append(GetComponent<RectTransform>().DOAnchorPos(new Vector2(-246f, 105f), 0.5f).SetEase(Ease.InOutQuint).OnStart(() => SoundManager.Instance.PlaySFX(2, 1)))
-            .Append(transform.DOLocalRotate(new Vector3(0f, 0f, 45f), 1.0f).SetEase(Ease.OutExpo).OnStart(() => SoundManager.Instance.PlaySFX(2, 3)))
+            .Append(GetComponent<RectTransform>().DOAnchorPos(new Vector2(-246f, 105f), 0.5f).SetEase(Ease.InOutQuint).OnStart(() => SoundManager.Instance.PlaySFX((int)AudioChannel.SFX, 1)))
+            .Append(transform.DOLocalRotate(new Vector3(0f, 0f, 45f), 1.0f).SetEase(Ease.OutExpo).OnStart(() => SoundManager.Instance.PlaySFX((int)AudioChannel.SFX, 3)))
             .Append(transform.DOLocalRotate(new Vector3(0f, 0f, 0f), 0.5f).SetEase(Ease.InExpo).OnComplete(() => isComplete = true));
         // The flag is set only by the last tween's OnComplete, so a sequence killed early never
         // ends this wait.
