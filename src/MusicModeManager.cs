@@ -306,7 +306,7 @@ public class MusicModeManager : MonoBehaviour
                 
                 StopMusic(isCursorOnPlaying);
                 // SEを再生
-                SoundManager.Instance.PlaySFX(2, 6);
+                SoundManager.Instance.PlaySFX((int)AudioChannel.SFX, (int)SFXType.CANCEL);
                 
                 Debug.Log("Music Stopped (Long Press)");
             }
@@ -412,7 +412,7 @@ public class MusicModeManager : MonoBehaviour
                 SoundManager.Instance.UnPauseBGM(); // UnPauseBGMを使用
                 
                 _isPaused = false;
-                SoundManager.Instance.PlaySFX(2, 47);
+                SoundManager.Instance.PlaySFX((int)AudioChannel.SFX, 47);
             }
             else
             {
@@ -420,7 +420,7 @@ public class MusicModeManager : MonoBehaviour
                 SoundManager.Instance.PauseBGM();
                 
                 _isPaused = true;
-                SoundManager.Instance.PlaySFX(2, 47);
+                SoundManager.Instance.PlaySFX((int)AudioChannel.SFX, 47);
             }
         }
         else
@@ -456,7 +456,7 @@ public class MusicModeManager : MonoBehaviour
             _currentPlayingIndex = index;
             _isPaused = false;
 
-            SoundManager.Instance.PlaySFX(2, 47);
+            SoundManager.Instance.PlaySFX((int)AudioChannel.SFX, 47);
         }
 
         // 表示（共通処理）

@@ -120,7 +120,7 @@ public class PhotoModeManager : MonoBehaviour
     private void OnThumbnailClicked(GameObject thumbnailObject, int imageIndex)
     {
         // 決定SEを再生
-        SoundManager.Instance.PlaySFX(2, 110);
+        SoundManager.Instance.PlaySFX((int)AudioChannel.SFX, 110);
 
         // 選択状態を記憶
         lastSelectedThumbnail = thumbnailObject;
@@ -233,7 +233,7 @@ public class PhotoModeManager : MonoBehaviour
         {
             if (isAnimating) return true;
             // キャンセルSEを再生
-            SoundManager.Instance.PlaySFX(2, 6);
+            SoundManager.Instance.PlaySFX((int)AudioChannel.SFX, (int)SFXType.CANCEL);
             CloseFullImageView();
             return true; // フルビュー表示中だったのでアクションを処理し、trueを返す
         }

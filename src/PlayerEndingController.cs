@@ -339,7 +339,7 @@ public class PlayerEndingController : MonoBehaviour
             jumpTimeCounter = maxJumpTime;
 
             // ジャンプ効果音を再生
-            SoundManager.Instance.PlaySFX(2, 111);
+            SoundManager.Instance.PlaySFX((int)AudioChannel.SFX, 111);
         }
 
         if (rb.velocity.y < 0)

@@ -416,8 +416,8 @@ public class SoundManager : MonoBehaviour
         // well as music.
         PauseAudioChannel((int)AudioChannel.MUSIC);
         PauseAudioChannel((int)AudioChannel.MUSIC2);
-        PauseAudioChannel(11);
-        PauseAudioChannel(12);
+        PauseAudioChannel((int)AudioChannel.SFX_LOOP_RAIN);
+        PauseAudioChannel((int)AudioChannel.SFX_LOOP_WIND);
         for (var i = 0; i < PlayerCombatSfxChannels.Length; i++)
         {
             PauseAudioChannel(PlayerCombatSfxChannels[i]);
@@ -431,8 +431,8 @@ public class SoundManager : MonoBehaviour
     {
         UnPauseAudioChannel((int)AudioChannel.MUSIC);
         UnPauseAudioChannel((int)AudioChannel.MUSIC2);
-        UnPauseAudioChannel(11);
-        UnPauseAudioChannel(12);
+        UnPauseAudioChannel((int)AudioChannel.SFX_LOOP_RAIN);
+        UnPauseAudioChannel((int)AudioChannel.SFX_LOOP_WIND);
         for (var i = 0; i < PlayerCombatSfxChannels.Length; i++)
         {
             UnPauseAudioChannel(PlayerCombatSfxChannels[i]);

@@ -20,7 +20,7 @@ public class VisualEasing : MonoBehaviour
 
         // The sound plays when the 0.5 s slide to x=40 begins.
         GetComponent<RectTransform>().DOAnchorPos(new Vector2(40, 0), 0.5f) 
-            .SetEase(Ease.InOutQuint).OnStart(() => SoundManager.Instance.PlaySFX(2, 2))
+            .SetEase(Ease.InOutQuint).OnStart(() => SoundManager.Instance.PlaySFX((int)AudioChannel.SFX, 2))
             .OnComplete(() => complete = true);
 
         // A killed tween never sets complete, so this wait would not end.
