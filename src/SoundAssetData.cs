@@ -39,7 +39,7 @@ public class AudioClipCatalog : ScriptableObject
     public string GetMusicGuid(int clipId)
     {
         // Valid ids are 0 to 25; any other id logs an error and returns an empty string.
-        if (clipId < 0 || clipId >= 26)
+        if (clipId < 0 || clipId >= (int)MusicList.CLIP_MAX)
         {
             Debug.LogError($"MusicClipID is out of range: {clipId}");
             return string.Empty;
@@ -60,7 +60,7 @@ public class AudioClipCatalog : ScriptableObject
     public string GetSfxGuid(int clipId)
     {
         // Valid ids are 0 to 122.
-        if (clipId < 0 || clipId >= 123)
+        if (clipId < 0 || clipId >= (int)SFXList.CLIP_MAX)
         {
             Debug.LogError($"SFXClipID is out of range: {clipId}");
             return string.Empty;
