@@ -7,7 +7,7 @@ using static GameTests.TestSupport;
 
 namespace GameTests
 {
-    /// <summary>Jobs B1-B5: BGM by id and name, cross-fade, stop, pause, SFX; and the rules they rest on.</summary>
+    /// <summary>BGM by id and name, cross-fade, stop, pause, SFX; and the rules they rest on.</summary>
     public class SoundTests
     {
         private static (GameHost host, SoundManager sm) Title()
@@ -19,7 +19,7 @@ namespace GameTests
         private static AudioSource Bgm(int channel) => SoundManager.Instance.GetAudioSource(channel);
 
         [Fact]
-        public void B1_BgmPlaysByIdAndByNameAfterItsLoad()
+        public void BgmPlaysByIdAndByNameAfterItsLoad()
         {
             var (host, sm) = Title();
             sm.PlayBGM(3);
@@ -36,7 +36,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void B1_UnknownNameAndOutOfRangeIdAreLoggedAndTheMusicGoesOn()
+        public void UnknownNameAndOutOfRangeIdAreLoggedAndTheMusicGoesOn()
         {
             var (host, sm) = Title();
             sm.PlayBGM(1);
@@ -52,7 +52,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void B2_CrossFadeRampsToTheOtherSource_AndAPlainPlayAfterOrDuringItStopsTheOldTrackAtFullVolume()
+        public void CrossFadeRampsToTheOtherSource_AndAPlainPlayAfterOrDuringItStopsTheOldTrackAtFullVolume()
         {
             var (host, sm) = Title();
             sm.PlayBGM(1);
@@ -86,7 +86,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void B2_ZeroLengthCrossFadeEndsAtFullVolume_AndSyncTimeKeepsThePosition()
+        public void ZeroLengthCrossFadeEndsAtFullVolume_AndSyncTimeKeepsThePosition()
         {
             var (host, sm) = Title();
             sm.PlayBGM(1);
@@ -101,7 +101,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void B3_B4_StopBgmStopsBothSources_PauseKeepsThePosition()
+        public void StopBgmStopsBothSources_PauseKeepsThePosition()
         {
             var (host, sm) = Title();
             sm.PlayBGM(1);
@@ -126,7 +126,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void B5_SfxWithPitchClampedLoopOnAChannel_StopAndRangeErrors()
+        public void SfxWithPitchClampedLoopOnAChannel_StopAndRangeErrors()
         {
             var (host, sm) = Title();
             host.Step(2);

@@ -10,13 +10,13 @@ using static GameTests.TestSupport;
 
 namespace GameTests
 {
-    /// <summary>Jobs A1-A3: boot, the Splash pages and the admin code.</summary>
+    /// <summary>Boot, the Splash pages and the admin code.</summary>
     public class StartTests
     {
         private const int LoadFrames = 12;
 
         [Fact]
-        public void A1_BootResetsDebugSettingsAndAppliesTheShippedProductVariant()
+        public void BootResetsDebugSettingsAndAppliesTheShippedProductVariant()
         {
             DebugSettings.IsAdminDebugUnlocked = true;
             Boot();
@@ -29,7 +29,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void A1_ReviewVariantUnlocksGalleryMusicAndHardAtBoot()
+        public void ReviewVariantUnlocksGalleryMusicAndHardAtBoot()
         {
             Boot("Splash", () => SetShippedVariant("Review"));
             Assert.True(GameClearStatusManager.Instance.IsGalleryUnlocked());
@@ -53,7 +53,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void A2_PagesTurnWithSelectSe_GaugeFills_AndRightOnTheLastPageGoesToTitleOnce()
+        public void PagesTurnWithSelectSe_GaugeFills_AndRightOnTheLastPageGoesToTitleOnce()
         {
             GameHost host = Boot();
             Slider gauge = Find<Slider>("LoadingGauge");
@@ -92,7 +92,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void A2_PauseGoesToTitleOnlyAfterLoading()
+        public void PauseGoesToTitleOnlyAfterLoading()
         {
             GameHost host = Boot();
             host.Execute("press escape");
@@ -104,7 +104,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void A3_TypingTheCodeUnlocksDebugWithRisingSeAndThePanel()
+        public void TypingTheCodeUnlocksDebugWithRisingSeAndThePanel()
         {
             GameHost host = Boot();
             host.Step();
@@ -123,7 +123,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void A3_AFailedAttemptPlaysTheFailSeAndStartsOver_OtherCharactersChangeNothing()
+        public void AFailedAttemptPlaysTheFailSeAndStartsOver_OtherCharactersChangeNothing()
         {
             GameHost host = Boot();
             host.Step();

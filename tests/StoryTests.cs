@@ -14,7 +14,7 @@ using static GameTests.TestSupport;
 
 namespace GameTests
 {
-    /// <summary>Jobs G1-G7: the clear event, the ending, the conclusion, the trial ending, the clear status, the F12 menu, the save folder.</summary>
+    /// <summary>The clear event, the ending, the conclusion, the trial ending, the clear status, the F12 menu, the save folder.</summary>
     public class StoryTests
     {
         private static string Scene => SceneManager.GetActiveScene().name;
@@ -53,7 +53,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void G1_ClearEventScriptShowsEachLineUntilTextNext_RunsItsCommands_AndPauseSkipsToTheEnding()
+        public void ClearEventScriptShowsEachLineUntilTextNext_RunsItsCommands_AndPauseSkipsToTheEnding()
         {
             GameHost host = Boot("ClearEventScene");
             host.Step(245);
@@ -89,7 +89,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void G2_CreditsRoll_ThePlayerJumpsOnACreditAndDropsThroughItSeeThrough_ThenTheConclusionLoads()
+        public void CreditsRoll_ThePlayerJumpsOnACreditAndDropsThroughItSeeThrough_ThenTheConclusionLoads()
         {
             GameHost host = Boot("Ending", () => PlayerInfoManager.g_gameMode = PlayerInfoManager.GameMode.Normal);
             host.Step();
@@ -131,7 +131,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void G3_ConclusionShowsTheCaptions_ThenTheUnlockPopup_WhichPauseClosesAndClears_ThenTitle()
+        public void ConclusionShowsTheCaptions_ThenTheUnlockPopup_WhichPauseClosesAndClears_ThenTitle()
         {
             GameHost host = ClearLastStage(PlayerInfoManager.GameMode.Normal);
             host.Execute("press escape");
@@ -169,7 +169,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void G4_TrialEndingReturnsToTitleOnSubmit_WithTheRunStateReset()
+        public void TrialEndingReturnsToTitleOnSubmit_WithTheRunStateReset()
         {
             GameHost host = Boot("TrialEnding", () =>
             {
@@ -186,7 +186,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void G5_TheClearEventSavesTheClearStatus_AndANewStartLoadsIt()
+        public void TheClearEventSavesTheClearStatus_AndANewStartLoadsIt()
         {
             GameHost host = ClearLastStage(PlayerInfoManager.GameMode.Hard);
             host.Step(60);
@@ -202,7 +202,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void G5_TheDifficultyBadgeFollowsTheGameMode()
+        public void TheDifficultyBadgeFollowsTheGameMode()
         {
             GameHost host = Stage();
             Image badge = Find<Image>("DifficultyBadge");
@@ -214,7 +214,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void G6_AfterTheAdminCodeF12OpensTheMenu_WhoseButtonsActOnThePlayerAndTheSave_AndJumpToAStage()
+        public void AfterTheAdminCodeF12OpensTheMenu_WhoseButtonsActOnThePlayerAndTheSave_AndJumpToAStage()
         {
             GameHost host = Boot("Splash", PlayerInfoManager.ResetInfo);
             host.Run(new[] { "wait 12", "type topgapgg", "press rightArrow", "press rightArrow", "press rightArrow", "wait 2" });
@@ -257,7 +257,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void G6_WithoutTheAdminCodeF12DoesNothing()
+        public void WithoutTheAdminCodeF12DoesNothing()
         {
             GameHost host = Boot("Title");
             host.Execute("press f12");
@@ -267,7 +267,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void G7_OpeningTheSaveFolderDeletesThePlayerLogs_AndAsksTheFileBrowserForTheFolder()
+        public void OpeningTheSaveFolderDeletesThePlayerLogs_AndAsksTheFileBrowserForTheFolder()
         {
             Boot("Title");
             string folder = Application.persistentDataPath;

@@ -9,7 +9,7 @@ using static GameTests.TestSupport;
 
 namespace GameTests
 {
-    /// <summary>Jobs B6-B8: the music room, the photo gallery and the title's UI motions.</summary>
+    /// <summary>The music room, the photo gallery and the title's UI motions.</summary>
     public class TitleTests
     {
         private static GameObject Selected => EventSystem.current.currentSelectedGameObject;
@@ -17,7 +17,7 @@ namespace GameTests
         private static AudioSource Music => SoundManager.Instance.GetAudioSource(SoundManager.PlayType.BGM);
 
         [Fact]
-        public void B6_MusicRoomResumesEachTrackWhereItWasLeft_StopsOnALongPress_AndLocksTrack17UntilHardIsCleared()
+        public void MusicRoomResumesEachTrackWhereItWasLeft_StopsOnALongPress_AndLocksTrack17UntilHardIsCleared()
         {
             GameHost host = Boot("Title");
             host.Execute("click Music");
@@ -60,7 +60,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void B7_GalleryBuildsThumbnails_ZoomsTheChosenPicture_AndCancelShrinksItBack()
+        public void GalleryBuildsThumbnails_ZoomsTheChosenPicture_AndCancelShrinksItBack()
         {
             GameHost host = Boot("Title");
             host.Execute("click Gallery");
@@ -95,7 +95,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void B8_TitleMotionsEndInTheirStatedPose()
+        public void TitleMotionsEndInTheirStatedPose()
         {
             GameHost host = Boot("Title");
             Transform cursor = Find<RectTransform>("Cursor");
@@ -135,7 +135,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void B8_SystemMessagePopsUpAndIsDestroyed_AndDontDestroyKeepsOneObject()
+        public void SystemMessagePopsUpAndIsDestroyed_AndDontDestroyKeepsOneObject()
         {
             GameHost host = Boot("Title");
             var message = Find<SystemMessage>("SystemMessage");
