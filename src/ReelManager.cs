@@ -70,10 +70,10 @@ public class ReelManager : MonoBehaviour, IResettableEffect
 
     private Queue<SymbolType> upcomingSymbols = new Queue<SymbolType>();
     /// <summary>
-    /// Depth of the symbol look-ahead queue. The same value is also passed as the sound channel for
-    /// the spin loop and used as the spawn-position retry count.
+    /// Depth of the symbol look-ahead queue.
     /// </summary>
     private const int symbolBufferSize = 10;
+    private const int spawnPositionMaxAttempts = 10;
 
     private const float centerYPosition = 0f;
     private const float reelXPosition = 0.08f;
@@ -100,7 +100,7 @@ public class ReelManager : MonoBehaviour, IResettableEffect
         // スロットが隠されたら回転中のリールは止まるので、回転SEのループも止める
         if (spinning)
         {
-            SoundManager.Instance.Stop(symbolBufferSize);
+            SoundManager.Instance.Stop((int)AudioChannel.SFX_LOOP);
         }
     }
 
@@ -142,7 +142,7 @@ public class ReelManager : MonoBehaviour, IResettableEffect
         // Ignores presses while a spin is running, so only one SpinRoutine ever runs at a time.
         if (spinning) return;
         // SpinSEをループ再生
-        SoundManager.Instance.PlayLoopSFX(symbolBufferSize, (int)this.sfxSpinLoop);
+        SoundManager.Instance.PlayLoopSFX((int)AudioChannel.SFX_LOOP, (int)this.sfxSpinLoop);
 
         spinning = true;
         // The outcome is fixed here. Nothing during the spin changes it.
@@ -201,7 +201,7 @@ public class ReelManager : MonoBehaviour, IResettableEffect
     private IEnumerator AlignToResultSmooth()
     {
         // SpinSEを停止
-        SoundManager.Instance.Stop(symbolBufferSize);
+        SoundManager.Instance.Stop((int)AudioChannel.SFX_LOOP);
         SoundManager.Instance.PlaySFX( 13, (int)this.sfxStop);
 
         transform.localPosition = new Vector3(reelXPosition, centerYPosition, 0f);
@@ -293,13 +293,13 @@ public class ReelManager : MonoBehaviour, IResettableEffect
     }
 
     /// <summary>
-    /// Samples inside the inner 80% of the viewport, up to symbolBufferSize tries. It accepts the
+    /// Samples inside the inner 80% of the viewport, up to 10 tries. It accepts the
     /// first point farther than minSpawnDistanceFromPlayer from the player.
     /// </summary>
     private Vector2 GetSafeSpawnPosition()
     {
         // 安全な生成位置が見つかるまで最大10回試行
-        for (int i = 0; i < symbolBufferSize; i++)
+        for (int i = 0; i < spawnPositionMaxAttempts; i++)
         {
             Vector2 viewPortMin = Camera.main.ViewportToWorldPoint(new Vector3(0.1f, 0.1f, 0f));
             Vector2 viewPortMax = Camera.main.ViewportToWorldPoint(new Vector3(0.9f, 0.9f, 0f));
@@ -525,7 +525,7 @@ public class ReelManager : MonoBehaviour, IResettableEffect
         spinning = false;
 
         // エフェクト・SE停止（例：リールのエフェクトSEを止める）
-        SoundManager.Instance.Stop(symbolBufferSize);
+        SoundManager.Instance.Stop((int)AudioChannel.SFX_LOOP);
 
         Debug.Log("【ReelManager】強制リセットしました。");
     }
