@@ -33,7 +33,7 @@ public class KuramaShotStrategy : IConvertShotStrategy
 
         if (!isFullCharge)
         {
-            SoundManager.Instance.PlaySFX(8, 23);
+            SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_CONVERT_SHOT, 23);
             // Positional arguments map flipCoefficient into initSpeed and initSpeed into
             // finalSpeed, so the shots tween from 15 to 20 over 0.5 s.
             FireHalfChargeBurstAsync(context, direction, flipY, flipCoefficient, initSpeed, animeDuration).Forget();
@@ -41,7 +41,7 @@ public class KuramaShotStrategy : IConvertShotStrategy
         else if (isFocusShot)
         {
             // フォーカス発動: 専用演出
-            SoundManager.Instance.PlaySFX(9, 30);
+            SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_BOMB, 30);
             if (PlayerAccess.GetBombManager() != null)
             {
                 PlayerAccess.GetBombManager().PlayKuramaSoulBurstEffect().Forget();
@@ -58,7 +58,7 @@ public class KuramaShotStrategy : IConvertShotStrategy
             {
                 PlayerAccess.GetMovement().LeveldownMoveSpeed();
             }
-            SoundManager.Instance.PlaySFX(8, 24);
+            SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_CONVERT_SHOT, 24);
 
             if (context != null)
             {

@@ -252,7 +252,7 @@ public class BombKonburstOrchestrator : MonoBehaviour
         healthManager.SetSuperMode(true);
 
         // ボムの演出SE
-        SoundManager.Instance.PlaySFX(9, 26);
+        SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_BOMB, 26);
         // 黒塗りの画像を画面全体にフェードアウトさせる
         var fadePanel = bombFadePanelObject;
         // The shared fade panel is reparented on every use and pushed to the first sibling, so it
@@ -368,7 +368,7 @@ public class BombKonburstOrchestrator : MonoBehaviour
         cutinInstance.transform.SetParent(mainCanvasTransform, false);
 
         // 魂バーストの開始SE（魂バースト開始用の効果音）
-        SoundManager.Instance.PlaySFX(9, 27);
+        SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_BOMB, 27);
 
         // フェード演出の実行
         bombFadeComponent = fadeObjectInstance.GetComponent<BombFade>();
@@ -797,7 +797,7 @@ public class BombKonburstOrchestrator : MonoBehaviour
         yield return StartingKonBurst(playerHealth);
 
         // ハクメンの分身生成SE（魂バースト演出発動の効果音）
-        SoundManager.Instance.PlaySFX(9, 31); 
+        SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_BOMB, 31); 
 
         Transform targetToFollow;
 

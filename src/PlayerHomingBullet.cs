@@ -31,7 +31,7 @@ public class PlayerHomingBullet : MonoBehaviour, IPlayerAttack
     public PlayerAttackType GetAttackType() => PlayerAttackType.Normal;
     public bool CanDamage(GameObject target) => true;
     public bool ShouldDestroyOnHit() => true;
-    public void PlaySpawnSound() => SoundManager.Instance.PlaySFX(7, 12);
+    public void PlaySpawnSound() => SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_NORMAL_SHOT, 12);
 
     private void Update()
     {

@@ -192,7 +192,7 @@ public class PlayerMovementView : MonoBehaviour
 
         if (SoundManager.Instance != null)
         {
-            SoundManager.Instance.PlaySFX(6, 114);
+            SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_SYSTEM, 114);
         }
     }
 }

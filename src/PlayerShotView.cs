@@ -141,7 +141,7 @@ public class PlayerShotView : MonoBehaviour
 
         if (SoundManager.Instance != null)
         {
-            SoundManager.Instance.PlaySFX(6, 114);
+            SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_SYSTEM, 114);
         }
     }
 

@@ -202,7 +202,7 @@ public class ReelManager : MonoBehaviour, IResettableEffect
     {
         // SpinSEを停止
         SoundManager.Instance.Stop((int)AudioChannel.SFX_LOOP);
-        SoundManager.Instance.PlaySFX( 13, (int)this.sfxStop);
+        SoundManager.Instance.PlaySFX( (int)AudioChannel.SFX_SYSTEM2, (int)this.sfxStop);
 
         transform.localPosition = new Vector3(reelXPosition, centerYPosition, 0f);
         RepositionSymbolsBasedOnListOrder();
@@ -237,7 +237,7 @@ public class ReelManager : MonoBehaviour, IResettableEffect
         {
             case SymbolType.RedHeart:
                 // 当たり音（仮の番号）;
-                SoundManager.Instance.PlaySFX( 13, (int)this.sfxWin);
+                SoundManager.Instance.PlaySFX( (int)AudioChannel.SFX_SYSTEM2, (int)this.sfxWin);
                 Debug.Log("当たり！ 体力回復！");
                 if (PlayerAccess.GetHealth() != null && PlayerAccess.GetBombManager() != null)
                 {
@@ -247,7 +247,7 @@ public class ReelManager : MonoBehaviour, IResettableEffect
                 break;
             case SymbolType.GoldenHeart:
                 // 大当たり音（仮の番号）;
-                SoundManager.Instance.PlaySFX( 13, (int)this.sfxBigWin);
+                SoundManager.Instance.PlaySFX( (int)AudioChannel.SFX_SYSTEM2, (int)this.sfxBigWin);
                 Debug.Log("大当たり！ 体力上限アップ＆全回復！");
                 if (PlayerAccess.GetHealth() != null)
                 {
@@ -259,7 +259,7 @@ public class ReelManager : MonoBehaviour, IResettableEffect
                 break;
             case SymbolType.Ossan:
                 // ハズレ音（仮の番号）;
-                SoundManager.Instance.PlaySFX( 13, (int)this.sfxLose);
+                SoundManager.Instance.PlaySFX( (int)AudioChannel.SFX_SYSTEM2, (int)this.sfxLose);
                 Debug.Log("ハズレ！ おっさん出現！");
                 if (EnemyManager.Instance != null)
                 {

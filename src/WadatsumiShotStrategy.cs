@@ -34,7 +34,7 @@ public class WadatsumiShotStrategy : IConvertShotStrategy
 	private void GenerateWadatsumiFullCharge(PlayerShotManager shotManager, bool flipY, float power)
 	{
 		// Fires once per burst, before the five bullets spawn.
-		SoundManager.Instance.PlaySFX(8, 79);
+		SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_CONVERT_SHOT, 79);
 
 		// 5-way拡散角度の計算
 		float startAngle = -_settings.fullChargeTotalAngle / 2f;
@@ -61,7 +61,7 @@ public class WadatsumiShotStrategy : IConvertShotStrategy
 
 	private void GenerateWadatsumiHalfCharge(PlayerShotManager shotManager, float power)
 	{
-		SoundManager.Instance.PlaySFX(8, 87);
+		SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_CONVERT_SHOT, 87);
 		GameObject go = PlayerBulletPoolHelper.Spawn(_halfChargePrefab, shotManager.transform.position, Quaternion.identity);
 		ConvertWadatsumiBullet_Half half = go.GetComponent<ConvertWadatsumiBullet_Half>();
 		if (half != null)
