@@ -25,8 +25,8 @@ public class KuramaShotStrategy : IConvertShotStrategy
 
     public void Execute(PlayerShotManager context, bool isFullCharge, bool flipY, bool isFocusShot = false, Vector3 focusFireDir = default(Vector3))
     {
-        var flipCoefficient = 15;
-        var initSpeed = 20f;
+        var initSpeed = 15;
+        var finalSpeed = 20f;
         var animeDuration = 0.5f;
         // Status 0 fires along -up, matching the flipped facing used by HalfConvertKuramaBullet.
         Vector3 direction = (context.GameStatus == 0) ? -context.transform.up : context.transform.up;
@@ -34,9 +34,8 @@ public class KuramaShotStrategy : IConvertShotStrategy
         if (!isFullCharge)
         {
             SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_CONVERT_SHOT, 23);
-            // Positional arguments map flipCoefficient into initSpeed and initSpeed into
-            // finalSpeed, so the shots tween from 15 to 20 over 0.5 s.
-            FireHalfChargeBurstAsync(context, direction, flipY, flipCoefficient, initSpeed, animeDuration).Forget();
+            // The shots tween from 15 to 20 over 0.5 s.
+            FireHalfChargeBurstAsync(context, direction, flipY, initSpeed, finalSpeed, animeDuration).Forget();
         }
         else if (isFocusShot)
         {
@@ -269,7 +268,7 @@ public class KuramaShotStrategy : IConvertShotStrategy
         if (prefab == null) return;
         // Setup runs inside the spawn callback, presumably before OnSpawnedFromPool, so the
         // full-power flag is set before the scale animation starts.
-        var sub = PlayerBulletPoolHelper.Spawn(prefab, context.transform.position, Quaternion.identity, (instance) =>
+        PlayerBulletPoolHelper.Spawn(prefab, context.transform.position, Quaternion.identity, (instance) =>
         {
             if (instance.TryGetComponent<HalfConvertKuramaBullet>(out var instantiatedBullet))
             {
@@ -283,7 +282,5 @@ public class KuramaShotStrategy : IConvertShotStrategy
                 spriteRenderer.flipY = flipY;
             }
         });
-
-        if (sub == null) return;
     }
 }
