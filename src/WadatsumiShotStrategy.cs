@@ -23,12 +23,10 @@ public class WadatsumiShotStrategy : IConvertShotStrategy
 	{
 		if (isFullPower)
 		{
-			float convertShotPower = shotManager.GetConvertShotPower();
-			GenerateWadatsumiFullCharge(shotManager, flipY, convertShotPower);
+			GenerateWadatsumiFullCharge(shotManager, flipY, shotManager.GetConvertShotPower());
 			return;
 		}
-		float convertShotPower2 = shotManager.GetConvertShotPower();
-		GenerateWadatsumiHalfCharge(shotManager, convertShotPower2);
+		GenerateWadatsumiHalfCharge(shotManager, shotManager.GetConvertShotPower());
 	}
 
 	private void GenerateWadatsumiFullCharge(PlayerShotManager shotManager, bool flipY, float power)
