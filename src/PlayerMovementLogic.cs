@@ -156,7 +156,7 @@ public class PlayerMovementLogic
         // Without a GameManager the GameMain limits apply. Any state other than GameMain or
         // BeforeBossStaging uses the BeforeBossStaging limits.
         int gameStateForClamp = (GameManager.Instance != null)
-            ? (int)GameManager.Instance.GetGameState()
+            ? GameManager.Instance.GetGameState()
             : (int)GameManager.GameState.GameMain;
 
         if (gameStateForClamp != (int)GameManager.GameState.GameMain &&
