@@ -71,10 +71,10 @@ public class PlayerInputHandler : MonoBehaviour
 
         // Throws if any of these action names is missing from the asset. When that happens
         // IsInitialized stays false and the earlier lookups stay assigned.
-        moveAction = playerInput.actions.FindAction("Move", throwIfNotFound: true);
-        shotAction = playerInput.actions.FindAction("Shot", throwIfNotFound: true);
-        convertShotAction = playerInput.actions.FindAction("ConvertShot", throwIfNotFound: true);
-        bombAction = playerInput.actions.FindAction("Bomb", throwIfNotFound: true);
+        moveAction = playerInput.actions.FindAction(PlayerInputActions.Move, throwIfNotFound: true);
+        shotAction = playerInput.actions.FindAction(PlayerInputActions.Shot, throwIfNotFound: true);
+        convertShotAction = playerInput.actions.FindAction(PlayerInputActions.ConvertShot, throwIfNotFound: true);
+        bombAction = playerInput.actions.FindAction(PlayerInputActions.Bomb, throwIfNotFound: true);
         IsInitialized = true;
     }
 
