@@ -827,10 +827,10 @@ public class BombKonburstOrchestrator : MonoBehaviour
                 {
                     // Initialize runs in the spawn callback, so the clone knows its target before
                     // it first updates.
-                    var hakmenBullet = instance.GetComponent<KonburstHakumenBullet>();
-                    if (hakmenBullet != null)
+                    var hakumenBullet = instance.GetComponent<KonburstHakumenBullet>();
+                    if (hakumenBullet != null)
                     {
-                      hakmenBullet.Initialize(targetToFollow, host.PlayerShotManager); // 追従先ターゲットのTransformを渡す
+                      hakumenBullet.Initialize(targetToFollow, host.PlayerShotManager); // 追従先ターゲットのTransformを渡す
                     }
                 }
             );
