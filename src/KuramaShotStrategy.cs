@@ -29,7 +29,7 @@ public class KuramaShotStrategy : IConvertShotStrategy
         var finalSpeed = 20f;
         var animeDuration = 0.5f;
         // Status 0 fires along -up, matching the flipped facing used by HalfConvertKuramaBullet.
-        Vector3 direction = (context.GameStatus == 0) ? -context.transform.up : context.transform.up;
+        Vector3 direction = (context.GameStatus == (int)GameManager.GameState.GameMain) ? -context.transform.up : context.transform.up;
 
         if (!isFullCharge)
         {
@@ -273,7 +273,7 @@ public class KuramaShotStrategy : IConvertShotStrategy
             if (instance.TryGetComponent<HalfConvertKuramaBullet>(out var instantiatedBullet))
             {
                 instantiatedBullet.SetFullPower(isFullCharge);
-                instantiatedBullet.SetZakoGameState(context.GameStatus == 0);
+                instantiatedBullet.SetZakoGameState(context.GameStatus == (int)GameManager.GameState.Zako);
                 instantiatedBullet.SetAnimateSpeed(initSpeed, finalSpeed, animeDuration);
                 instantiatedBullet.SetVelocity(velocity);
             }

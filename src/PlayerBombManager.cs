@@ -154,7 +154,7 @@ public class PlayerBombManager : MonoBehaviour, BombKonburstOrchestrator.IBombKo
         }
 
         // ザコ戦（下向きに撃つ）では演出を上下反転する
-        bool flipY = PlayerShotManager == null || PlayerShotManager.GameStatus == 0;
+        bool flipY = PlayerShotManager == null || PlayerShotManager.GameStatus == (int)GameManager.GameState.GameMain;
         if (bombKonburstView != null && bombKonburstView.IsKonburstGaugeMax())
         {
             if (!DebugSettings.IsInfiniteKonBurst)

@@ -37,7 +37,7 @@ public class PlayerHomingBullet : MonoBehaviour, IPlayerAttack
     {
         // With no GameManager, the state is 0. States other than 0, 1 and 2 keep the previous
         // target.
-        gamestatus = GameManager.Instance != null ? GameManager.Instance.GetGameState() : 0;
+        gamestatus = GameManager.Instance != null ? GameManager.Instance.GetGameState() : (int)GameManager.GameState.GameMain;
         Homing();
     }
 
@@ -50,11 +50,11 @@ public class PlayerHomingBullet : MonoBehaviour, IPlayerAttack
         {
             targetRefreshTimer = 0f;
 
-            if (gamestatus == 0)
+            if (gamestatus == (int)GameManager.GameState.GameMain)
             {
                 target = EnemyManager.Instance.GetNearestEnemyFromPlayer();
             }
-            else if (gamestatus == 1)
+            else if (gamestatus == (int)GameManager.GameState.BeforeBossStaging)
             {
                 // While the stage 5 boss is spawning, "Boss" is left out of the search.
                 bool isPhase2 = IsStage5Phase2();
@@ -74,7 +74,7 @@ public class PlayerHomingBullet : MonoBehaviour, IPlayerAttack
 
                 target = GetNearestTargetWithTags(searchTags, playerObj.transform.position);
             }
-            else if (gamestatus == 2)
+            else if (gamestatus == (int)GameManager.GameState.Event)
             {
                 ReturnToPool();
                 return;

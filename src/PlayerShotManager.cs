@@ -95,7 +95,7 @@ public class PlayerShotManager : MonoBehaviour, ConvertShotStateMachine.IConvert
     public bool ConvertIsFullPower { get; set; }
 
     /// <summary>0: ザコ戦（下向きに撃つ） / それ以外: ボス戦など（上向き）</summary>
-    public int GameStatus => GameManager.Instance != null ? GameManager.Instance.GetGameState() : 0;
+    public int GameStatus => GameManager.Instance != null ? GameManager.Instance.GetGameState() : (int)GameManager.GameState.GameMain;
 
     public Transform FirePoint => firePoint;
 
@@ -151,7 +151,7 @@ public class PlayerShotManager : MonoBehaviour, ConvertShotStateMachine.IConvert
         }
 
         // ザコ戦（下向きに撃つ）では弾と演出を上下反転する
-        convertShotStateMachine.ProcessConvertShot(GameStatus == 0);
+        convertShotStateMachine.ProcessConvertShot(GameStatus == (int)GameManager.GameState.GameMain);
 
         shotTimer -= Time.deltaTime;
         // 入力が無効な間の離しは届かないので、無効になったら押しっぱなしを解く
@@ -191,7 +191,7 @@ public class PlayerShotManager : MonoBehaviour, ConvertShotStateMachine.IConvert
     public Vector3 GetReverseVelocity(int gameStatus)
     {
         float speed = config != null ? config.NormalBulletSpeed : -20f;
-        return new Vector3(0f, gameStatus == 0 ? speed : -speed, 0f);
+        return new Vector3(0f, gameStatus == (int)GameManager.GameState.GameMain ? speed : -speed, 0f);
     }
 
     /// <summary>通常弾の攻撃力（ショットレベル倍）</summary>

@@ -41,7 +41,7 @@ public class WadatsumiShotStrategy : IConvertShotStrategy
 
 		// GameStatus 0 fires along -up and any other value fires along up, matching the descending
 		// and ascending stages.
-		Vector3 baseDir = (shotManager.GameStatus == 0) ? -shotManager.transform.up : shotManager.transform.up;
+		Vector3 baseDir = (shotManager.GameStatus == (int)GameManager.GameState.GameMain) ? -shotManager.transform.up : shotManager.transform.up;
 
 		for (int i = 0; i < 5; i++)
 		{
