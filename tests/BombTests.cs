@@ -10,7 +10,7 @@ using static GameTests.TestSupport;
 
 namespace GameTests
 {
-    /// <summary>Jobs D1-D6 on Stage01 and the SelectConvertTrial scene: bomb, Konburst, convert shots, Wadatsumi slot, shot select; then their rules.</summary>
+    /// <summary>Stage01 and the SelectConvertTrial scene: bomb, Konburst, convert shots, Wadatsumi slot, shot select; then their rules.</summary>
     public class BombTests
     {
         /// <summary>Stage01 with the run's convert-shot type, as the select scene leaves it.</summary>
@@ -19,7 +19,7 @@ namespace GameTests
         private static int ActiveBombIcons() => GameObject.Find("Bombs").GetComponentsInChildren<Image>().Length;
 
         [Fact]
-        public void D1_BombUsesAStock_ClearsEnemyBullets_IsInvincible_AndHidesBombResistantObjects()
+        public void BombUsesAStock_ClearsEnemyBullets_IsInvincible_AndHidesBombResistantObjects()
         {
             GameHost host = Stage();
             EnemyBullet bullet = Bullet(new Vector3(3f, -3f, 0f), 1);
@@ -49,7 +49,7 @@ namespace GameTests
         [InlineData(SHOT_TYPE.KUCHINAWA, "クチナワの魂バースト演出終了！")]
         [InlineData(SHOT_TYPE.KURAMA, "クラマの魂バースト演出終了！")]
         [InlineData(SHOT_TYPE.HAKUMEN, "ハクメンの魂バースト演出終了！")]
-        public void D2_AFullGaugeTurnsTheBombIntoTheShotTypesKonburst(SHOT_TYPE type, string endLog)
+        public void AFullGaugeTurnsTheBombIntoTheShotTypesKonburst(SHOT_TYPE type, string endLog)
         {
             GameHost host = StageWith(type);
             PlayerAccess.GetBombManager().SetKonburstGaugeMax();
@@ -80,7 +80,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void D2_D5_WadatsumiKonburstHeals_DropsTheTamatebako_AndItsSlotPaysOut()
+        public void WadatsumiKonburstHeals_DropsTheTamatebako_AndItsSlotPaysOut()
         {
             GameHost host = StageWith(SHOT_TYPE.WADATSUMI);
             PlayerInfoManager.g_CURRENTHP = 6;
@@ -112,7 +112,7 @@ namespace GameTests
         [InlineData(SHOT_TYPE.KURAMA, typeof(HalfConvertKuramaBullet), typeof(ConvertKuramaBulletFull))]
         [InlineData(SHOT_TYPE.WADATSUMI, typeof(ConvertWadatsumiBullet_Half), typeof(ConvertWadatsumiBullet_Full))]
         [InlineData(SHOT_TYPE.HAKUMEN, typeof(ConvertHakumenBullet_Half), typeof(ConvertHakumenBullet_Full))]
-        public void D3_D4_AHalfChargeAndAFullChargeFireTheShotTypesBullets(SHOT_TYPE type, System.Type half, System.Type full)
+        public void AHalfChargeAndAFullChargeFireTheShotTypesBullets(SHOT_TYPE type, System.Type half, System.Type full)
         {
             GameHost host = StageWith(type);
             host.Hold(Key.X, 40);
@@ -128,7 +128,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void D4_HakumensFocusChargeLocksMovement_TheWedgeFollowsMove_AndTheShotFliesThatWay()
+        public void HakumensFocusChargeLocksMovement_TheWedgeFollowsMove_AndTheShotFliesThatWay()
         {
             GameHost host = StageWith(SHOT_TYPE.HAKUMEN);
             Keyboard.current.SetKey(Key.X, true);
@@ -278,7 +278,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void D6_TheTrialSelectStoresTheChoice_RefusesBossShots_AndLoadsTheNextScene()
+        public void TheTrialSelectStoresTheChoice_RefusesBossShots_AndLoadsTheNextScene()
         {
             GameHost host = Boot("SelectConvertTrial", () =>
             {

@@ -5,7 +5,7 @@ using static GameTests.TestSupport;
 
 namespace GameTests
 {
-    /// <summary>Job C1, as far as the music room's player access brings it in: one player root and the run state it carries.</summary>
+    /// <summary>As far as the music room's player access brings it in: one player root and the run state it carries.</summary>
     public class PlayerTests
     {
         private static GameObject Player()
@@ -20,7 +20,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void C1_PlayerRootKeepsOnePlayer_RestoresTheRunState_AndWritesItBackWhenDestroyed()
+        public void PlayerRootKeepsOnePlayer_RestoresTheRunState_AndWritesItBackWhenDestroyed()
         {
             GameHost host = Boot("Title");
             PlayerInfoManager.SetInfo(8, 3, 50, 1, 2, 1, true);
