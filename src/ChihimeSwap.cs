@@ -30,7 +30,7 @@ public class ChihimeSwap : MonoBehaviour
         // Two passes of five 0.2 s waits each, about 2 s in total; frame 3 is shown for two steps.
         while (number < maxSwapNum)
         {
-            SoundManager.Instance.PlaySFX(13, 104);
+            SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_SYSTEM2, 104);
             yield return new WaitForSeconds(swapDuration);
             SwapBackGroundImage(1);        
          

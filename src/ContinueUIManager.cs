@@ -63,7 +63,7 @@ public class ContinueUIManager : MonoBehaviour
                 ignoreNextSelectSound = false;
                 return;
             }
-            SoundManager.Instance.PlaySFX(2, 4); // UI(2), start1_02(4)
+            SoundManager.Instance.PlaySFX((int)AudioChannel.SFX, 4); // UI(2), start1_02(4)
         });
         trigger.triggers.Add(entry);
     }
@@ -266,7 +266,7 @@ public class ContinueUIManager : MonoBehaviour
         giveUpButton.interactable = false;
 
         // 決定音
-        SoundManager.Instance.PlaySFX(2, 5); // 2=UI, 5=start1_01
+        SoundManager.Instance.PlaySFX((int)AudioChannel.SFX, (int)SFXList.Comfirm_01); // 2=UI, 5=start1_01
 
         // Only the first press per show counts; later calls are ignored by TrySet.
         ucs?.TrySetResult(isContinue);

@@ -51,7 +51,7 @@ public class ConvertKuchinawaBullet : MonoBehaviour, IPoolablePlayerBullet
         // starts from the origin.
         savedPosition = player != null ? player.transform.position : Vector3.zero;
         
-        SoundManager.Instance.PlaySFX(8, 22);
+        SoundManager.Instance.PlaySFX(SfxCategory.Kuchinawa, 22);
         hitCoroutine = StartCoroutine(PeriodicHitRoutine());
     }
 

@@ -47,7 +47,7 @@ public static class ConvertShotSelectFlow
 
         if (SoundManager.Instance != null)
         {
-            SoundManager.Instance.Stop(0);
+            SoundManager.Instance.Stop((int)AudioChannel.MUSIC);
         }
 
         string nextSceneName = ResolveNextStageSceneName();

@@ -128,7 +128,7 @@ public class ConvertWadatsumiBullet_Full : MonoBehaviour
                 return;
             }
 
-            SoundManager.Instance.PlaySFX(8, 79);
+            SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_CONVERT_SHOT, 79);
             // The clamp pulls the bullet back inside so it cannot be caught flipping back and
             // forth at the edge.
             nextPosition.x = Mathf.Clamp(nextPosition.x, playableScreenMinX + CollisionRadius, playableScreenMaxX - CollisionRadius);

@@ -99,7 +99,7 @@ public class ConvertWadatsumiBullet_Half : MonoBehaviour, IPoolablePlayerBullet
                 ConvertWadatsumiDefenseEffectHelper.Spawn(defenseEffectPrefab, collision.transform.position);
             }
 
-            SoundManager.Instance.PlaySFX(8, 85);
+            SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_CONVERT_SHOT, 85);
             DisableBlockedBullet(collision.gameObject);
         }
     }

@@ -117,7 +117,7 @@ public class GraceBombController : MonoBehaviour
         if (bombPressed)
         {
             Debug.Log("<color=yellow><b>喰らいボム成功！</b></color>");
-            SoundManager.Instance.PlaySFX(9, 39);
+            SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_BOMB, 39);
         }
         else
         {

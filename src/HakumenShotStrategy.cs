@@ -112,7 +112,7 @@ public float GetHalfFanAngle() { return HalfFanAngle; }
 			}
 
 		// 4発に1回の間隔で発射音（魂バーストフル）
-		if (i % 4 == 0) SoundManager.Instance.PlaySFX(4, 70);
+		if (i % 4 == 0) SoundManager.Instance.PlaySFX((int)AudioChannel.ENEMY_SHOT, 70);
 
 		// 次弾発射まで待機
 		yield return new WaitForSeconds(fireInterval);
@@ -170,7 +170,7 @@ public float GetHalfFanAngle() { return HalfFanAngle; }
 			PlayerBulletPoolHelper.Spawn(_halfChargePrefab, fireBasePos, bulletRotation);
 
 		// 4発に1回の間隔で発射音（魂バートハーフ）
-		if (i % 4 == 0) SoundManager.Instance.PlaySFX(8, 70);
+		if (i % 4 == 0) SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_CONVERT_SHOT, 70);
 
 		yield return new WaitForSeconds(halfFireInterval);
 		}

@@ -32,7 +32,7 @@ public class HealItem : MonoBehaviour
         if (currentHealth < currentMaxHealth)
         {
             //体力回復のSE入力
-            SoundManager.Instance.PlaySFX(2, 35);
+            SoundManager.Instance.PlaySFX((int)AudioChannel.SFX, (int)SFXList.SFX_GET_HEART);
 
             int healItemValue = 2; // 固定値
             
@@ -43,7 +43,7 @@ public class HealItem : MonoBehaviour
         else
         {
             //魂を得るSE入力
-            SoundManager.Instance.PlaySFX(2, 34);
+            SoundManager.Instance.PlaySFX((int)AudioChannel.SFX, 34);
 
             //魂の取得
             int konNumGainedFromPowerup = MoneyManager.Instance.GetKonNumGainedFromPowerup();

@@ -32,7 +32,7 @@ public class LargeKon : MonoBehaviour
             }
 
             //魂を得るSE入力
-            SoundManager.Instance.PlaySFX(2, 34);
+            SoundManager.Instance.PlaySFX((int)AudioChannel.SFX, 34);
             
             int konNumGainedFromLarge = MoneyManager.Instance.GetKonNumGainedFromLarge();
             MoneyManager.Instance.AddMoney(konNumGainedFromLarge);
@@ -100,7 +100,7 @@ public class SmallKon : MonoBehaviour
             }
 
             //魂を得るSE入力
-            SoundManager.Instance.PlaySFX(2, 34);
+            SoundManager.Instance.PlaySFX((int)AudioChannel.SFX, 34);
             
             // Destroy takes effect at the end of the frame, so the currency below is still added.
             Destroy(gameObject);

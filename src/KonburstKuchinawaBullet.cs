@@ -48,7 +48,7 @@ public class KonburstKuchinawaBullet : MonoBehaviour
             && PlayerInfoStateSync.GetConvertShotType(PlayerAccess.GetRuntimeState()) == SHOT_TYPE.KUCHINAWA)
         {
             // The sound plays only when the player's converted shot type is KUCHINAWA.
-            SoundManager.Instance.PlaySFX(9, 26);
+            SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_BOMB, 26);
         }
 
         Destroy(gameObject, LifetimeSeconds);

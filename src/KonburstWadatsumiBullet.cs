@@ -17,7 +17,7 @@ public class KonburstWadatsumiBullet : MonoBehaviour
         if (other.CompareTag("Player"))
         {
             isCollected = true;
-            SoundManager.Instance.PlaySFX(13, 37);
+            SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_SYSTEM2, 37);
 
             PlayerAccess.GetBombManager().StartWadatsumiSlotSequence();
 
