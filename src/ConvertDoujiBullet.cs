@@ -47,7 +47,7 @@ public class ConvertDoujiBullet : MonoBehaviour, IPoolablePlayerBullet
 		// This runs after the strategy's callback on both spawn paths, so fullPower already holds
 		// this shot's charge and the scale the strategy set is left alone.
 		PlayerShotManager shotManager = PlayerAccess.GetShotManager();
-		direction = (shotManager != null && shotManager.GameStatus != 0) ? Vector3.up : Vector3.down;
+		direction = (shotManager != null && shotManager.GameStatus != (int)GameManager.GameState.GameMain) ? Vector3.up : Vector3.down;
 		speed = fullPower ? fullChargeSpeed : halfChargeSpeed;
 		remainingLifetime = lifetime;
 	}

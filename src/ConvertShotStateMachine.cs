@@ -186,7 +186,7 @@ public class ConvertShotStateMachine
                         {
                             // When the status is 0 the default aim is downward, and in any other
                             // state it is upward.
-                            centerDirection = (gameStatus == 0) ? Vector3.down : Vector3.up;
+                            centerDirection = (gameStatus == (int)GameManager.GameState.GameMain) ? Vector3.down : Vector3.up;
                         }
 
                         // 中心方向をZ軸回転角度に変換（Vector3.upを基準とした角度）
@@ -246,7 +246,7 @@ public class ConvertShotStateMachine
                         HakumenShotStrategy hakumenStrategy = host.ConvertStrategies[SHOT_TYPE.HAKUMEN] as HakumenShotStrategy;
                         // A rotation of 180 degrees matches Vector3.down for status 0, which
                         // agrees with the direction defaults above.
-                        float rotationZ = (gameStatus == 0) ? 180f : 0f;
+                        float rotationZ = (gameStatus == (int)GameManager.GameState.GameMain) ? 180f : 0f;
 
                         activeIndicator.ShowStatic(
                             hakumenStrategy.GetNormalFanAngle(),
@@ -277,7 +277,7 @@ public class ConvertShotStateMachine
                     }
                     else
                     {
-                        centerDirection = (gameStatus == 0) ? Vector3.down : Vector3.up;
+                        centerDirection = (gameStatus == (int)GameManager.GameState.GameMain) ? Vector3.down : Vector3.up;
                     }
 
                     // プレイヤーの現在地に追従
@@ -309,7 +309,7 @@ public class ConvertShotStateMachine
                     }
                     else
                     {
-                        centerDirection = (gameStatus == 0) ? Vector3.down : Vector3.up;
+                        centerDirection = (gameStatus == (int)GameManager.GameState.GameMain) ? Vector3.down : Vector3.up;
                     }
 
                     activeIndicator.UpdateDirection(centerDirection);
@@ -338,13 +338,13 @@ public class ConvertShotStateMachine
                             HakumenShotStrategy hakumenStrategy = host.ConvertStrategies[SHOT_TYPE.HAKUMEN] as HakumenShotStrategy;
                             float fromAngle = hakumenStrategy.GetNormalFanAngle();
                             float toAngle = hakumenStrategy.GetFocusFanAngle();
-                            bool isStatus0 = (gameStatus == 0);
+                            bool isZakoGameState = (gameStatus == (int)GameManager.GameState.GameMain);
 
                             // チャージ付き演出
-                            activeIndicator.ShowAnimation(fromAngle, toAngle, FocusChargeAnimationDuration, isStatus0,
+                            activeIndicator.ShowAnimation(fromAngle, toAngle, FocusChargeAnimationDuration, isZakoGameState,
                                 () => {
                                     convertState = ConvertShotState.FocusCharge;
-                                    Vector3 initialDir = isStatus0 ? Vector3.down : Vector3.up;
+                                    Vector3 initialDir = isZakoGameState ? Vector3.down : Vector3.up;
                                     smoothIndicatorDirection = initialDir;
                                 }
                             );
@@ -496,7 +496,7 @@ public class ConvertShotStateMachine
                 // focus charge.
                 if (launchDirection == Vector3.zero)
                 {
-                    launchDirection = (gameStatus == 0) ? Vector3.down : Vector3.up;
+                    launchDirection = (gameStatus == (int)GameManager.GameState.GameMain) ? Vector3.down : Vector3.up;
                 }
 
                 // 発射直後にインジケーターを即消灯

@@ -64,7 +64,7 @@ public class ConvertTsukumoBullet : MonoBehaviour, IPoolablePlayerBullet
 		// This runs after the strategy's callback on both spawn paths, so fullPower and isL already
 		// hold this shot's values and the scale the strategy set is left alone.
 		PlayerShotManager shotManager = PlayerAccess.GetShotManager();
-		forward = (shotManager != null && shotManager.GameStatus != 0) ? Vector3.up : Vector3.down;
+		forward = (shotManager != null && shotManager.GameStatus != (int)GameManager.GameState.GameMain) ? Vector3.up : Vector3.down;
 		speed = fullPower ? fullChargeSpeed : halfChargeSpeed;
 		remainingLifetime = lifetime;
 

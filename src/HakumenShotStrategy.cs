@@ -55,7 +55,7 @@ public float GetHalfFanAngle() { return HalfFanAngle; }
 				}
 				else
 				{
-					fireDir = (shotManager.GameStatus == 0) ? Vector3.down : Vector3.up;
+					fireDir = (shotManager.GameStatus == (int)GameManager.GameState.GameMain) ? Vector3.down : Vector3.up;
 				}
 			}
 			// The coroutine runs on shotManager, so disabling or destroying that object stops the
@@ -80,7 +80,7 @@ public float GetHalfFanAngle() { return HalfFanAngle; }
 		// 基準方向が零ベクトルの場合はゲーム状態（上昇/下降）から方向を決定
 		if (baseDirection == Vector3.zero)
 		{
-			baseDirection = (shotManager.GameStatus == 0) ? Vector3.down : Vector3.up;
+			baseDirection = (shotManager.GameStatus == (int)GameManager.GameState.GameMain) ? Vector3.down : Vector3.up;
 		}
 
 		// 通常は全方位の90度の円形範囲にランダムに飛ばす、集中撃ちの場合は10度範囲にランダムに飛ばす
@@ -139,13 +139,13 @@ public float GetHalfFanAngle() { return HalfFanAngle; }
 		}
 		else
 		{
-			baseDirection = (shotManager.GameStatus == 0) ? Vector3.down : Vector3.up;
+			baseDirection = (shotManager.GameStatus == (int)GameManager.GameState.GameMain) ? Vector3.down : Vector3.up;
 		}
 
 		// Covers a moving player whose move vector normalizes to zero.
 		if (baseDirection == Vector3.zero)
 		{
-			baseDirection = (shotManager.GameStatus == 0) ? Vector3.down : Vector3.up;
+			baseDirection = (shotManager.GameStatus == (int)GameManager.GameState.GameMain) ? Vector3.down : Vector3.up;
 		}
 
 		// 15回に分けて60度の範囲にランダムな方向で発射する

@@ -175,7 +175,7 @@ public class KonburstHakumenBullet : MonoBehaviour, IPlayerPositionHistory
         
         RuntimeAnimatorController target = null;
 
-        if (currentStatus == 0) 
+        if (currentStatus == (int)GameManager.GameState.GameMain) 
         {
             // ザコ戦
             if (moveDir > 0) target = animControllerFrontRight;
