@@ -86,8 +86,7 @@ public float GetHalfFanAngle() { return HalfFanAngle; }
 		// 通常は全方位の90度の円形範囲にランダムに飛ばす、集中撃ちの場合は10度範囲にランダムに飛ばす
 		float fanAngle = isFocusShot ? FocusFanAngle : NormalFanAngle;
 		float bulletSpeed = isFocusShot ? FocusBulletSpeed : NormalBulletSpeed;
-		// The normal branch uses the literal 0.5, equal to NormalDuration; change both together.
-		float duration = isFocusShot ? FocusDuration : 0.5f;
+		float duration = isFocusShot ? FocusDuration : NormalDuration;
 		int bulletCount = NormalBulletCount;
 		// 20 bullets over 0.5 seconds gives a 0.025-second gap, and 0.0125 seconds in focus mode.
 		float fireInterval = duration > 0 ? duration / bulletCount : 0;
@@ -150,7 +149,7 @@ public float GetHalfFanAngle() { return HalfFanAngle; }
 
 		// 15回に分けて60度の範囲にランダムな方向で発射する
 		// 発射間隔は0.4秒/15回 ≈ 0.02666f
-		const float halfFireInterval = 0.4f / 15f;
+		const float halfFireInterval = HalfDuration / HalfBulletCount;
 
 		for (int i = 0; i < HalfBulletCount; i++)
 		{
