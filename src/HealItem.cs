@@ -20,13 +20,13 @@ public class HealItem : MonoBehaviour
 
         // Health is read from the player cached in Start, not from the collider that entered, so
         // Start must run before any trigger.
-        PlayerHealth e = player.GetComponent<PlayerHealth>();
+        PlayerHealth playerHealth = player.GetComponent<PlayerHealth>();
 
-        if (e == null)
+        if (playerHealth == null)
             return;
 
-        int currentHealth = e.GetCurrentHealth();
-        int currentMaxHealth = e.GetCurrentMaxHealth();
+        int currentHealth = playerHealth.GetCurrentHealth();
+        int currentMaxHealth = playerHealth.GetCurrentMaxHealth();
 
         // At full health the pickup grants soul currency instead of healing.
         if (currentHealth < currentMaxHealth)
@@ -37,8 +37,7 @@ public class HealItem : MonoBehaviour
             int healItemValue = 2; // 固定値
             
             // 回復処理
-            e.Heal(healItemValue);
-            int healedHealth = e.GetCurrentHealth();
+            playerHealth.Heal(healItemValue);
         }
         else
         {
