@@ -81,12 +81,12 @@ public class HalfConvertKuramaBullet : MonoBehaviour, IPoolablePlayerBullet
     /// velocity leaves the bullet still whatever the speed. It is targeted at the transform, so the
     /// return to the pool kills it.
     /// </summary>
-    public void SetAnimateSpeed(float startSpeed, float finalSpeed, float dutation)
+    public void SetAnimateSpeed(float startSpeed, float finalSpeed, float duration)
     {
         DOTween.To(() => startSpeed,
                x => speed = x,
                finalSpeed,
-               dutation).SetTarget(transform);
+               duration).SetTarget(transform);
     }
 
     public void SetZakoGameState(bool isZako)

@@ -53,11 +53,11 @@ public class KonburstKuramaBullet : MonoBehaviour
     }
 
     // DOTweenを使って移動速度を変化させる
-    public void AnimateSpeed(float startSpeed, float finalSpeed, float dutation)
+    public void AnimateSpeed(float startSpeed, float finalSpeed, float duration)
     {
         DOTween.To(() => startSpeed,
                 x => speed = x,
-                finalSpeed, dutation).SetTarget(transform);
+                finalSpeed, duration).SetTarget(transform);
     }
 
     public void SetPoolPrefab(GameObject? prefab)
