@@ -195,7 +195,7 @@ public class ConvertKuchinawaBullet : MonoBehaviour, IPoolablePlayerBullet
     private void AdjustRotation(Vector3 playerPosition)
     {
         float duration = 1.0f;
-        float AogDegree = 90f;
+        float upOffsetDegree = 90f;
 
         Vector3 playerMoveVector = playerPosition - savedPosition;
         // Movement under 0.01 is treated as standing still; the running turn is stopped and the
@@ -209,12 +209,12 @@ public class ConvertKuchinawaBullet : MonoBehaviour, IPoolablePlayerBullet
 
         // Turns the movement angle into a rotation of the bullet's up axis. Moving right gives 0 -
         // 90 = -90; with forward control this becomes +90.
-        float wagDegree = Mathf.Atan2(playerMoveVector.y, playerMoveVector.x) * Mathf.Rad2Deg - AogDegree;
+        float moveDegree = Mathf.Atan2(playerMoveVector.y, playerMoveVector.x) * Mathf.Rad2Deg - upOffsetDegree;
         float degree;
         if (fowardControl)
-            degree = -wagDegree;
+            degree = -moveDegree;
         else
-            degree = wagDegree;
+            degree = moveDegree;
         transform.DORotate(new Vector3(0, 0, degree), duration).SetEase(Ease.OutQuad).SetUpdate(UpdateType.Fixed);
 
         savedPosition = playerPosition;
