@@ -218,7 +218,7 @@ public class HakumenVortexBullet : MonoBehaviour
         this.curveTarget = target;
         // The orbit center is the midpoint between the bullet and the target, so the radius is
         // half their distance.
-        this.orbitCenter = ((Vector3)transform.position + target) / 2f;
+        this.orbitCenter = (transform.position + target) / 2f;
         Vector2 vectorFromOrbitCenter = (Vector2)transform.position - (Vector2)orbitCenter;
         float rotationDirectionAngle = (newCurveTurnRate > 0) ? ROTATION_OFFSET : 90f;
         this.velocity = (Quaternion.Euler(0, 0, rotationDirectionAngle) * vectorFromOrbitCenter).normalized;
