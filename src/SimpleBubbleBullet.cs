@@ -140,12 +140,12 @@ public class SimpleBubbleBullet : MonoBehaviour
             // 泡の境界を超えていたら戻す
             if (distanceFromCenter > bubbleRadius)
             {
-                // The vector points outward from the center despite its name. If the player sits
+                // The vector points outward from the center. If the player sits
                 // exactly on the center, normalized gives zero, but that case never reaches here
                 // because distance must exceed the radius.
-                Vector2 directionToCenter = (trappedPlayerPos - bubbleCenter).normalized; // 泡の中心から外へのベクトル
+                Vector2 directionFromCenter = (trappedPlayerPos - bubbleCenter).normalized; // 泡の中心から外へのベクトル
                 // Example: center (0,0), radius 0.4, player at (0.6,0) is moved to (0.4,0).
-                Vector2 correctedPosition = bubbleCenter + directionToCenter * bubbleRadius; // 泡の境界線上に位置を補正
+                Vector2 correctedPosition = bubbleCenter + directionFromCenter * bubbleRadius; // 泡の境界線上に位置を補正
 
                 // プレイヤーの位置を補正
                 trappedPlayer.transform.position = correctedPosition;
@@ -155,8 +155,8 @@ public class SimpleBubbleBullet : MonoBehaviour
                 {
                     Vector2 playerVelocity = playerRb.velocity;
 
-                    // 境界の法線方向ベクトル（directionToCenter）との内積を計算
-                    float velocityAlongNormal = Vector2.Dot(playerVelocity, directionToCenter);
+                    // 境界の法線方向ベクトル（directionFromCenter）との内積を計算
+                    float velocityAlongNormal = Vector2.Dot(playerVelocity, directionFromCenter);
 
                     // 外向き成分（velocityAlongNormal > 0 → 泡の外へ向かってる）だけ除去
                     if (velocityAlongNormal > 0f)
@@ -164,7 +164,7 @@ public class SimpleBubbleBullet : MonoBehaviour
                         // Only the outward part of velocity is removed, so sliding along the edge
                         // or moving inward is kept. Example: velocity (3,1) with normal (1,0)
                         // becomes (0,1).
-                        playerRb.velocity = playerVelocity - directionToCenter * velocityAlongNormal;
+                        playerRb.velocity = playerVelocity - directionFromCenter * velocityAlongNormal;
                     }
                 }
 
