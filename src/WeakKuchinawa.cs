@@ -157,7 +157,7 @@ public class WeakKuchinawa : EnemyBase
         {
             // The funnels are spread evenly around the ring: with 6 funnels the slots are 0, 60,
             // 120 and so on up to 300 degrees.
-            float infoFormationAngle = i * (360f / funnelCount);
+            float formationAngle = i * (360f / funnelCount);
             GameObject funnel = ObjectPooler.Instance.SpawnFromPool(snipeBarBulletPrefab, transform.position, Quaternion.identity);
 
             if (funnel != null)
@@ -170,7 +170,7 @@ public class WeakKuchinawa : EnemyBase
                 }
 
                 funnels.Add(funnel);
-                funnelInitialAngles.Add(infoFormationAngle);
+                funnelInitialAngles.Add(formationAngle);
                 funnelInPosition.Add(false);
 
                 EnemyBullet enemyBullet = funnel.GetComponent<EnemyBullet>();
