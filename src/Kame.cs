@@ -219,7 +219,7 @@ public class Kame : EnemyBase
                     // 3発に1発だけ音を鳴らす
                     if (totalBulletIndex % 3 == 0)
                     {
-                        SoundManager.Instance.PlaySFX(4, 40); // 音がうるさくならないよう間引く
+                        SoundManager.Instance.PlaySFX((int)AudioChannel.ENEMY_SHOT, 40); // 音がうるさくならないよう間引く
                     }
                 }
             }
@@ -296,7 +296,7 @@ public class Kame : EnemyBase
                     // 3発に1発だけ音を鳴らす
                     if (totalBulletIndex % 3 == 0)
                     {
-                        SoundManager.Instance.PlaySFX(4, 40); // 音がうるさくならないよう間引く
+                        SoundManager.Instance.PlaySFX((int)AudioChannel.ENEMY_SHOT, 40); // 音がうるさくならないよう間引く
                     }
 
                 }
@@ -342,7 +342,7 @@ public class Kame : EnemyBase
     {
         // アニメーションと音をトリガー
         SetAnimatorSpeed(5.0f, 2f).Forget();
-        SoundManager.Instance.PlaySFX(3, 71);
+        SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_ENEMY, 71);
 
         //待機
         await UniTask.Delay(TimeSpan.FromSeconds(2.0), cancellationToken: lifeTimeCts.Token);
@@ -399,11 +399,11 @@ public class Kame : EnemyBase
             .OnStart(() =>
             {
                 // --- Startに登録 (移動開始を待たずに音を鳴らす) ---
-                SoundManager.Instance.PlaySFX(3, 72);
+                SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_ENEMY, 72);
             })
             .OnComplete(() =>
             {
-                SoundManager.Instance.PlaySFX(3, 73);
+                SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_ENEMY, 73);
 
                 // Camera shake is tied to tween completion, so a killed tween on cancellation
                 // skips the shake and the impact sound.
@@ -430,7 +430,7 @@ public class Kame : EnemyBase
         if (swapper == null) return;
 
         //回るアニメーション＆SE
-        SoundManager.Instance.PlaySFX(3, 74); //「目を回す亀」のプロンプト音
+        SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_ENEMY, 74); //「目を回す亀」のプロンプト音
 
         // Cancelling the lifetime token aborts this wait along with the rest of the phase.
         await swapper.SwapForSeconds(duration).ToUniTask(cancellationToken: lifeTimeCts.Token);
@@ -510,7 +510,7 @@ public class Kame : EnemyBase
         }
 
         // SE再生
-        SoundManager.Instance.PlaySFX(4, 40);
+        SoundManager.Instance.PlaySFX((int)AudioChannel.ENEMY_SHOT, 40);
 
         // 待機
         await UniTask.Yield(lifeTimeCts.Token);

@@ -224,7 +224,7 @@ public class Maid : EnemyBase
                 //SE
                 if (bulletsSpawned % 8 == 0)
                 {
-                    SoundManager.Instance.PlaySFX(4, 40);
+                    SoundManager.Instance.PlaySFX((int)AudioChannel.ENEMY_SHOT, 40);
                 }
                 for (int i = 0; i < newBulletsToSpawn; i++)
                 {

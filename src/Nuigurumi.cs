@@ -165,7 +165,7 @@ public class Nuigurumi : EnemyBase
             bullet.SetVelocity(vector);
             bullet.SetPower(enemyData.Attack);
             // One SE per bullet.
-            SoundManager.Instance.PlaySFX(4, 40);
+            SoundManager.Instance.PlaySFX((int)AudioChannel.ENEMY_SHOT, 40);
 
             await UniTask.Delay(TimeSpan.FromSeconds(delay_time), cancellationToken: token);
         }
@@ -189,7 +189,7 @@ public class Nuigurumi : EnemyBase
             bullet.SetSpeed(speed);
             bullet.SetVelocity(vector);
             bullet.SetPower(enemyData.Attack);
-            SoundManager.Instance.PlaySFX(4, 40);
+            SoundManager.Instance.PlaySFX((int)AudioChannel.ENEMY_SHOT, 40);
 
             await UniTask.Delay(TimeSpan.FromSeconds(delay_time), cancellationToken: token);
         }

@@ -157,7 +157,7 @@ public class TOTengukun : EnemyBase
 
                 if (i == 0)
                 {
-                    SoundManager.Instance.PlaySFX(4, 40);
+                    SoundManager.Instance.PlaySFX((int)AudioChannel.ENEMY_SHOT, 40);
                 }
             }
             await UniTask.Delay(TimeSpan.FromSeconds(chainInterval), false, PlayerLoopTiming.Update, token);
@@ -216,7 +216,7 @@ public class TOTengukun : EnemyBase
                 // Sound plays on shots 0 and 4 only, twice per ring.
                 if (i % 4 == 0)
                 {
-                    SoundManager.Instance.PlaySFX(4, 40);
+                    SoundManager.Instance.PlaySFX((int)AudioChannel.ENEMY_SHOT, 40);
                 }
             }
             await UniTask.Delay(TimeSpan.FromSeconds(chainInterval), false, PlayerLoopTiming.Update, lifeTimeCts.Token);

@@ -188,7 +188,7 @@ public class WeakKuchinawa : EnemyBase
                 enemyBullet.SetSpeed(approachSpeed);
                 enemyBullet.SetImmunityToDeadWall(true);
 
-                SoundManager.Instance.PlaySFX(4, 40);
+                SoundManager.Instance.PlaySFX((int)AudioChannel.ENEMY_SHOT, 40);
                 await UniTask.Delay(TimeSpan.FromSeconds(fireInterval), cancellationToken: token);
             }
         }
@@ -352,7 +352,7 @@ public class WeakKuchinawa : EnemyBase
 
             GameObject currentFunnel = remainingFunnels[0];
 
-            SoundManager.Instance.PlaySFX(3, 40);
+            SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_ENEMY, 40);
 
             player = PlayerAccess.GetGameObject();
             if (player == null)
@@ -452,7 +452,7 @@ public class WeakKuchinawa : EnemyBase
 
                     if (i == 0)
                     {
-                        SoundManager.Instance.PlaySFX(4, 40);
+                        SoundManager.Instance.PlaySFX((int)AudioChannel.ENEMY_SHOT, 40);
                     }   
                 }
             }
@@ -473,14 +473,14 @@ public class WeakKuchinawa : EnemyBase
         {
             float delayShake = (i == 0) ? 0.8f : 0.4f;
             transform.DOShakePosition(delayShake, 0.5f, 20).ToUniTask(TweenCancelBehaviour.Kill, token).Forget();
-            SoundManager.Instance.PlaySFX(3, 90);
+            SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_ENEMY, 90);
 
             await UniTask.Delay(TimeSpan.FromSeconds(delayShake), cancellationToken: token);
             // bSwitchPhase is checked after every await, so the phase change stops the dash at the
             // next step.
             if (bSwitchPhase) break;
 
-            SoundManager.Instance.Stop(3);
+            SoundManager.Instance.Stop((int)AudioChannel.SFX_ENEMY);
 
             GameObject player = PlayerAccess.GetGameObject();
             if (player == null)
@@ -538,7 +538,7 @@ public class WeakKuchinawa : EnemyBase
             bSuperMode = true;
             SpawnAfterimages(moveTime).Forget();
 
-            SoundManager.Instance.PlaySFX(3, 91);
+            SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_ENEMY, 91);
 
             transform.DOMove(targetPosition, moveTime).SetEase(Ease.Linear).ToUniTask(TweenCancelBehaviour.Kill, token).Forget();
             await UniTask.Delay(TimeSpan.FromSeconds(moveTime), cancellationToken: token);
@@ -547,7 +547,7 @@ public class WeakKuchinawa : EnemyBase
             if (hit.collider != null)
             {
                 ShakeMainCamera(0.2f, 0.5f, 10, 90);
-                SoundManager.Instance.PlaySFX(3, 73);
+                SoundManager.Instance.PlaySFX((int)AudioChannel.SFX_ENEMY, 73);
             }
             if (bSwitchPhase) break;
 
@@ -715,7 +715,7 @@ public class WeakKuchinawa : EnemyBase
                 }
             }
 
-            SoundManager.Instance.PlaySFX(4, 40);
+            SoundManager.Instance.PlaySFX((int)AudioChannel.ENEMY_SHOT, 40);
             await UniTask.Delay(TimeSpan.FromSeconds(0.6f), cancellationToken: lifeTimeCts.Token);
         }
     }
@@ -756,7 +756,7 @@ public class WeakKuchinawa : EnemyBase
                 }
             }
 
-            SoundManager.Instance.PlaySFX(4, 40);
+            SoundManager.Instance.PlaySFX((int)AudioChannel.ENEMY_SHOT, 40);
             await UniTask.Delay(TimeSpan.FromSeconds(1.5f), cancellationToken: lifeTimeCts.Token);
         }
     }
@@ -803,7 +803,7 @@ public class WeakKuchinawa : EnemyBase
                 enemyBullet.SetPower(enemyData.Attack);
             }
 
-            SoundManager.Instance.PlaySFX(4, 40);
+            SoundManager.Instance.PlaySFX((int)AudioChannel.ENEMY_SHOT, 40);
             await UniTask.Delay(TimeSpan.FromSeconds(0.2f), cancellationToken: lifeTimeCts.Token);
         }
     }
