@@ -8,7 +8,7 @@ using static GameTests.TestSupport;
 
 namespace GameTests
 {
-    /// <summary>Jobs F1-F3 on the Stage04 (Kurama) and Stage06 (Hakumen) setups; then their rules and mended faults.</summary>
+    /// <summary>The Stage04 (Kurama) and Stage06 (Hakumen) setups; then their rules and mended faults.</summary>
     public class BossTests
     {
         /// <summary>A boss stage with a new run's state, starting at the debug start phase given; the player cannot be hit.</summary>
@@ -41,7 +41,7 @@ namespace GameTests
         private static string[] Texts(string name) => Find<Transform>(name).GetComponentsInChildren<TMPro.TextMeshProUGUI>(true).Select(t => t.text).ToArray();
 
         [Fact]
-        public void F1_TheHpBarFollowsDamage_PhasesChangeAtTheThresholds_AndTheBossDies()
+        public void TheHpBarFollowsDamage_PhasesChangeAtTheThresholds_AndTheBossDies()
         {
             GameHost host = BossStage("Stage04");
             var boss = Object.FindObjectOfType<BossKurama>();
@@ -73,7 +73,7 @@ namespace GameTests
         }
     
         [Fact]
-        public void F2_Phase1_LyricAndCallBubblesFollowTheBossBgm_WhileKuramaShoots()
+        public void KuramaPhase1_LyricAndCallBubblesFollowTheBossBgm_WhileKuramaShoots()
         {
             GameHost host = BossStage("Stage04");
             var director = Object.FindObjectOfType<PlayableDirector>();
@@ -98,7 +98,7 @@ namespace GameTests
         }
     
         [Fact]
-        public void F2_Phase2_PenLightsFromBothSides_ThenTheKaraokeCrossPentagonWithItsScore_AndTheLightComesBack()
+        public void KuramaPhase2_PenLightsFromBothSides_ThenTheKaraokeCrossPentagonWithItsScore_AndTheLightComesBack()
         {
             GameHost host = BossStage("Stage04", 2);
             var boss = Object.FindObjectOfType<BossKurama>();
@@ -167,7 +167,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void F2_Phase3_SoundBulletRingsAndBerserkBullets_ThenBerserkAtLowHp()
+        public void KuramaPhase3_SoundBulletRingsAndBerserkBullets_ThenBerserkAtLowHp()
         {
             GameHost host = BossStage("Stage04", 3);
             var boss = Object.FindObjectOfType<BossKurama>();
@@ -200,7 +200,7 @@ namespace GameTests
             Object.Instantiate(Find<NormalBullet>("NormalBullet").gameObject, target.transform.position, Quaternion.identity);
 
         [Fact]
-        public void F3_Phase1_HakumenIsUntouchableWhileItsPartnerLives_AndThePartnersDeathCostsAThird()
+        public void HakumenPhase1_IsUntouchableWhileItsPartnerLives_AndThePartnersDeathCostsAThird()
         {
             GameHost host = BossStage("Stage06");
             var partner = Object.FindObjectOfType<SubBossKuchinawa>();
@@ -222,7 +222,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void F3_Phase2_ClonesAreShuffled_AHitCloneFadesAndIsRefilled_AndAHitOnTheBodyIsNoticed()
+        public void HakumenPhase2_ClonesAreShuffled_AHitCloneFadesAndIsRefilled_AndAHitOnTheBodyIsNoticed()
         {
             GameHost host = BossStage("Stage06", 2);
             StepUntil(host, () => Logged("全体シャッフルを開始します。"));
@@ -266,7 +266,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void F3_Phase3_SixtySecondsOfFireConveyorVortexAndFans_CountedDown_ThenHakumenFalls()
+        public void HakumenPhase3_SixtySecondsOfFireConveyorVortexAndFans_CountedDown_ThenHakumenFalls()
         {
             GameHost host = BossStage("Stage06", 3);
             TMPro.TextMeshProUGUI count = Find<TMPro.TextMeshProUGUI>("CountText");

@@ -11,7 +11,7 @@ using static GameTests.TestSupport;
 
 namespace GameTests
 {
-    /// <summary>Jobs E1-E8: Stage01's waves, the mid-bosses, the water dragon, the bubble trap, stage bullets, test mode, camera profiles; then their rules.</summary>
+    /// <summary>Stage01's waves, the mid-bosses, the water dragon, the bubble trap, stage bullets, test mode, camera profiles; then their rules.</summary>
     public class EnemyTests
     {
         private static List<GameObject> Enemies => EnemyManager.Instance.GetEnemyObjectList();
@@ -74,7 +74,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void E1_Stage01sWavesSpawnTheirEnemies_WhichDieToTheShots_AndTheLastBringsTheFiringMidBoss()
+        public void Stage01sWavesSpawnTheirEnemies_WhichDieToTheShots_AndTheLastBringsTheFiringMidBoss()
         {
             GameHost host = Stage();
             StepUntil(host, () => Enemies.Count > 0);
@@ -105,7 +105,7 @@ namespace GameTests
         [InlineData(3, "Nuigurumi", "WildlyNormal", "Kooni")]        // phase 2: doll missiles (a summoned burst)
         [InlineData(4, "TOTengukun", "PenLightA", "PenLightB")]      // phase 2: rings of turning pen lights
         [InlineData(5, "WeakKuchinawa", "SnipeBar", "WildBar")]      // phase 1: funnels; phase 2: kaleidoscope bars
-        public void E2_E3_EachMidBossAppears_FiresItsPhase1_ChangesPhaseAtHalfHp_AndFiresItsPhase2(int wave, string name, string phase1, string phase2)
+        public void EachMidBossAppears_FiresItsPhase1_ChangesPhaseAtHalfHp_AndFiresItsPhase2(int wave, string name, string phase1, string phase2)
         {
             GameHost host = TestMode(wave);
             EnemyBase boss = Enemies[0].GetComponent<EnemyBase>();
@@ -215,7 +215,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void E4_TheWaterDragonsHeadKillChainsTheBodyAndDamagesWadatsumi_WhileTheBodyShrugsOffShots()
+        public void TheWaterDragonsHeadKillChainsTheBodyAndDamagesWadatsumi_WhileTheBodyShrugsOffShots()
         {
             GameHost host = TestMode(6);
             StepUntil(host, () => Logged("龍開始"));
@@ -266,7 +266,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void E5_ABubbleTrapsThePlayer_TenAlternateFlicksFreeIt_ThenItIsImmuneForAWhile()
+        public void ABubbleTrapsThePlayer_TenAlternateFlicksFreeIt_ThenItIsImmuneForAWhile()
         {
             GameHost host = Stage();
             PlayerHealth health = PlayerAccess.GetHealth();
@@ -325,7 +325,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void E6_StageBullets_BurstRainConvergeAndThrow_AsTheirCommentsSay()
+        public void StageBullets_BurstRainConvergeAndThrow_AsTheirCommentsSay()
         {
             GameHost host = Stage();
             GameObject penLight = Find<Transform>("PenLightA").gameObject;
@@ -391,7 +391,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void E6_StageEffects_HalfBeamsDangerLineAndMagicCircle_AsTheirCommentsSay()
+        public void StageEffects_HalfBeamsDangerLineAndMagicCircle_AsTheirCommentsSay()
         {
             GameHost host = Stage();
             // The half beam waits for its parent's turn to finish; the second kind turns at once.
@@ -440,7 +440,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void E8_TheStageCameraProfileFollowsTheGameStateAndPause_AndTheLowSpecProfileDropsDepthAndColourTextures()
+        public void TheStageCameraProfileFollowsTheGameStateAndPause_AndTheLowSpecProfileDropsDepthAndColourTextures()
         {
             GameHost host = Stage();
             Camera vfx = Find<Camera>("VFXCamera"), pause = Find<Camera>("PauseCamera"), gauge = Find<Camera>("ConvertGaugeCamera");
@@ -465,7 +465,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void E7_PauseOnTheSelectEntersTestMode_WhoseWavesRun_AndPauseReturnsWithTheStatsRestored()
+        public void PauseOnTheSelectEntersTestMode_WhoseWavesRun_AndPauseReturnsWithTheStatsRestored()
         {
             GameHost host = Boot("SelectConvertTrial", () =>
             {

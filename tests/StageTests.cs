@@ -8,13 +8,13 @@ using static GameTests.TestSupport;
 
 namespace GameTests
 {
-    /// <summary>Jobs C2-C10 on the Stage01 setup: input, movement, shots, hits, grace bomb, pickups, pool, pause, continue; then their rules.</summary>
+    /// <summary>The Stage01 setup: input, movement, shots, hits, grace bomb, pickups, pool, pause, continue; then their rules.</summary>
     public class StageTests
     {
         private static int ActiveIcons(string root) => GameObject.Find(root).GetComponentsInChildren<Image>().Length;
 
         [Fact]
-        public void C2_InputReachesThePlayer_AndShotAndBombInputCanBeSwitchedOff()
+        public void InputReachesThePlayer_AndShotAndBombInputCanBeSwitchedOff()
         {
             GameHost host = Stage();
             PlayerInputHandler input = PlayerAccess.GetRoot().InputHandler;
@@ -34,7 +34,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void C3_MovesAtTheSpeedLevel_StaysWithinTheWalls_RecordsItsTrail_AndShowsTheLevel()
+        public void MovesAtTheSpeedLevel_StaysWithinTheWalls_RecordsItsTrail_AndShowsTheLevel()
         {
             GameHost host = Stage();
             host.Hold(Key.RightArrow, 30);
@@ -55,7 +55,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void C4_FiresWhileShotIsHeld_PowerFollowsTheShotLevel_AndAKilledDropEnemyRaisesIt()
+        public void FiresWhileShotIsHeld_PowerFollowsTheShotLevel_AndAKilledDropEnemyRaisesIt()
         {
             GameHost host = Stage(quiet: false);
             Object.Destroy(GameObject.Find("TOTengukun"));
@@ -70,7 +70,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void C5_AHitCostsTheSourcesPower_AfterTheGraceWindow_ThenInvincibility()
+        public void AHitCostsTheSourcesPower_AfterTheGraceWindow_ThenInvincibility()
         {
             GameHost host = Stage();
             Bullet(PlayerTransform.position, 3);
@@ -91,7 +91,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void C5_TheShieldTakesOneHit_AndDeathComesAtZeroHealth()
+        public void TheShieldTakesOneHit_AndDeathComesAtZeroHealth()
         {
             GameHost host = Stage(beforeStart: () => PlayerInfoManager.SetInfo(6, 1, 0, 2, 1, 0, true));
             Assert.Equal("shield_full", Find<Image>("Shield").sprite.name);
@@ -111,7 +111,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void C5_TouchingTheKameIsKnockedOneUnitTowardTheCentre()
+        public void TouchingTheKameIsKnockedOneUnitTowardTheCentre()
         {
             GameHost host = Stage();
             PlayerTransform.position = new Vector3(3f, 4f, 0f);
@@ -130,7 +130,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void C6_BombInTheGraceWindowCancelsTheHit_WithoutStockTheHitLands()
+        public void BombInTheGraceWindowCancelsTheHit_WithoutStockTheHitLands()
         {
             GameHost host = Stage();
             Bullet(PlayerTransform.position, 1);
@@ -153,7 +153,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void C7_TheHealItemHealsTwo_OrPaysSoulsAtFullHealth_AndSoulItemsAddMoney()
+        public void TheHealItemHealsTwo_OrPaysSoulsAtFullHealth_AndSoulItemsAddMoney()
         {
             GameHost host = Stage(beforeStart: () => PlayerInfoManager.SetInfo(6, 3, 0, 2, 1, 0, false));
             PlayerTransform.position = GameObject.Find("HealItem").transform.position;
@@ -176,7 +176,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void C8_PooledBulletsAreReused_HomingBulletsChaseTheNearestEnemy_AndGameOverRecallsTheShots()
+        public void PooledBulletsAreReused_HomingBulletsChaseTheNearestEnemy_AndGameOverRecallsTheShots()
         {
             GameHost host = Stage();
             host.Hold(Key.Z, 50);
@@ -204,7 +204,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void C9_PauseStopsThePlayerAndResumesIt_AndTheEraserClearsBulletsButNotBombResistantOnes()
+        public void PauseStopsThePlayerAndResumesIt_AndTheEraserClearsBulletsButNotBombResistantOnes()
         {
             GameHost host = Stage();
             Time.timeScale = 0.5f; // a slowdown in effect before the pause
@@ -245,7 +245,7 @@ namespace GameTests
         }
 
         [Fact]
-        public void C10_DeathShowsTheContinuePrompt_ContinueRevives_AndGiveUpReturnsToTitle()
+        public void DeathShowsTheContinuePrompt_ContinueRevives_AndGiveUpReturnsToTitle()
         {
             GameHost host = Stage(beforeStart: () => PlayerInfoManager.SetInfo(6, 1, 700, 2, 1, 0, false));
             Keyboard.current.SetKey(Key.Z, true);
