@@ -442,7 +442,7 @@ public class Kame : EnemyBase
     private async UniTask ReturnToScreenCenter(float moveDuration)
     {
         // Control point 4 is used as the screen centre.
-        var destination = EnemyManager.Instance.GetControlPointPos(4);
+        var destination = EnemyManager.Instance.GetControlPointPos(CENTER_CONTROL_POINT_ID);
 
         // 亀を中央に戻す
         await transform.DOMove(destination, moveDuration)

@@ -180,7 +180,7 @@ public class Maid : EnemyBase
 
         // --- 移動と準備 ---
         float moveDuration = 3f;
-        Vector3 targetPoint = EnemyManager.Instance.GetControlPointPos(4);
+        Vector3 targetPoint = EnemyManager.Instance.GetControlPointPos(CENTER_CONTROL_POINT_ID);
         // The move is not awaited. The delay below, with the same moveDuration, waits for it to
         // finish.
         this.transform.DOMove(targetPoint, moveDuration).ToUniTask(cancellationToken: lifeTimeCts.Token).Forget();

@@ -75,7 +75,7 @@ public class TOTengukun : EnemyBase
     {
         float duration = 2f;
         bSuperMode = false;
-        Vector3 centerPos = EnemyManager.Instance.GetControlPointPos(4);
+        Vector3 centerPos = EnemyManager.Instance.GetControlPointPos(CENTER_CONTROL_POINT_ID);
         // Move to control point 4, waiting the tween's duration before the first attack.
         transform.DOMove(centerPos, duration).ToUniTask(TweenCancelBehaviour.Kill, lifeTimeCts.Token).Forget();
         await UniTask.Delay(TimeSpan.FromSeconds(duration), false, PlayerLoopTiming.Update, lifeTimeCts.Token);
