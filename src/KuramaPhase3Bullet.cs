@@ -49,7 +49,7 @@ public class KuramaPhase3Bullet : MonoBehaviour
     }
 
     // 弾だまの速度をじょじょに上げるやつ
-    public void AnimateSpeed(float startSpeed, float finalSpeed, float dutation)
+    public void AnimateSpeed(float startSpeed, float finalSpeed, float duration)
     {
         // The getter always returns startSpeed, so the tween runs from startSpeed to finalSpeed
         // regardless of the current speed.
@@ -57,7 +57,7 @@ public class KuramaPhase3Bullet : MonoBehaviour
             () => startSpeed,
             x => speed = x,
             finalSpeed,
-            dutation
+            duration
         );
     }
 
